@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using TORTEZA.FileSystemItems;
+
+namespace PrinoVex.VHDXStorage.IO
+{
+    public class CSVWriter : IDisposable
+    {
+        private string _file;
+
+        public enum CSVWriterObjectType
+        {
+            SysFile,
+            SysFolder,
+            None
+        }
+
+        private CSVWriterObjectType _writerObjectType;
+
+        public CSVWriter(string file)
+        {
+            _file = null;
+            _writerObjectType = CSVWriterObjectType.None;
+
+            if (!Directory.Exists("Reports"))
+                Directory.CreateDirectory("Reports");
+
+            if (!File.Exists(file))
+            {
+                using (FileStream fs = File.Create(file))
+                {
+                }
+            }
+            else
+            {
+                if (File.Exists(file))
+                {
+                    int version = 0;
+                    string fileNameOnly = Path.GetExtension(file);
+                    string extension = Path.GetFileNameWithoutExtension(file);
+                    string path = Path.GetDirectoryName(file);
+
+                    string tempFullPath = string.Empty;
+                    do
+                    {
+                        version++;
+                        tempFullPath = path + Path.DirectorySeparatorChar + extension + "(" + version.ToString() + ")" + fileNameOnly;
+                    } while (File.Exists(tempFullPath));
+                    file = path + Path.DirectorySeparatorChar + extension + "(" + version.ToString() + ")" + fileNameOnly;
+                }
+
+                using (FileStream fs = File.Create(file))
+                {
+                }
+            }
+
+            _file = file;
+            AddRow("Name , Path , Message" + Environment.NewLine);
+        }
+
+        public bool AddReportHeader(string RowData)
+        {
+            bool result = false;
+
+            if ((!string.IsNullOrEmpty(RowData)) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, RowData + Environment.NewLine);
+                result = true;
+            }
+
+            return result;
+        }
+
+        public bool AddRow(string rowData)
+        {
+            bool isDataSaved = false;
+
+            if ((!string.IsNullOrEmpty(rowData)) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, rowData);
+                isDataSaved = true;
+            }
+
+            return isDataSaved;
+        }
+
+        public bool AddRow(SysFile file)
+        {
+            bool isDataSaved = false;
+
+            if ((file != null) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, file.Name + "," + file.FileID.FileNodeNumber + "," + file.FileID.ParentFolderID.FolderNodeNumber + "," + file.FolderPath + Environment.NewLine);
+                isDataSaved = true;
+            }
+
+            return isDataSaved;
+        }
+
+        public bool AddRow(SysFolder folder)
+        {
+            bool isDataSaved = false;
+
+            if ((folder != null) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, folder.Name + "," + folder.FolderPath + "," + Environment.NewLine);
+                isDataSaved = true;
+            }
+
+            return isDataSaved;
+        }
+
+        public bool AddRow(SysFolder folder, string Message)
+        {
+            bool isDataSaved = false;
+
+            if ((folder != null) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, folder.Name + "," + folder.FolderPath + "," + Message + Environment.NewLine);
+                isDataSaved = true;
+            }
+
+            return isDataSaved;
+        }
+
+        public bool AddRow(SysFile file, string Message)
+        {
+            bool isDataSaved = false;
+
+            if ((file != null) &&
+                (!string.IsNullOrEmpty(_file)))
+
+            {
+                File.AppendAllText(_file, file.Name + "," + file.FolderPath + "," + Message + Environment.NewLine);
+                isDataSaved = true;
+            }
+
+            return isDataSaved;
+        }
+
+        public bool AddRow(string Filename, string Path, string Message)
+        {
+            bool isDataSaved = false;
+
+            if (!string.IsNullOrEmpty(_file))
+            {
+                File.AppendAllText(_file, Filename + "," + Path + "," + Message + Environment.NewLine);
+                isDataSaved = true;
+            }
+            return isDataSaved;
+        }
+
+        public void Dispose()
+        {
+            _file = null;
+        }
+    }
+}
