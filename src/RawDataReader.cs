@@ -114,10 +114,10 @@ namespace PrinoVex.VHDXStorage
                             isSuccess = ConvertRawDataClusterToDataRuns(p_intFileTypeID, p_objFileFromRaw, p_longOffset, p_RawDataEndOffset, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
                         }
                         break;
-                    case (int)FileTypeIDEnum.FileType.MSOFFICE:
+                    case (int)FileTypeIDEnum.FileType.OFFICE972003:
                         isSuccess = ConstructRawOfficeFiles(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out p_RawDataEndOffset, ref p_intFileTypeID, p_objFileFromRaw, ref p_hashAllProcessedDiskOffsets);
                         break;
-                    case (int)FileTypeIDEnum.FileType.OOXML:
+                    case (int)FileTypeIDEnum.FileType.OFFICE2007_15:
                         isSuccess = ConstructRawOOXMLFiles(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, ref p_intFileTypeID, out p_RawDataEndOffset, p_objFileFromRaw, ref p_hashAllProcessedDiskOffsets);
                         break;
                     case (int)FileTypeIDEnum.FileType.AVI:

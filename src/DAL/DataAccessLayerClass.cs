@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Data.SQLite;
 using System.Data;
 using CDT.FileSystemItems;
+using CDT.FileSystemReader;
 using System.Data.Common;
 
 namespace PrinoVex.VHDXStorage.DAL
@@ -15,6 +16,12 @@ namespace PrinoVex.VHDXStorage.DAL
         public const string DatabaseFileName = "SysData.sqlite";
         private static DataAccessLayerClass DALInstance = null;
         private SQLiteConnection _sqliteConnectionInstance = null;
+        private SQLiteTransaction _sqliteTransactionInstance = null;
+        private string _databaseFileName = DatabaseFileName;
+        /// <summary>
+        /// True when the database of the current scan existed before it was opened.
+        /// </summary>
+        public bool m_isDataBaseExists = false;
         #endregion Class Members
 
         #region Constructor/Destructor
@@ -58,6 +65,99 @@ namespace PrinoVex.VHDXStorage.DAL
             return bReturnValue;
         }
 
+        /// <summary>
+        /// Function that opens the database of a reader's scan, creating it when it does not exist.
+        /// </summary>
+        /// <param name="scanType">Scan type.</param>
+        /// <param name="readerId">Id of the storage reader.</param>
+        /// <returns>Returns true if the database was created.</returns>
+        public bool CreateDataBase(ScanType scanType, string readerId)
+        {
+            commitTransaction();
+            if (_sqliteConnectionInstance != null)
+                _sqliteConnectionInstance.Close();
+            _databaseFileName = readerId + "_" + scanType + "_" + DatabaseFileName;
+            m_isDataBaseExists = !CreateDataBase();
+            return !m_isDataBaseExists;
+        }
+
+        public bool Insert(object instance, SQLiteTransaction transaction)
+        {
+            if (instance == null)
+                return false;
+            if (transaction == null && _sqliteTransactionInstance == null)
+                _sqliteTransactionInstance = _sqliteConnectionInstance.BeginTransaction();
+            return Insert(instance);
+        }
+
+        public bool commitTransaction()
+        {
+            bool bReturnValue = false;
+            if (_sqliteTransactionInstance != null)
+            {
+                _sqliteTransactionInstance.Commit();
+                _sqliteTransactionInstance = null;
+                bReturnValue = true;
+            }
+            return bReturnValue;
+        }
+
+        public bool Delete(SysFile file, SQLiteTransaction transaction)
+        {
+            SQLiteCommand SQLiteCommandInstance = new SQLiteCommand("DELETE FROM SysFile WHERE FileNodeNumber = @FileNodeNumber AND ParentFolderNodeNumber = @ParentFolderNodeNumber AND ReaderID = @ReaderID", _sqliteConnectionInstance);
+            SQLiteCommandInstance.Parameters.AddWithValue("@FileNodeNumber", file.FileID.FileNodeNumber);
+            SQLiteCommandInstance.Parameters.AddWithValue("@ParentFolderNodeNumber", file.FileID.ParentFolderID.FolderNodeNumber);
+            SQLiteCommandInstance.Parameters.AddWithValue("@ReaderID", file.FileID.ParentFolderID.PartitionID.ReaderId);
+            return SQLiteCommandInstance.ExecuteNonQuery() > 0;
+        }
+
+        /// <summary>
+        /// Function that marks a folder as holding items; -100 ends the list.
+        /// </summary>
+        /// <param name="folderNodeNumber">Node number of the folder.</param>
+        public void InsertIntoFolderItem(long folderNodeNumber)
+        {
+            if (folderNodeNumber == -100)
+            {
+                commitTransaction();
+                return;
+            }
+            if (_sqliteTransactionInstance == null)
+                _sqliteTransactionInstance = _sqliteConnectionInstance.BeginTransaction();
+            SQLiteCommand SQLiteCommandInstance = new SQLiteCommand("UPDATE SysFolder SET ContainItems = 1 WHERE FolderNodeNumber = @FolderNodeNumber", _sqliteConnectionInstance);
+            SQLiteCommandInstance.Parameters.AddWithValue("@FolderNodeNumber", folderNodeNumber);
+            SQLiteCommandInstance.ExecuteNonQuery();
+        }
+
+        public DataSet getFileFromDataBase(FileID fileID)
+        {
+            return GetDataSet(SelectSysFileQuery + " WHERE FileNodeNumber = @FileNodeNumber AND ParentFolderNodeNumber = @ParentFolderNodeNumber AND ReaderID = @ReaderID",
+                "@FileNodeNumber", fileID.FileNodeNumber, "@ParentFolderNodeNumber", fileID.ParentFolderID.FolderNodeNumber, "@ReaderID", fileID.ParentFolderID.PartitionID.ReaderId);
+        }
+
+        public DataSet getFileFromDataBase(FileID fileID, string folderPath, string partitionOffset)
+        {
+            return GetDataSet(SelectSysFileQuery + " WHERE FileNodeNumber = @FileNodeNumber AND ParentFolderNodeNumber = @ParentFolderNodeNumber AND FolderPath = @FolderPath AND PartitionID = @PartitionID",
+                "@FileNodeNumber", fileID.FileNodeNumber, "@ParentFolderNodeNumber", fileID.ParentFolderID.FolderNodeNumber, "@FolderPath", folderPath, "@PartitionID", long.Parse(partitionOffset));
+        }
+
+        public DataSet getFolderFilesFromDataBase(FolderID folderID, string folderPath, string partitionOffset)
+        {
+            return GetDataSet(SelectSysFileQuery + " WHERE ParentFolderNodeNumber = @ParentFolderNodeNumber AND substr(FolderPath, 1, length(@FolderPath) + 1) = @FolderPath || '\\' AND PartitionID = @PartitionID",
+                "@ParentFolderNodeNumber", folderID.FolderNodeNumber, "@FolderPath", folderPath, "@PartitionID", long.Parse(partitionOffset));
+        }
+
+        public DataSet getDataRunAttributesFromDataBase(string dataRunKey)
+        {
+            return GetDataSet("SELECT StartIndex,LogicalVCNOffsetInCluster,VCNOffset,LogicalClusterLength,ClusterLength,PreviousIndex,NextIndex,OffsetRealtiveToPreviousOperation FROM DataRunAttribute WHERE DataRunKey = @DataRunKey ORDER BY rowid",
+                "@DataRunKey", dataRunKey);
+        }
+
+        public DataSet getAllFoldersFromDatabase()
+        {
+            return GetDataSet("SELECT Attributes,Created,IsDeleted,FolderNodeNumber,ParentFolderNodeNumber,PartitionID,ReaderID,IFNULL(FolderPath,''),LastAccess,Modified,IFNULL(Name,''),IFNULL(ShortName,''),ContainItems FROM SysFolder ORDER BY rowid");
+        }
+
         public bool Insert(object instance)
         {
             bool bReturnValue = false;
@@ -84,7 +184,7 @@ namespace PrinoVex.VHDXStorage.DAL
             else if (instance is DataRunAttribute)
             {
                 SQLiteCommandInstance = new SQLiteCommand(_sqliteConnectionInstance);
-                SQLiteQuery = GetQueryForInsertDataRunAttributeTable(instance as DataRunAttribute, SQLiteCommandInstance);
+                SQLiteQuery = GetQueryForInsertDataRunAttributeTable(instance as DataRunAttribute, SQLiteCommandInstance, null);
                 SQLiteCommandInstance.CommandText = SQLiteQuery;
             }
             int iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
@@ -95,11 +195,22 @@ namespace PrinoVex.VHDXStorage.DAL
         #region Class Private Methods
         private string GetDataBaseFileName()
         {
-            return (Directory.GetCurrentDirectory() + @"\" + DatabaseFileName);
+            return Path.Combine(Directory.GetCurrentDirectory(), _databaseFileName);
         }
         private string GetDatabaseConnectionString()
         {
-            return (@"Data Source="+ DatabaseFileName+ ";Version=3;");
+            return (@"Data Source="+ GetDataBaseFileName()+ ";Version=3;");
+        }
+        private const string SelectSysFileQuery = "SELECT ActualSize,Attributes,Created,IsDeleted,FileNodeNumber,ParentFolderNodeNumber,PartitionID,ReaderID,IFNULL(FolderPath,'')," +
+                                                  "IsDataResident,LastAccess,Modified,IFNULL(Name,''),DataRunAttributeStartIndex,IFNULL(ShortName,''),SizeOnDisk,ReaderStream,IFNULL(DataRunKey,'') FROM SysFile";
+        private DataSet GetDataSet(string SQLiteQuery, params object[] parameters)
+        {
+            DataSet resOutput = new DataSet();
+            SQLiteCommand SQLiteCommandInstance = new SQLiteCommand(SQLiteQuery, _sqliteConnectionInstance);
+            for (int index = 0; index + 1 < parameters.Length; index += 2)
+                SQLiteCommandInstance.Parameters.AddWithValue((string)parameters[index], parameters[index + 1]);
+            new SQLiteDataAdapter(SQLiteCommandInstance).Fill(resOutput);
+            return resOutput;
         }
         private bool CreateDatabaseSchema()
         {
@@ -178,14 +289,16 @@ namespace PrinoVex.VHDXStorage.DAL
                                  "BIGINT,PartitionID BIGINT,ReaderID TEXT,FolderPath TEXT," +
                                  "IsDataResident BOOLEAN,LastAccess DATETIME,Modified DATETIME," +
                                  "Name TEXT,DataRunAttributeStartIndex BIGINT,ShortName TEXT,SizeOnDisk" +
-                                 " BIGINT" + @")";
+                                 " BIGINT,ReaderStream BIGINT,DataRunKey TEXT" + @")";
             return SQLiteQuery;
         }
         private string GetQueryForInsertSysFileTable(SysFile currentFile, SQLiteCommand command)
         {
-            if (currentFile.VMReaderStream != null && currentFile.VMReaderStream is List<DataRunAttribute>)
+            List<DataRunAttribute> dataRunAttributeInstances = currentFile.VMReaderStream as List<DataRunAttribute>;
+            string dataRunKey = null;
+            if (dataRunAttributeInstances != null && dataRunAttributeInstances.Count > 0)
             {
-                List<DataRunAttribute> dataRunAttributeInstances = currentFile.VMReaderStream as List<DataRunAttribute>;
+                dataRunKey = Guid.NewGuid().ToString();
                 long previousIndex = -1, nextIndex = -1;
                 int dataRunAttributeInstancesCount = dataRunAttributeInstances.Count;
                 for (int listItem = 0; listItem < dataRunAttributeInstancesCount; listItem++)
@@ -200,20 +313,25 @@ namespace PrinoVex.VHDXStorage.DAL
                         nextIndex = -1;
                     dataRunAttributeInstances[listItem].PreviousIndex = previousIndex;
                     dataRunAttributeInstances[listItem].NextIndex = nextIndex;
+                    SQLiteCommand dataRunCommand = new SQLiteCommand(_sqliteConnectionInstance);
+                    dataRunCommand.CommandText = GetQueryForInsertDataRunAttributeTable(dataRunAttributeInstances[listItem], dataRunCommand, dataRunKey);
+                    dataRunCommand.ExecuteNonQuery();
                 }
+            }
+            {
                 string SQLiteQuery = @"INSERT INTO SysFile" +
                                      "(ActualSize,Attributes,Created," +
                                      "IsDeleted,FileNodeNumber,ParentFolderNodeNumber," +
                                      "PartitionID,ReaderID,FolderPath," +
                                      "IsDataResident,LastAccess,Modified," +
-                                     "Name,DataRunAttributeStartIndex,ShortName,SizeOnDisk" +
+                                     "Name,DataRunAttributeStartIndex,ShortName,SizeOnDisk,ReaderStream,DataRunKey" +
                                      @")" +
                                      @"VALUES(" +
                                      "@ActualSize,@Attributes,@Created," +
                                      "@IsDeleted,@FileNodeNumber,@ParentFolderNodeNumber," +
                                      "@PartitionID,@ReaderID,@FolderPath," +
                                      "@IsDataResident,@LastAccess,@Modified," +
-                                     "@Name,@DataRunAttributeStartIndex,@ShortName,@SizeOnDisk" +
+                                     "@Name,@DataRunAttributeStartIndex,@ShortName,@SizeOnDisk,@ReaderStream,@DataRunKey" +
                                      @")";
                 command.Parameters.AddWithValue("@ActualSize", currentFile.ActualSize); //--ActualSize
                 command.Parameters.AddWithValue("@Attributes", currentFile.Attributes); //--Attributes
@@ -228,13 +346,14 @@ namespace PrinoVex.VHDXStorage.DAL
                 command.Parameters.AddWithValue("@LastAccess", currentFile.LastAccess); //--LastAccess
                 command.Parameters.AddWithValue("@Modified", currentFile.Modified); //--Modified
                 command.Parameters.AddWithValue("@Name", currentFile.Name); //--Name
-                command.Parameters.AddWithValue("@DataRunAttributeStartIndex", dataRunAttributeInstances[0].Index); //--DataRunAttributeStartIndex
+                // Without data runs it holds the offset of resident data, if any
+                command.Parameters.AddWithValue("@DataRunAttributeStartIndex", dataRunKey != null ? dataRunAttributeInstances[0].Index : (dataRunAttributeInstances != null ? null : currentFile.VMReaderStream)); //--DataRunAttributeStartIndex
                 command.Parameters.AddWithValue("@ShortName", currentFile.ShortName); //--ShortName
                 command.Parameters.AddWithValue("@SizeOnDisk", currentFile.SizeOnDisk); //--SizeOnDisk
+                command.Parameters.AddWithValue("@ReaderStream", currentFile.ReaderStream); //--ReaderStream
+                command.Parameters.AddWithValue("@DataRunKey", dataRunKey); //--DataRunKey
                 return SQLiteQuery;
             }
-            else
-                return null;
         }
         private string GetQueryForCreateSysFolderTable()
         {
@@ -242,7 +361,7 @@ namespace PrinoVex.VHDXStorage.DAL
                                  @"(Attributes INT,Created DATETIME,IsDeleted BOOLEAN,FolderNodeNumber " +
                                  "BIGINT,ParentFolderNodeNumber BIGINT,PartitionID BIGINT,ReaderID TEXT," +
                                  "FolderPath TEXT,LastAccess DATETIME,Modified DATETIME,Name TEXT," +
-                                 "ShortName TEXT" + @")";
+                                 "ShortName TEXT,ContainItems BOOLEAN DEFAULT 0" + @")";
             return SQLiteQuery;
         }
         private string GetQueryForInsertSysFolderTable(SysFolder currentFolder, SQLiteCommand command)
@@ -273,17 +392,17 @@ namespace PrinoVex.VHDXStorage.DAL
             string SQLiteQuery = @"CREATE TABLE DataRunAttribute" +
                                  @"(StartIndex BIGINT,LogicalVCNOffsetInCluster BIGINT,VCNOffset " +
                                  "BIGINT,LogicalClusterLength BIGINT,ClusterLength BIGINT,PreviousIndex " +
-                                 "BIGINT,NextIndex BIGINT,OffsetRealtiveToPreviousOperation INT" + @")";
+                                 "BIGINT,NextIndex BIGINT,OffsetRealtiveToPreviousOperation INT,DataRunKey TEXT" + @")";
             return SQLiteQuery;
         }
-        private string GetQueryForInsertDataRunAttributeTable(DataRunAttribute dataRunAttribute, SQLiteCommand command)
+        private string GetQueryForInsertDataRunAttributeTable(DataRunAttribute dataRunAttribute, SQLiteCommand command, string dataRunKey)
         {
             string SQLiteQuery = @"INSERT INTO DataRunAttribute" +
                                  @"(StartIndex,LogicalVCNOffsetInCluster,VCNOffset,LogicalClusterLength," +
-                                 "ClusterLength,PreviousIndex,NextIndex,OffsetRealtiveToPreviousOperation" + @")" +
+                                 "ClusterLength,PreviousIndex,NextIndex,OffsetRealtiveToPreviousOperation,DataRunKey" + @")" +
                                  @"VALUES(" +
                                  "@StartIndex,@LogicalVCNOffsetInCluster,@VCNOffset,@LogicalClusterLength," +
-                                 "@ClusterLength,@PreviousIndex,@NextIndex,@OffsetRealtiveToPreviousOperation" +
+                                 "@ClusterLength,@PreviousIndex,@NextIndex,@OffsetRealtiveToPreviousOperation,@DataRunKey" +
                                  @")";
             command.Parameters.AddWithValue("@StartIndex", dataRunAttribute.Index); //--StartIndex
             command.Parameters.AddWithValue("@LogicalVCNOffsetInCluster", dataRunAttribute.LogicalVCNOffsetInCluster); //--LogicalVCNOffsetInCluster
@@ -293,6 +412,7 @@ namespace PrinoVex.VHDXStorage.DAL
             command.Parameters.AddWithValue("@PreviousIndex", dataRunAttribute.PreviousIndex); //--PreviousIndex
             command.Parameters.AddWithValue("@NextIndex", dataRunAttribute.NextIndex); //--NextIndex
             command.Parameters.AddWithValue("@OffsetRealtiveToPreviousOperation", (int)dataRunAttribute.OffsetRealtiveToPreviousOperation); //--OffsetRealtiveToPreviousOperation
+            command.Parameters.AddWithValue("@DataRunKey", dataRunKey); //--DataRunKey
             return SQLiteQuery;
         }
         #endregion Class Private Methods

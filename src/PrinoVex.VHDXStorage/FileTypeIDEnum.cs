@@ -22,7 +22,8 @@ namespace PrinoVex.VHDXStorage
             WAV,//18
             AVI,
             MPG,
-            BMP
+            BMP,
+            MP4
             
        }            
     }

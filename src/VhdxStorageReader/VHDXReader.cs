@@ -6,18 +6,16 @@ using System.IO;
 using System.Reflection;
 using System.Data;
 using PrinoVex.VHDXStorage.Core;
-using TORTEZA.Storage;
+using CDT.Storage;
 using PrinoVex.VHDXEngine.Core;
-using TORTEZA.FileSystemReader;
-using TORTEZA.FileSystemItems;
+using CDT.FileSystemReader;
+using CDT.FileSystemItems;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using PrinoVex.IO;
-using TORTEZA.FileSystemReader.Common;
-using PrinoVex.FileSystem;
 namespace PrinoVex.VHDXStorage
 {
-    public class VHDXReader : global::TORTEZA.Storage.IStorageReader, IDisposable
+    public class VHDXReader : global::CDT.Storage.IStorageReader, IDisposable
     {
         #region
         private StorageParams _objStorageParams = default(StorageParams);
@@ -58,7 +56,7 @@ namespace PrinoVex.VHDXStorage
         private bool _isStopGetFolderObjects = false;
         List<long> _lstAllFolderContainsItem = null;
         private List<long> m_ListNextPartitionOffset = null;
-        public StorageDAL.DataAccessLayerClass _DALInstance = null;
+        public DAL.DataAccessLayerClass _DALInstance = null;
         private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(VHDXReader));
         private Dictionary<long, SysFile> _allRecycleBinFiles = null;
         private HashSet<long> _allIFilesNodeNumbers = null;
@@ -69,7 +67,7 @@ namespace PrinoVex.VHDXStorage
         #endregion
         public VHDXReader(StorageParams p_objStorageParams)
         {
-            log4net.Config.DOMConfigurator.Configure();
+            log4net.Config.XmlConfigurator.Configure();
           
             _objStorageParams = p_objStorageParams;
             try
@@ -1141,7 +1139,7 @@ namespace PrinoVex.VHDXStorage
         /// <param name="partitionTable">Found partitions.</param>
         /// <param name="partitionInfo">Parent extended partition, null for the MBR.</param>
         /// <param name="nextPartitionDiskOffsetFromExtended">Next partition offset.</param>
-        private bool ReadPartitions(int index, ref byte[] dataBuffer, out List<TORTEZA.FileSystemItems.PartitionInfo> partitionTable, PartitionInfo partitionInfo, long nextPartitionDiskOffsetFromExtended)
+        private bool ReadPartitions(int index, ref byte[] dataBuffer, out List<CDT.FileSystemItems.PartitionInfo> partitionTable, PartitionInfo partitionInfo, long nextPartitionDiskOffsetFromExtended)
         {
             // Just to make sure the list is present and we are not affecting the final partition outputS
             if (_partitionOffsets == null)
@@ -1164,7 +1162,7 @@ namespace PrinoVex.VHDXStorage
                         long partitionSize = 0;
                         int i = index;
                         PartitionInfo partitionInfoOutput = new PartitionInfo();
-                        partitionInfoOutput.FileSystemType = (TORTEZA.FileSystemItems.FileSystemType)dataBuffer[i];
+                        partitionInfoOutput.FileSystemType = (CDT.FileSystemItems.FileSystemType)dataBuffer[i];
                         // Skip the and 3 bytes
                         i += 4;
                         // Get the offset of the start of partition in terms of sectors
@@ -1336,7 +1334,7 @@ namespace PrinoVex.VHDXStorage
         /// </summary>
         /// <param name="partitionInfo">Partition Details.</param>
         /// <returns>Returns true if successfully read and filles the required fields.</returns>
-        private bool ReadBootSector(ref TORTEZA.FileSystemItems.PartitionInfo partitionInfo)
+        private bool ReadBootSector(ref CDT.FileSystemItems.PartitionInfo partitionInfo)
         {
             // Output
             bool resOutput = false;
@@ -1603,7 +1601,7 @@ namespace PrinoVex.VHDXStorage
                         // Use the image file name as partition label
                         try
                         {
-                            string tempPath = this.FilePath.Substring(this.FilePath.LastIndexOf("\\") + 1);
+                            string tempPath = this.FilePath.Substring(this.FilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             partitionTable[count].PartitionLabel = tempPath;
                         }
                         catch (System.Exception ex) 
@@ -2559,7 +2557,7 @@ namespace PrinoVex.VHDXStorage
             try
             {
                 Logger.Error("InitProc");
-                _DALInstance = StorageDAL.DataAccessLayerClass.Instance();
+                _DALInstance = DAL.DataAccessLayerClass.Instance();
                 _DALInstance.CreateDataBase(p_objScanParams.ScanType, ReaderID);
                 Logger.Error("Test-1: Success");
                 if (!_DALInstance.m_isDataBaseExists)

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using TORTEZA.FileSystemItems;
+using CDT.FileSystemItems;
 
 namespace PrinoVex.VHDXStorage.IO
 {

@@ -8,15 +8,11 @@ namespace PrinoVex.VHDXStorage
     using CDT.FileSystemItems;
     using System.Collections.Generic;
     using PrinoVex.VHDXStorage.Core;
-    using PrinoVex.VHDXStorage.Core.Enums;
     using PrinoVex.VHDXStorage.IO;
     using CDT.FileSystemReader;
-    using PrinoVex.VHDXStorage.Core.Constants;
     using PrinoVex.VHDXStorage.Core.exFATStructure;
     using System.Runtime.CompilerServices;
     using PrinoVex.IO;
-    using NTFSStructure;
-    using PrinoVex.VHDXStorage.Core.Utilities;
     #endregion
 
     public class exFATReader : IFileSystemReader

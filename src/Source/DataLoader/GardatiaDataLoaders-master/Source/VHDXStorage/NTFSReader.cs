@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Runtime.CompilerServices;
-using TORTEZA.FileSystemReader;
-using TORTEZA.FileSystemItems;
+using CDT.FileSystemReader;
+using CDT.FileSystemItems;
 using PrinoVex.VHDXStorage;
 using PrinoVex.IO;
 using PrinoVex.VHDXStorage.IO;
@@ -114,7 +114,7 @@ namespace PrinoVex.VHDXStorage
             PartitionInfo partitionInfo,
             SysReader sysStorageReaderInstance)
         {
-            log4net.Config.DOMConfigurator.Configure();
+            log4net.Config.XmlConfigurator.Configure();
             if ((null == storageReaderInstance) || (null == partitionInfo))
                 throw new System.NotImplementedException("Parameters null exception");
 
@@ -655,17 +655,17 @@ namespace PrinoVex.VHDXStorage
             int index = 0;
             if (null != p_byteDataBuffer)
             {
-                if (FileSystemType.NTFS == p_objSystemType)
+                if (FileSystemType.msDataNTFS == p_objSystemType)
                 {
                     index = 40;
                     actualSize = BitConverter.ToInt64(p_byteDataBuffer, index);
                 }
-                else if (FileSystemType.FAT32 == p_objSystemType)
+                else if (FileSystemType.msDataFAT32 == p_objSystemType)
                 {
                     index = 32;
                     actualSize = BitConverter.ToInt32(p_byteDataBuffer, index);
                 }
-                else if (FileSystemType.FAT16 == p_objSystemType)
+                else if (FileSystemType.msDataFAT16 == p_objSystemType)
                 {
                     index = 32;
                     actualSize = BitConverter.ToInt32(p_byteDataBuffer, index);
