@@ -68,6 +68,7 @@ namespace PrinoVex.VHDXStorage
         public VHDXReader(StorageParams p_objStorageParams)
         {
             log4net.Config.XmlConfigurator.Configure();
+            ConfigurationSettings.InitializeSettings();
           
             _objStorageParams = p_objStorageParams;
             try
@@ -1809,7 +1810,7 @@ namespace PrinoVex.VHDXStorage
                     long FileNodeNumber = SysMonitor.CurrentSysFile.FileID.FileNodeNumber;
                     long ReaderStreamOffSet = (long)SysMonitor.CurrentSysFile.ReaderStream;
                     // Read One MFT Record
-                    bretOutput = fsReader.CurrentSysStorageReaderInstance.Read(out p_btBuffer, ReaderStreamOffSet, 1024);
+                    bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, 1024);
 
                     // first remove  , Sequence Number
                     this.IsRemoveSequenceNumber(ref p_btBuffer);
@@ -2088,17 +2089,9 @@ namespace PrinoVex.VHDXStorage
                     // Do not get the whole block size as on blocksize read it contains all the streamed data and offset past data
                     while (bytesRead < size)
                     {
-                        if(size > (long)_fileParameters.Value.BlockSize) 
-                        {
-                            buffer = new byte[(long)_fileParameters.Value.BlockSize];
-                            finalReadSize = (int)_fileParameters.Value.BlockSize;
-                        }
-                        else
-                        {
-                            buffer = new byte[size];
-                        }
-                        if(bytesRead+finalReadSize> size)
-                            finalReadSize = (int)(size - bytesRead);
+                        // Read no further than the end of the current payload block
+                        finalReadSize = (int)System.Math.Min(size - bytesRead, (long)_fileParameters.Value.BlockSize - (diskOffset % (long)_fileParameters.Value.BlockSize));
+                        buffer = new byte[finalReadSize];
                         // Each block is combination of multiple sectors and works out the total offset by multiplying
                         int bIndex = this.GetBATIndex(diskOffset);
                         if (bIndex > _blockAllocationTable.Length - 1 || bIndex < 0)
