@@ -230,7 +230,7 @@ namespace PrinoVex.VHDXStorage
             bool p_boolifSuccess = false;
             try
             {
-                string f_strContentTypeXMLPath = p_strXMLDirectory + "\\" + Common.OOXMLContentTypeName;
+                string f_strContentTypeXMLPath = Path.Combine(p_strXMLDirectory, Common.OOXMLContentTypeName);
                 if (File.Exists(f_strContentTypeXMLPath))
                 {
                     System.Xml.XmlReaderSettings f_objReaderSettings = new System.Xml.XmlReaderSettings();
@@ -275,15 +275,15 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetTemporaryArchivePath()
         {
-            string p_strTemporaryArchivePath = System.Environment.CurrentDirectory + "\\Temp";
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
             string p_strTemporaryArchiveName = "Temp.zip";
-            String p_strTemporaryArchiveFilePath = p_strTemporaryArchivePath + "\\" + p_strTemporaryArchiveName;
+            String p_strTemporaryArchiveFilePath = Path.Combine(p_strTemporaryArchivePath, p_strTemporaryArchiveName);
 
             if (!Directory.Exists(p_strTemporaryArchivePath))
             {
                 Directory.CreateDirectory(p_strTemporaryArchivePath);
             }
-            return p_strTemporaryArchivePath + "\\" + p_strTemporaryArchiveName;
+            return Path.Combine(p_strTemporaryArchivePath, p_strTemporaryArchiveName);
         }
 
         /// <summary>
@@ -293,10 +293,10 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetExtractFolderPath()
         {
-            string p_strTemporaryArchivePath = System.Environment.CurrentDirectory + "\\Temp";
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
             string p_strExtractFolderName = "Temp";
-            string p_strExtractFolderPath = p_strTemporaryArchivePath + "\\" + p_strExtractFolderName;
-            return p_strTemporaryArchivePath + "\\" + p_strExtractFolderName;
+            string p_strExtractFolderPath = Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
+            return Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
         }
 
         /// <summary>

@@ -2636,7 +2636,7 @@ namespace PrinoVex.VHDXStorage
 
                             if (!_DALInstance.m_isDataBaseExists)
                             {
-                                RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
+                                RawDataReader.m_IsFirstSweepThroughVolumeComplete = false;
 
                                 if (p_objScanParams.ScanType == ScanType.NormalScan)
                                     fileSystemNTFSReader.NormalScan(p_objScanParams);
