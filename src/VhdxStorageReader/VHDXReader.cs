@@ -1153,7 +1153,7 @@ namespace PrinoVex.VHDXStorage
             if (this.IsBootSignatureFound(ref dataBuffer))
             {
                 
-                while (index < (long)dataBuffer.Length && dataBuffer[index] != 0 && index < 512)
+                while (index < (long)dataBuffer.Length && index < 512)
                 {
                     if (dataBuffer[index] != 0)
                     {
@@ -1293,7 +1293,7 @@ namespace PrinoVex.VHDXStorage
                         partitionInfo.PartitionID.PartitionIdOrOffset = partitionInfo.Offset;
                         // Find size of each partition and update in the partition size property : 
                         // Total size = (end 8 byte value - start 8 byte value ) * 512
-                        partitionInfo.TotalSpace = (System.BitConverter.ToInt64(dataBuffer, startDataArrayIndex) * 512) - partitionInfo.Offset;
+                        partitionInfo.TotalSpace = ((System.BitConverter.ToInt64(dataBuffer, startDataArrayIndex) + 1) * 512) - partitionInfo.Offset;
                         startDataArrayIndex += 8;
                         // Skip the 8 bytes of attributes.
                         startDataArrayIndex += 8;
@@ -1322,6 +1322,7 @@ namespace PrinoVex.VHDXStorage
                         || (partition.FileSystemType == FileSystemType.msDataFAT16xInt13 && ConfigurationSettings.IsFAT16Supported) || partition.FileSystemType == FileSystemType.msDataexFAT )
                     {
                         filteredOutput.Add(partition);
+                        _partitionOffsets.Add(partition.Offset);
                     }
                     else
                         Logger.Error("Unsupported FSType : " + partition.FileSystemType);
@@ -1563,7 +1564,7 @@ namespace PrinoVex.VHDXStorage
                     }
                     else
                     { 
-                        if (FileSystemType.msDataNTFS == partitionTable[count].FileSystemType)
+                        if (FileSystemType.msDataNTFS == partitionTable[count].FileSystemType || FileSystemType.msDataexFAT == partitionTable[count].FileSystemType)
                         {
                             if (resOutput &&  IsNTFSSignatureFound(partitionTable[count].BootSector))
                             {
