@@ -80,7 +80,7 @@ namespace PrinoVex.VHDXStorage
         /// US_10_Report csv record 23/10/2014:
         /// CSV report generator
         /// </summary>
-        private CSVWriter[] _csvWriter = new CSVWriter[1];
+        private CSVWriter[] _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
 
         private byte[] _fileAllocationTable = null;
         private int _count = 1;
@@ -2295,6 +2295,9 @@ namespace PrinoVex.VHDXStorage
                 this._count++;
                 bRetVal = true;
             }
+            if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                for (int index = 1; index < (int)ConfigurationSettings.ReportIndex.Orphans; index++)
+                    this._csvWriter[index] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + this.CurrentPartitionInfo.PartitionLabel + " - Scan Report(" + (ConfigurationSettings.ReportIndex)index + ").csv");
 
             return bRetVal;
         }

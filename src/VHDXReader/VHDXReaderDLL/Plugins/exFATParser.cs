@@ -177,7 +177,7 @@ namespace PrinoVex.VHDXStorage
             m_lstStrayNTFSFiles = null;
             RegisteredPath = null;
             m_VHDInternalData = null;
-            _csvWriter = new CSVWriter[1];
+            _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
             _fileAllocationTable = null;
             _count = 1;
             _noNameFileIterator = 0;
@@ -190,7 +190,7 @@ namespace PrinoVex.VHDXStorage
             _currentPartitionInfo = currentPartitionInfo;
             _sysStorageReaderInstance = sysStorageReaderInstance;
 
-            if (ConfigurationSettings.IsErrorReportsGenerated)
+            if (ConfigurationSettings.IsErrorReportsGenerated || ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
                 CreateCSVReports();
             _nodeIterator = 1;
         }
@@ -1961,6 +1961,9 @@ namespace PrinoVex.VHDXStorage
                 _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv"); _count++;
                 boolResult = true;
             }
+            if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                for (int index = 1; index < (int)ConfigurationSettings.ReportIndex.Orphans; index++)
+                    _csvWriter[index] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(" + (ConfigurationSettings.ReportIndex)index + ").csv");
             return boolResult;
         }
         /// <summary>

@@ -53,7 +53,7 @@ namespace PrinoVex.VHDXStorage
 
         private List<string> RegisteredPath = null;
 
-        private CSVWriter[] _csvWriter = new CSVWriter[1];
+        private CSVWriter[] _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
 
         private byte[] _fileAllocationTable = null;
 
@@ -76,7 +76,7 @@ namespace PrinoVex.VHDXStorage
 
         private bool m_boolIsRawFilesNodeCreated = false;
 
-        public static string AllCSVReportDirectoryPath = @"Reports\";
+        public static string AllCSVReportDirectoryPath = "Reports" + System.IO.Path.DirectorySeparatorChar;
 
         private static readonly ILog LoggerInstance = log4net.LogManager.GetLogger(typeof(FAT16Reader));
 
@@ -166,7 +166,7 @@ namespace PrinoVex.VHDXStorage
 
             _sysStorageReaderInstance = sysStorageReaderInstance;
 
-            if (ConfigurationSettings.IsErrorReportsGenerated) CreateCSVReports();
+            if (ConfigurationSettings.IsErrorReportsGenerated || ConfigurationSettings.IsCSVReportGeneratedForFAT16) CreateCSVReports();
             _nodeIterator = 1;
         }
         #endregion//Constructor
@@ -2455,6 +2455,9 @@ namespace PrinoVex.VHDXStorage
                 _count++;
                 isSucceeded = true;
             }
+            if (ConfigurationSettings.IsCSVReportGeneratedForFAT16)
+                for (int index = 1; index < (int)ConfigurationSettings.ReportIndex.Orphans; index++)
+                    _csvWriter[index] = new CSVWriter(AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(" + (ConfigurationSettings.ReportIndex)index + ").csv");
             return isSucceeded;
         }
 

@@ -22,7 +22,7 @@ namespace PrinoVex.VHDXStorage
         public const bool IsSystemFileShown = false;
         public const string NoName = "NoName";
         public const string AllOrphanCSVReportHeader = "Name, MFT Record Number, Parent MFT Record Number";
-        CSVWriter[] _csvWriter = new CSVWriter[1];
+        CSVWriter[] _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
 
         long _mftNodeNumber = 0xFFFFFFFFL;
         long _currentBytesRead = 0;
@@ -137,7 +137,7 @@ namespace PrinoVex.VHDXStorage
         public bool NormalScan(FSReaderScanParams p_objScanParams)
         {
             _isStopScan = false;
-            if(ConfigurationSettings.IsErrorReportsGenerated)
+            if(ConfigurationSettings.IsErrorReportsGenerated || ConfigurationSettings.IsCSVReportGeneratedForNTFS || ConfigurationSettings.IsReportGeneratedForOrphans)
             {
                 CreateCSVReports();
             }
@@ -2104,6 +2104,14 @@ namespace PrinoVex.VHDXStorage
                 _count++;
                 status = true;
             }
+            string reportPath = FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(";
+            if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
+            {
+                _csvWriter[1] = new CSVWriter(reportPath + "Files).csv");
+                _csvWriter[2] = new CSVWriter(reportPath + "Folders).csv");
+            }
+            if (ConfigurationSettings.IsReportGeneratedForOrphans)
+                _csvWriter[7] = new CSVWriter(reportPath + "Orphans).csv");
             return status;
         }
 
