@@ -2572,6 +2572,8 @@ namespace PrinoVex.VHDXStorage
             #region Scanning STARTS
             foreach (PartitionInfo pInfoTemp in _patitionTable)
             {
+                if (_isStopGetFolderObjects)
+                    break;
                 if (!p_objScanParams.isDeletedPartitionScan)
                 {
                     if (pInfoTemp.PartitionLabelWMI != null && pInfoTemp.PartitionLabelWMI.Contains("Lost-Partition"))
