@@ -1,0 +1,87 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using CDT.FileSystemItems;
+using CDT.FileSystemReader;
+using CDT.Storage;
+using Xunit;
+
+namespace PrinoVex.VHDXStorage.Tests
+{
+    public class SettingsReportsStopTests
+    {
+        /// <summary>Runs the test with App.config's settings changed, as a user would edit them.</summary>
+        private static void WithSettings(Action test, params string[] keysAndValues)
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            string[] values = (string[])keysAndValues.Clone();
+            Action swap = () =>
+            {
+                for (int i = 0; i < values.Length; i += 2)
+                {
+                    string value = config.AppSettings.Settings[values[i]].Value;
+                    config.AppSettings.Settings[values[i]].Value = values[i + 1];
+                    values[i + 1] = value;
+                }
+                config.Save();
+                ConfigurationManager.RefreshSection("appSettings");
+            };
+            swap();
+            try
+            {
+                test();
+            }
+            finally
+            {
+                swap();
+            }
+        }
+
+        [Fact]
+        public void RecycleBinNamesAreLeftWhenTheSettingIsOff()
+        {
+            WithSettings(() =>
+            {
+                ScanResult result = TestImages.Scan(TestImages.Open("mbr-dynamic.vhdx"), ScanType.NormalScan);
+                Assert.Contains(result.Files, file => file.Name.StartsWith("$R", StringComparison.OrdinalIgnoreCase));
+                Assert.DoesNotContain(result.Files, file => file.Name == "report.txt");
+            }, "IsRecycledBinFileNameShown", "false");
+        }
+
+        [Fact]
+        public void ReportListsTheScannedFilesAndFolders()
+        {
+            WithSettings(() =>
+            {
+                if (Directory.Exists("Reports"))
+                    Directory.Delete("Reports", true);
+                ScanResult result = TestImages.Scan(TestImages.Open("mbr-dynamic.vhdx"), ScanType.NormalScan);
+                string files = string.Concat(Directory.GetFiles("Reports", "*(Files)*.csv").Select(File.ReadAllText));
+                string folders = string.Concat(Directory.GetFiles("Reports", "*(Folders)*.csv").Select(File.ReadAllText));
+                Assert.Contains(result.Files, file => file.FolderPath.EndsWith(@"\docs\deep\b.bin"));
+                // exFAT has no report setting; recycle-bin entries are renamed after they are reported
+                foreach (SysFile file in result.Files.Where(file => !file.FolderPath.Contains("(exFAT)") && !file.FolderPath.Contains("$RECYCLE.BIN")))
+                    Assert.Contains("," + file.FolderPath + Environment.NewLine, files);
+                foreach (SysFolder folder in result.Folders.Where(folder => !folder.FolderPath.Contains("(exFAT)")))
+                    Assert.Contains("," + folder.FolderPath + ",", folders);
+            }, "IsCSVReportGeneratedForNTFS", "true", "IsCSVReportGeneratedForFAT32", "true", "IsCSVReportGeneratedForFAT16", "true");
+        }
+
+        [Fact]
+        public void StopScanEndsTheScanAndTheReaderScansAgain()
+        {
+            IStorageReader reader = TestImages.Open("mbr-dynamic.vhdx");
+            int found = 0;
+            FileFound onFile = file => { found++; reader.StopScan(); };
+            reader.eFileFound += onFile;
+            ScanResult stopped = TestImages.Scan(reader, ScanType.NormalScan);
+            reader.eFileFound -= onFile;
+            Assert.Equal(1, found);
+            // a second scan of the reader reads the folders back from its store
+            ScanResult again = TestImages.Scan(reader, ScanType.NormalScan);
+            Assert.NotEmpty(again.Folders);
+            Assert.Equal(stopped.Folders.Select(folder => folder.FolderPath), again.Folders.Select(folder => folder.FolderPath));
+        }
+    }
+}
