@@ -20,6 +20,17 @@ namespace PrinoVex.VHDXStorage.Tests
         public readonly List<SysFile> Files = new List<SysFile>();
     }
 
+    /// <summary>One line of an image's manifest: a partition (Kind is its file system) or an item put in it.</summary>
+    internal class ManifestLine
+    {
+        public int Partition;
+        public string Kind;
+        public string Path;
+        public long Offset;
+        public long Size;
+        public bool Deleted;
+    }
+
     /// <summary>
     /// The images made by tests/images/make-images.sh, and the host's part run on them.
     /// </summary>
@@ -40,6 +51,48 @@ namespace PrinoVex.VHDXStorage.Tests
         public static string PathOf(string name)
         {
             return Path.Combine(Folder, name);
+        }
+
+        /// <summary>The partitions ("# partition" lines) or the items of an image's manifest.</summary>
+        public static List<ManifestLine> Manifest(string image, bool partitions)
+        {
+            List<ManifestLine> lines = new List<ManifestLine>();
+            foreach (string line in File.ReadAllLines(PathOf(Path.GetFileNameWithoutExtension(image) + ".manifest")))
+            {
+                string[] fields = line.Split('\t');
+                if (partitions && fields[0] == "# partition")
+                    lines.Add(new ManifestLine { Partition = int.Parse(fields[1]), Kind = fields[2], Offset = long.Parse(fields[3]), Size = long.Parse(fields[4]), Path = fields[5] });
+                else if (!partitions && !line.StartsWith("#"))
+                    lines.Add(new ManifestLine { Partition = int.Parse(fields[0]), Kind = fields[1], Path = fields[2].Replace('/', '\\'), Size = long.Parse(fields[3]), Deleted = fields[4] == "1" });
+            }
+            return lines;
+        }
+
+        /// <summary>The number of the partition of an image that holds a file system.</summary>
+        public static int PartitionNumber(string image, string fileSystem)
+        {
+            return Manifest(image, true).Find(line => line.Kind == fileSystem.ToLowerInvariant()).Partition;
+        }
+
+        /// <summary>A reported path relative to the root of a partition, in lower case; null on another partition.</summary>
+        public static string Relative(string folderPath, string image, string fileSystem)
+        {
+            string prefix = "\\" + image + "\\Partition(" + fileSystem + ")\\";
+            return folderPath.StartsWith(prefix) ? folderPath.Substring(prefix.Length).ToLowerInvariant() : null;
+        }
+
+        /// <summary>A manifest path as a reader reports it: in lower case, and a deleted FAT entry without its first letter.</summary>
+        public static string Reported(ManifestLine item, string fileSystem)
+        {
+            string path = item.Path.ToLowerInvariant();
+            int name = path.LastIndexOf('\\') + 1;
+            return item.Deleted && fileSystem.StartsWith("FAT") ? path.Substring(0, name) + "?" + path.Substring(name + 1) : path;
+        }
+
+        /// <summary>The source of an item of an image's manifest.</summary>
+        public static byte[] Source(string image, int partition, string path)
+        {
+            return File.ReadAllBytes(Path.Combine(Folder, "src", Path.GetFileNameWithoutExtension(image), partition.ToString(), path.Replace('\\', '/')));
         }
 
         /// <summary>Opens an image through the factory, as the host does.</summary>

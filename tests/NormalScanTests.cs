@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CDT.FileSystemItems;
+using CDT.FileSystemReader;
+using CDT.Storage;
+using Xunit;
+
+namespace PrinoVex.VHDXStorage.Tests
+{
+    public class NormalScanTests
+    {
+        [Theory]
+        [InlineData("mbr-dynamic.vhdx", "NTFS")]
+        [InlineData("mbr-dynamic.vhdx", "FAT16")]
+        [InlineData("lost.vhdx", "FAT32")]
+        [InlineData("gpt.vhdx", "exFAT")]
+        public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)
+        {
+            ScanResult result = TestImages.Scan(TestImages.Open(image), ScanType.NormalScan);
+            int partition = TestImages.PartitionNumber(image, fileSystem);
+            var expected = TestImages.Manifest(image, false).Where(item => item.Partition == partition && !item.Path.Contains("$RECYCLE.BIN"))
+                .Select(item => item.Kind + " " + TestImages.Reported(item, fileSystem) + " " + item.Size + " " + item.Deleted);
+            var found = result.Folders.Select(folder => "d " + TestImages.Relative(folder.FolderPath, image, fileSystem) + " 0 " + folder.Deleted)
+                .Concat(result.Files.Select(file => "f " + TestImages.Relative(file.FolderPath, image, fileSystem) + " " + file.ActualSize + " " + file.Deleted))
+                .Where(item => !item.StartsWith("d  ") && !item.StartsWith("f  ") && !item.Contains("orphan-folder") && !item.Contains("$extend") && !item.Contains("$recycle.bin"));
+            Assert.Equal(expected.OrderBy(item => item, StringComparer.Ordinal), found.OrderBy(item => item, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void FolderFilesAndFilesByIdComeFromTheStore()
+        {
+            IStorageReader reader = TestImages.Open("mbr-dynamic.vhdx");
+            ScanResult result = TestImages.Scan(reader, ScanType.NormalScan);
+            SysFolder docs = result.Folders.Single(folder => folder.FolderPath.EndsWith("Partition(FAT32)\\DOCS"));
+            List<SysFile> browsed = new List<SysFile>();
+            FileFound onFile = file => browsed.Add(file);
+            reader.eFileFound += onFile;
+            reader.GetFolderFiles(docs.FolderID, docs.FolderPath);
+            reader.eFileFound -= onFile;
+            Assert.Equal(new[] { "?ONE.TXT 5700 True", "A.TXT 2500 False" }, browsed.Select(file => file.Name + " " + file.ActualSize + " " + file.Deleted).OrderBy(file => file, StringComparer.Ordinal));
+
+            SysFile scanned = result.Files.Single(file => file.FolderPath == docs.FolderPath + "\\A.TXT");
+            SysFile byId = reader.GetFiles(new[] { scanned.FileID }).Single();
+            SysFile byIdAndPath = reader.GetFiles(new List<KeyValuePair<FileID, string>> { new KeyValuePair<FileID, string>(scanned.FileID, scanned.FolderPath) }).Single();
+            foreach (SysFile file in new[] { byId, byIdAndPath })
+            {
+                Assert.Equal(scanned.FolderPath + " " + scanned.ActualSize + " " + scanned.Deleted + " " + scanned.Modified, file.FolderPath + " " + file.ActualSize + " " + file.Deleted + " " + file.Modified);
+                Assert.Equal(((List<DataRunAttribute>)scanned.VMReaderStream).Select(run => run.VCNOffset + "+" + run.ClusterLength), ((List<DataRunAttribute>)file.VMReaderStream).Select(run => run.VCNOffset + "+" + run.ClusterLength));
+            }
+        }
+
+        [Fact]
+        public void SecondScanReadsTheFoldersBackFromTheStore()
+        {
+            IStorageReader reader = TestImages.Open("gpt.vhdx");
+            ScanResult first = TestImages.Scan(reader, ScanType.NormalScan);
+            ScanResult second = TestImages.Scan(reader, ScanType.NormalScan);
+            Assert.Empty(second.Files);
+            Assert.Equal(first.Folders.Select(folder => folder.FolderPath), second.Folders.Select(folder => folder.FolderPath));
+            // folders that hold files are marked so in the store
+            Assert.True(second.Folders.Single(folder => folder.FolderPath.EndsWith("Partition(NTFS)\\docs")).ContainItems);
+            Assert.False(second.Folders.Single(folder => folder.FolderPath.EndsWith("Partition(NTFS)\\Orphan-Folder")).ContainItems);
+        }
+    }
+}

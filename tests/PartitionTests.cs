@@ -1,0 +1,30 @@
+using System.Linq;
+using CDT.FileSystemItems;
+using Xunit;
+
+namespace PrinoVex.VHDXStorage.Tests
+{
+    public class PartitionTests
+    {
+        [Theory]
+        [InlineData("mbr-dynamic.vhdx")]
+        [InlineData("mbr-fixed.vhdx")]
+        [InlineData("gpt.vhdx")]
+        [InlineData("lost.vhdx")]
+        public void PartitionsComeBackWithTypesOffsetsAndSizes(string image)
+        {
+            ScanResult result = TestImages.Partitions(TestImages.Open(image));
+            var expected = TestImages.Manifest(image, true).Where(line => line.Kind != "extended")
+                .Select(line => line.Kind + " " + line.Offset + " " + line.Size + " " + line.Path.StartsWith("lost"));
+            var found = result.Partitions.Select(partition => partition.FileSystemType.ToString().ToLowerInvariant().Replace("msdata", "").Replace("_lba", "").TrimEnd('b')
+                + " " + partition.Offset + " " + partition.TotalSpace + " " + (partition.PartitionLabelWMI == "Lost-Partition"));
+            Assert.Equal(expected.OrderBy(line => line), found.OrderBy(line => line));
+        }
+
+        [Fact]
+        public void FileThatIsNotAVhdxIsRefused()
+        {
+            Assert.Throws<PossiblyCorruptFileException>(() => TestImages.Open("notvhdx.vhdx"));
+        }
+    }
+}
