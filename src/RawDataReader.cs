@@ -111,7 +111,7 @@ namespace PrinoVex.VHDXStorage
                         isSuccess = ReadMP3File(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, p_intFileTypeID, out p_RawDataEndOffset, ref p_hashAllProcessedDiskOffsets);
                         if (!isSuccess && p_RawDataEndOffset != -1)
                         {
-                            isSuccess = ConvertRawDataClusterToDataRuns(p_intFileTypeID, p_objFileFromRaw, p_longOffset, p_RawDataEndOffset, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
+                            isSuccess = ConvertRawDataClusterToDataRuns(p_intFileTypeID, p_objFileFromRaw, p_longOffset, p_RawDataEndOffset + 1, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
                         }
                         break;
                     case (int)FileTypeIDEnum.FileType.OFFICE972003:
@@ -413,7 +413,7 @@ namespace PrinoVex.VHDXStorage
                 if (f_boolRetValue)
                 {
                     int mp3FrameLength = 0;
-                    if (p_intSignatureOffset < p_byteDataBuffer.Length - 2)
+                    if (p_intSignatureOffset >= p_byteDataBuffer.Length - 2)
                         return false;
                     byte lenriformatvbitrateregister = (byte)(p_byteDataBuffer[p_intSignatureOffset + 1] & 0x0F);
                     byte idformatvbitrateregister = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 0x08) >> 3);
