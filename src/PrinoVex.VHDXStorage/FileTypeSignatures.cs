@@ -201,7 +201,7 @@ namespace PrinoVex.VHDXStorage
                         p_byteBuffer[i + 3] == 0 && p_byteBuffer[i + 4] == 0 && p_byteBuffer[i + 5] == 0 && p_byteBuffer[i + 6] == 0)
                     {
                         // JPEG TRAILER SIGNATURE FOUND
-                        OffsetFromStart = i + 1;
+                        OffsetFromStart = i + 2;
                         p_isSignatureFound = true;
                         break;
                     }
