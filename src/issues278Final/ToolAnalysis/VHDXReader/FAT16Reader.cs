@@ -2336,7 +2336,7 @@ namespace PrinoVex.VHDXStorage
                         isSucceeded = CreateGenericDirectory(out directoryNodeNo);
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, -1, 2, true, false, false);
+                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, 2, true, false, false);
                     }
                 }
                 iBytePosition += (int)_currentPartitionInfo.BytesPerCluster;
