@@ -1612,7 +1612,7 @@ namespace PrinoVex.VHDXStorage
 
             int percentage = 0;
             if (eUpdatePercent != null) eUpdatePercent(percentage);
-            while ((diskWalkThroughOffset + 33554432L) <= volumeEofOffset)
+            while (diskWalkThroughOffset < volumeEofOffset)
             {
                 if (_isStopScan)
                 {
@@ -1622,7 +1622,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
                 try
                 {
-                    boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(diskWalkThroughOffset, out buffer, 33554432);
+                    boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(diskWalkThroughOffset, out buffer, (int)Math.Min(33554432L, volumeEofOffset - diskWalkThroughOffset));
                     if (buffer == null)
                     {
                         diskWalkThroughOffset += 33554432L;
