@@ -1109,13 +1109,13 @@ namespace PrinoVex.VHDXStorage
                 }
                 if (folderInfo.ParentFolderID == _rootDirectoryOffsetFormattedScan)
                 {
-                    if (folderInfo.FolderID.FolderNodeNumber == 0)
+                    if (folderInfo.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
                     {
                         fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + fileInfo.Name;
                     }
                     else
                     {
-                        fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + fileInfo.Name;
+                        fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + folderInfo.Name + @"\" + fileInfo.Name;
                     }
                 }
                 else
