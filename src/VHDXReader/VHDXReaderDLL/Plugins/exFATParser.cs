@@ -1109,13 +1109,13 @@ namespace PrinoVex.VHDXStorage
                 }
                 if (folderInfo.ParentFolderID == _rootDirectoryOffsetFormattedScan)
                 {
-                    if (folderInfo.FolderID.FolderNodeNumber == 0)
+                    if (folderInfo.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
                     {
                         fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + fileInfo.Name;
                     }
                     else
                     {
-                        fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + fileInfo.Name;
+                        fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + folderInfo.Name + @"\" + fileInfo.Name;
                     }
                 }
                 else
@@ -1612,7 +1612,7 @@ namespace PrinoVex.VHDXStorage
 
             int percentage = 0;
             if (eUpdatePercent != null) eUpdatePercent(percentage);
-            while ((diskWalkThroughOffset + 33554432L) <= volumeEofOffset)
+            while (diskWalkThroughOffset < volumeEofOffset)
             {
                 if (_isStopScan)
                 {
@@ -1622,7 +1622,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
                 try
                 {
-                    boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(diskWalkThroughOffset, out buffer, 33554432);
+                    boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(diskWalkThroughOffset, out buffer, (int)Math.Min(33554432L, volumeEofOffset - diskWalkThroughOffset));
                     if (buffer == null)
                     {
                         diskWalkThroughOffset += 33554432L;
