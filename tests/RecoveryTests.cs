@@ -30,6 +30,15 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void AFileReadAgainGivesTheSameBytes()
+        {
+            IStorageReader reader = TestImages.Open("gpt.vhdx");
+            SysFile big = TestImages.Scan(reader, ScanType.NormalScan).Files.Single(file => file.FolderPath.EndsWith("Partition(FAT32)\\BIG.BIN"));
+            Assert.Equal(TestImages.Source("gpt.vhdx", 3, "big.bin"), TestImages.Recover(reader, big));
+            Assert.Equal(TestImages.Source("gpt.vhdx", 3, "big.bin"), TestImages.Recover(reader, big));
+        }
+
+        [Fact]
         public void ResidentDataIsReadByBothReadForms()
         {
             VHDXReader reader = (VHDXReader)TestImages.Open("gpt.vhdx");

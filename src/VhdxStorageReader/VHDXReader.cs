@@ -1709,6 +1709,9 @@ namespace PrinoVex.VHDXStorage
         {
             int intReturnValue = -1;
             p_btBuffer = null;
+            // A read from the start begins the file anew
+            if (p_lngOffset == 0)
+                m_objActiveTransferFile = new SysFile();
             try
             {
                 IFileSystemReader currentFileSystemReader = this._fileSystemReaders[p_objFileID.ParentFolderID.PartitionID.ReaderId];
@@ -1749,6 +1752,9 @@ namespace PrinoVex.VHDXStorage
         {
             int intReturnValue = -1;
             p_btBuffer = null;
+            // A read from the start begins the file anew
+            if (p_lngOffset == 0)
+                m_objActiveTransferFile = new SysFile();
             try
             {
 
