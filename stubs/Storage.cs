@@ -19,9 +19,7 @@ namespace CDT.Storage
     /// <summary>What the host calls on an opened image.</summary>
     public interface IStorageReader
     {
-        string ReaderID { get; set; }
         void RaisePartitionEvents();
-        PartitionInfo[] GetPartitions();
         bool Scan(FSReaderScanParams p_objScanParams);
         void StopScan();
         bool GetFolderFiles(FolderID p_objFolderID, string FolderPath);
