@@ -10,21 +10,14 @@ namespace PrinoVex.VHDXStorage.Tests
 {
     public class FormattedScanTests
     {
-        /// <summary>The manifest's file lines: partition, path, size, deleted.</summary>
-        private static string[][] ManifestFiles(string image)
-        {
-            return File.ReadAllLines(TestImages.PathOf(Path.ChangeExtension(image, ".manifest")))
-                .Select(line => line.Split('\t')).Where(item => item.Length == 5 && item[1] == "f").ToArray();
-        }
-
         /// <summary>Finds the file by partition, name (a deleted FAT entry loses its first letter) and size, and recovers it whole.</summary>
-        private static void AssertRecovered(IStorageReader reader, ScanResult result, string partition, string[] item, string source)
+        private static void AssertRecovered(IStorageReader reader, ScanResult result, string partition, ManifestLine item, string image)
         {
-            string name = Path.GetFileName(item[2]);
+            string name = Path.GetFileName(item.Path.Replace('\\', '/'));
             SysFile file = result.Files.First(found => found.FolderPath.Contains(@"\Partition(" + partition + @")\")
-                && string.Equals(found.Name.Substring(1), name.Substring(1), StringComparison.OrdinalIgnoreCase) && found.ActualSize == long.Parse(item[3]));
-            Assert.True(item[4] == "0" || file.Deleted, file.FolderPath);
-            Assert.Equal(File.ReadAllBytes(source), TestImages.Recover(reader, file));
+                && string.Equals(found.Name.Substring(1), name.Substring(1), StringComparison.OrdinalIgnoreCase) && found.ActualSize == item.Size);
+            Assert.True(!item.Deleted || file.Deleted, file.FolderPath);
+            Assert.Equal(TestImages.Source(image, item.Partition, item.Path), TestImages.Recover(reader, file));
         }
 
         [Fact]
@@ -34,8 +27,8 @@ namespace PrinoVex.VHDXStorage.Tests
             ScanResult result = TestImages.Scan(reader, ScanType.FormattedScan);
             string[] systems = { null, "NTFS", "FAT32", "FAT16", "exFAT" };
             // the root folders are gone with their files; docs and samples lie in other clusters
-            foreach (string[] item in ManifestFiles("formatted.vhdx").Where(item => item[2].StartsWith("docs/") || item[2].StartsWith("samples/")))
-                AssertRecovered(reader, result, systems[int.Parse(item[0])], item, Path.Combine(TestImages.Folder, "src", "formatted", item[0], item[2]));
+            foreach (ManifestLine item in TestImages.Manifest("formatted.vhdx", false).Where(item => item.Kind == "f" && (item.Path.StartsWith("docs\\") || item.Path.StartsWith("samples\\"))))
+                AssertRecovered(reader, result, systems[item.Partition], item, "formatted.vhdx");
             // the lost docs directory becomes DIR0 on FAT32 and FAT16
             foreach (string fat in new[] { "FAT32", "FAT16" })
                 Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + @")\DIR0\A.TXT");
@@ -69,10 +62,10 @@ namespace PrinoVex.VHDXStorage.Tests
             // CrossFormatSupported is true in App.config
             IStorageReader reader = TestImages.Open("ntfsonfat.vhdx");
             ScanResult result = TestImages.Scan(reader, ScanType.FormattedScan);
-            foreach (string[] item in ManifestFiles("ntfsonfat.vhdx"))
+            foreach (ManifestLine item in TestImages.Manifest("ntfsonfat.vhdx", false).Where(item => item.Kind == "f"))
             {
-                Assert.Contains(result.Files, file => file.FolderPath == @"\ntfsonfat.vhdx\Partition(NTFS)\" + item[2].Replace('/', '\\'));
-                AssertRecovered(reader, result, "NTFS", item, Path.Combine(TestImages.Folder, "src", "ntfsonfat", item[0], item[2]));
+                Assert.Contains(result.Files, file => file.FolderPath == @"\ntfsonfat.vhdx\Partition(NTFS)\" + item.Path);
+                AssertRecovered(reader, result, "NTFS", item, "ntfsonfat.vhdx");
             }
         }
     }
