@@ -25,7 +25,7 @@ namespace PrinoVex.VHDXStorage.Tests
         {
             IStorageReader reader = TestImages.Open("formatted.vhdx");
             ScanResult result = TestImages.Scan(reader, ScanType.FormattedScan);
-            string[] systems = { null, "NTFS", "FAT32", "FAT16", "exFAT" };
+            string[] systems = { null, "exFAT", "FAT32", "FAT16", "NTFS" };
             // the root folders are gone with their files; docs and samples lie in other clusters
             foreach (ManifestLine item in TestImages.Manifest("formatted.vhdx", false).Where(item => item.Kind == "f" && (item.Path.StartsWith("docs\\") || item.Path.StartsWith("samples\\"))))
                 AssertRecovered(reader, result, systems[item.Partition], item, "formatted.vhdx");

@@ -2149,7 +2149,7 @@ namespace PrinoVex.VHDXStorage
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, -1, 2, true, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, 2, true, false, false);
 
                                 if (bRetVal)
                                 {

@@ -239,7 +239,8 @@ part lost 1 fat32 1 34 350000 - 'lost: not in the table'
 part lost 2 fat16 35 8 350001 -
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
-# 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system.
+# 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
+# volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB.
 disk formatted 60 <<T
 label: dos
 2048 16384 7
@@ -247,8 +248,8 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 ntfs 1 8" "2 fat32 9 34" "3 fat16 43 8" "4 exfat 51 8"; do
-  set -- $p; part formatted "$1" "$2" "$3" "$4" 320000 sF 'formatted: items were there before'
+for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000" "3 fat16 43 8 320000" "4 ntfs 51 8 320000"; do
+  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" sF 'formatted: items were there before'
 done
 
 # 5. NTFS remains on FAT32: an NTFS volume filled, then FAT32 made over it.

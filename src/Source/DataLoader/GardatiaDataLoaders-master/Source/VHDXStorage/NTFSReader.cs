@@ -531,7 +531,7 @@ namespace PrinoVex.VHDXStorage
                     dataBuffer = null;
                     try
                     {
-                        status = _storageReaderInstance.GetDataBufferFromDiskOffset(DynamicOffset, out dataBuffer, 0x2000000);
+                        status = _storageReaderInstance.GetDataBufferFromDiskOffset(DynamicOffset, out dataBuffer, (int)Math.Min(0x2000000L, PartitionEndOffset - DynamicOffset));
                         if (dataBuffer == null)
                         {
                             DynamicOffset += 0x2000000;
