@@ -61,11 +61,11 @@ namespace CDT.FileSystemItems
         public FolderID() { }
         public FolderID(string readerId, string partitionIdOrOffset, string folderNodeNumber)
         {
-            ReaderID = readerId;
             PartitionID = new PartitionId { ReaderId = readerId, PartitionIdOrOffset = long.Parse(partitionIdOrOffset) };
             FolderNodeNumber = long.Parse(folderNodeNumber);
         }
-        public string ReaderID { get; set; }
+        /// <summary>The reader of the folder's partition.</summary>
+        public string ReaderID { get { return PartitionID?.ReaderId; } }
         public PartitionId PartitionID { get; set; }
         public long FolderNodeNumber { get; set; }
     }
@@ -125,7 +125,6 @@ namespace CDT.FileSystemItems
                 return null;
             return new FolderID
             {
-                ReaderID = id.ReaderID,
                 FolderNodeNumber = id.FolderNodeNumber,
                 PartitionID = id.PartitionID == null ? null : new PartitionId { PartitionIdOrOffset = id.PartitionID.PartitionIdOrOffset, ReaderId = id.PartitionID.ReaderId }
             };

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -66,6 +67,24 @@ namespace PrinoVex.VHDXStorage.Tests
                 foreach (SysFolder folder in result.Folders.Where(folder => !folder.FolderPath.Contains("(exFAT)")))
                     Assert.Contains("," + folder.FolderPath + ",", folders);
             }, "IsCSVReportGeneratedForNTFS", "true", "IsCSVReportGeneratedForFAT32", "true", "IsCSVReportGeneratedForFAT16", "true");
+        }
+
+        [Fact]
+        public void WithoutTheStoreBrowsingGivesTheFilesOfExFatSubfolders()
+        {
+            WithSettings(() =>
+            {
+                IStorageReader reader = TestImages.Open("mbr-dynamic.vhdx");
+                ScanResult result = TestImages.Scan(reader, ScanType.NormalScan);
+                List<string> browsed = new List<string>();
+                FileFound onFile = file => browsed.Add(file.FolderPath);
+                reader.eFileFound += onFile;
+                foreach (SysFolder folder in result.Folders.Where(folder => folder.FolderPath.Contains("(exFAT)")))
+                    reader.GetFolderFiles(folder.FolderID, folder.FolderPath);
+                reader.eFileFound -= onFile;
+                Assert.Contains(@"\mbr-dynamic.vhdx\Partition(exFAT)\docs\a.txt", browsed);
+                Assert.Contains(@"\mbr-dynamic.vhdx\Partition(exFAT)\docs\deep\b.bin", browsed);
+            }, "IsDataBaseMode", "false");
         }
 
         [Fact]
