@@ -96,7 +96,7 @@ def docx(k):
                    b''.join(b'<w:p><w:r><w:t>Sample DOCX paragraph %d</w:t></w:r></w:p>' % i for i in range(60 + k))))], 6)
 
 # The carver (FileTypeSignatures.cs) ends a file at the first match (from byte 1 of a cluster)
-# plus an offset (JPEG: the code adds 1, not 2). Good: that is the true end, not near a sector end.
+# plus an offset. Good: that is the true end, not near a sector end.
 E = dict(jpg=(rb'\xff\xd9\0{5}', 2), png=(rb'IEND\xaeB`\x82', 8), docx=(rb'PK\x05\x06', 22), zip=(rb'PK(?=.{16}\0{3})', 22),
          gif=(rb'\0;(?=.\0\0)', 2), pdf=(rb'\n%%EOF\n', 7))
 def good(kind, d):
