@@ -29,7 +29,7 @@ namespace PrinoVex.Example
             {
                 reader = new VHDXReaderFactory().CreateInstance(storageParams);
             }
-            catch (PossiblyCorruptFileException ex)
+            catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
                 return 1;

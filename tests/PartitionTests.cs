@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using CDT.FileSystemItems;
 using Xunit;
@@ -25,6 +26,8 @@ namespace PrinoVex.VHDXStorage.Tests
         public void FileThatIsNotAVhdxIsRefused()
         {
             Assert.Throws<PossiblyCorruptFileException>(() => TestImages.Open("notvhdx.vhdx"));
+            // nor is a file that cannot be opened
+            Assert.ThrowsAny<Exception>(() => TestImages.Open("missing.vhdx"));
         }
     }
 }

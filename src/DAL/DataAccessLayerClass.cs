@@ -188,7 +188,7 @@ namespace PrinoVex.VHDXStorage.DAL
                 SQLiteCommandInstance.CommandText = SQLiteQuery;
             }
             int iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
-
+            bReturnValue = iRowAffects > 0;
             return bReturnValue;
         }
         #endregion SQLite Methods

@@ -103,6 +103,7 @@ namespace PrinoVex.VHDXStorage
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
+                throw;
             }
           
         }
@@ -3174,7 +3175,7 @@ namespace PrinoVex.VHDXStorage
                     long currentKey = _allRecycleBinPendingFolders.Keys.ElementAt<long>(_allRecycleBinPendingFolders.Count - 1);
                     SysFolder recentSysFolder = _allRecycleBinPendingFolders[currentKey];
                     // walk back
-                    if (writtenFolders.Contains(recentSysFolder.ParentFolderID))
+                    if (!writtenFolders.Contains(recentSysFolder.ParentFolderID))
                     {
                         while (_allRecycleBinPendingFolders.ContainsKey(recentSysFolder.ParentFolderID))
                             recentSysFolder = _allRecycleBinPendingFolders[recentSysFolder.ParentFolderID];

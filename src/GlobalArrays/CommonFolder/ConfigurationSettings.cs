@@ -277,7 +277,6 @@ namespace PrinoVex.VHDXStorage
             }
             catch (Exception ex)
             {
-                IsexFATSupported = true;
                 IsExFATRootDirectoryStartClusterSet = false;
             }
             #endregion

@@ -119,7 +119,7 @@ namespace PrinoVex.VHDXStorage.Core
         [FieldOffset(16)]
         public UInt16 Reserved;
 
-        [FieldOffset(16)]
+        [FieldOffset(18)]
         public UInt16 KeyValueCount;
     }
 
@@ -250,7 +250,7 @@ namespace PrinoVex.VHDXStorage.Core
             public UInt64 ShortFileName;
 
             [FieldOffset(8)]
-            public UInt32 ShortFileExtension;
+            public unsafe fixed byte ShortFileExtension[3];
 
             [FieldOffset(11)]
             public byte FileAttributes;
@@ -338,9 +338,9 @@ namespace PrinoVex.VHDXStorage.Core
         [Flags]
         public enum PartitionAttributeBitEnum : ulong
         {
-            PlatformRequired = (ulong)0x0L,// 0,
-            EFIFirmware = (ulong)0x1L,// 1,
-            LegacyBIOSBootable = (ulong)0x2L,// 2,
+            PlatformRequired = (ulong)0x1L,// 0,
+            EFIFirmware = (ulong)0x2L,// 1,
+            LegacyBIOSBootable = (ulong)0x4L,// 2,
             ReservedForFutureUse = (ulong)0x0000FFFFFFFFFFF8L,// 3-47
             UsedByIndividualPartitionType = (ulong)0xFFFF000000000000L,// 48-63,
             ReadOnly = (ulong)0x1000000000000000L,// 60,
@@ -932,11 +932,11 @@ namespace PrinoVex.VHDXStorage.Core
         [Flags]
         public enum VolumeFlagsEnum : ushort
         {
-            ActiveFAT = 0x0,
-            VolumeDirty = 0x1,
-            MediaFailure = 0x2,
-            ClearToZero = 0x3,
-            Reserved = 0x4
+            ActiveFAT = 0x1,
+            VolumeDirty = 0x2,
+            MediaFailure = 0x4,
+            ClearToZero = 0x8,
+            Reserved = 0xFFF0
         }
 
         [Flags]
@@ -1023,18 +1023,18 @@ namespace PrinoVex.VHDXStorage.Core
             public byte Create10ms;
             public byte LastModified10ms;
 
-            public UInt16 CreateTZOffset;
+            public byte CreateTZOffset;
             public byte LastModifiedTZOffset;
             public byte LastAccessedTZOffset;
             /*
-             * 8 bytes - Should be all Zero's.
+             * 7 bytes - Should be all Zero's.
              * */
             //TZOffset Values are all UTC Values
             //For UTC 3:30 : +3(for 00:00) and +30 for  ex: +8h =(2^6+2^7)=192
             //It should be 2^7 + 2^6 + 2^4 + 2 which will be 210.
             //timestamp=start of counting(1st Jan 1980) + timestamp * 10^(-7) - tz_offset
 
-            [MarshalAs(UnmanagedType.ByValArray, ArraySubType = UnmanagedType.U1, SizeConst=8)]
+            [MarshalAs(UnmanagedType.ByValArray, ArraySubType = UnmanagedType.U1, SizeConst=7)]
             public byte[] Reserved2;
         }
 

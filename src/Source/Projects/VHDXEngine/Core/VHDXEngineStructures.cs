@@ -34,7 +34,7 @@ namespace PrinoVex.VHDXEngine.Core
         [FieldOffset(8)]
         public UInt16 Reserved;
 
-        [FieldOffset(16)]
+        [FieldOffset(10)]
         public UInt16 EntryCount;
 
         [FieldOffset(32)]
