@@ -405,7 +405,7 @@ namespace PrinoVex.VHDXStorage
                 byteIndex += 2;
                 resOutput.LocatorType.Data3 = System.BitConverter.ToUInt16(metaData, byteIndex);
                 byteIndex += 2;
-                resOutput.LocatorType.Data4 = System.BitConverter.ToUInt32(metaData, byteIndex);
+                resOutput.LocatorType.Data4 = System.BitConverter.ToUInt64(metaData, byteIndex);
                 byteIndex += 8;
 
                 resOutput.Reserved = System.BitConverter.ToUInt16(metaData, byteIndex);
@@ -432,7 +432,7 @@ namespace PrinoVex.VHDXStorage
                 byteIndex += 2;
                 resOutput.Page83Data.Data3 = System.BitConverter.ToUInt16(metaData, byteIndex);
                 byteIndex += 2;
-                resOutput.Page83Data.Data4 = System.BitConverter.ToUInt32(metaData, byteIndex);
+                resOutput.Page83Data.Data4 = System.BitConverter.ToUInt64(metaData, byteIndex);
                 byteIndex += 8;
                 return resOutput;
             }
