@@ -126,6 +126,9 @@ def mftcheck(raw, *ino):  # the files' MFT records outlived the FAT32 format, th
     found = {struct.unpack_from('<I', d, i + 44)[0] for i in range(0, len(d), 1024) if d[i:i+5] == b'FILE0'}
     assert {r for r in found if r >= 64} == set(map(int, ino))
 
+def nodates(raw):  # docs/a.txt's creation and access stamps zero, as where they are not kept
+    f = open(raw, 'r+b'); i = f.read().index(b'A       TXT '); f.seek(i + 13); f.write(bytes(7))
+
 globals()[sys.argv[1]](*sys.argv[2:])
 EOF
 py() { python3 "$W/gen.py" "$@"; }
@@ -157,7 +160,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 
 # part IMG N FS START_MIB SIZE_MIB BIGSIZE FLAGS [NOTE]: make partition N of disk IMG.
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
-# X fill an NTFS volume, then make FAT32 over it.
+# X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt (FAT).
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -173,7 +176,8 @@ part() {
   else
     mkfs_ "$fs" "$raw" $s
     case $fs in
-      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
+      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null
+            [[ $7 != *z* ]] || py nodates "$raw" ;;
       *) mnt "$fs" "$raw"; cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"; umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
@@ -198,7 +202,7 @@ label: dos
 T
 part mbr-dynamic 1 ntfs 1 8 2622674 r
 part mbr-dynamic 2 fat32 9 34 3146505 r
-part mbr-dynamic 3 fat16 43 8 327779 -
+part mbr-dynamic 3 fat16 43 8 327779 z
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
 part mbr-dynamic 5 exfat 52 8 333333 - logical
 vhdx mbr-dynamic

@@ -974,14 +974,21 @@ namespace PrinoVex.VHDXStorage
 
             ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-            file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+            try
+            {
+                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
 
-            usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
-            file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
+                usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
+                file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
-            usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
-            usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-            file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
+                usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
+                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+            }
+            catch (Exception ex)
+            {
+                LoggerInstance.Error(ex);
+            }
 
             uint clusterField = (uint)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
             clusterField += BitConverter.ToUInt16(buffer, startIndex + 26);
@@ -1035,14 +1042,21 @@ namespace PrinoVex.VHDXStorage
 
             ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-            folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+            try
+            {
+                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
 
-            usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
-            folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
+                usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
+                folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
-            usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
-            usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-            folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
+                usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
+                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+            }
+            catch (Exception ex)
+            {
+                LoggerInstance.Error(ex);
+            }
 
             uint clusterField = (uint)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
             clusterField += BitConverter.ToUInt16(buffer, startIndex + 26);
