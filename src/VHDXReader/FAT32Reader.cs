@@ -1868,7 +1868,6 @@ namespace PrinoVex.VHDXStorage
                         this._csvWriter[0].AddRow(file, ex.Message);
                     }
                 }
-                throw;
             }
            
             UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
@@ -1951,7 +1950,6 @@ namespace PrinoVex.VHDXStorage
                         this._csvWriter[0].AddRow(folder, ex.Message);
                     }
                 }
-                throw;
             }
             
             UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;

@@ -252,8 +252,8 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000" "3 fat16 43 8 320000" "4 ntfs 51 8 320000"; do
-  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" sF 'formatted: items were there before'
+for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000 z" "3 fat16 43 8 320000 z" "4 ntfs 51 8 320000"; do
+  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "sF${6:-}" 'formatted: items were there before'
 done
 
 # 5. NTFS remains on FAT32: an NTFS volume filled, then FAT32 made over it.

@@ -2066,7 +2066,6 @@ namespace PrinoVex.VHDXStorage
                         _csvWriter[0].AddRow(file, e.Message);
                     }
                 }
-                throw;
             }
 
             uint clusterField = (uint)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
@@ -2156,7 +2155,6 @@ namespace PrinoVex.VHDXStorage
                         _csvWriter[0].AddRow(folder, e.Message);
                     }
                 }
-                throw;
             }
             long clusterField = (uint)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
             clusterField += BitConverter.ToUInt16(buffer, startIndex + 26);
