@@ -29,9 +29,10 @@ namespace PrinoVex.VHDXStorage.Tests
             // the root folders are gone with their files; docs and samples lie in other clusters
             foreach (ManifestLine item in TestImages.Manifest("formatted.vhdx", false).Where(item => item.Kind == "f" && (item.Path.StartsWith("docs\\") || item.Path.StartsWith("samples\\"))))
                 AssertRecovered(reader, result, systems[item.Partition], item, "formatted.vhdx");
-            // the lost docs directory becomes DIR0 on FAT32 and FAT16
+            // the lost docs directory becomes DIR0 on FAT32 and FAT16, with its folder deep in it
             foreach (string fat in new[] { "FAT32", "FAT16" })
-                Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + @")\DIR0\A.TXT");
+                foreach (string path in new[] { @"\DIR0\A.TXT", @"\DIR0\DEEP\B.BIN" })
+                    Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + ")" + path);
         }
 
         [Fact]

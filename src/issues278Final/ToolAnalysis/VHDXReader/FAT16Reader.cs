@@ -2295,9 +2295,8 @@ namespace PrinoVex.VHDXStorage
 
 
 
-            isSucceeded = ReadLastChunk(totalSpace, currentOffset);
-            if (isSucceeded)
-                isSucceeded = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
+            ReadLastChunk(totalSpace, currentOffset);
+            isSucceeded = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
             if (_allPendingFolders != null)
                 _allPendingFolders.Clear();
             if (_allPendingFolders != null)
