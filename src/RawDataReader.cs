@@ -380,6 +380,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     p_longOffset += p_longClusterSize;
                     p_boolIsSuccess = p_sysStorageInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteCurrentClusterData, (int)p_longClusterSize);
+                    p_boolIsRead_nextCycle = false;
                     if (p_hashAllProcessedDiskOffsets == null)
                         p_hashAllProcessedDiskOffsets = new HashSet<Int64>();
                     if (!p_hashAllProcessedDiskOffsets.Contains(p_longOffset))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
 using CDT.Storage;
@@ -24,7 +25,10 @@ namespace PrinoVex.VHDXStorage.Tests
         public void EachFileSystemFindsTheOldFilesOfAFormattedVolume()
         {
             IStorageReader reader = TestImages.Open("formatted.vhdx");
-            ScanResult result = TestImages.Scan(reader, ScanType.FormattedScan);
+            // the disk ends within MP3 frames on the NTFS volume; the scan ends all the same
+            Task<ScanResult> scan = Task.Run(() => TestImages.Scan(reader, ScanType.FormattedScan));
+            Assert.True(scan.Wait(TimeSpan.FromMinutes(2)), "the formatted scan does not end");
+            ScanResult result = scan.Result;
             string[] systems = { null, "exFAT", "FAT32", "FAT16", "NTFS" };
             // the root folders are gone with their files; docs and samples lie in other clusters
             foreach (ManifestLine item in TestImages.Manifest("formatted.vhdx", false).Where(item => item.Kind == "f" && (item.Path.StartsWith("docs\\") || item.Path.StartsWith("samples\\"))))

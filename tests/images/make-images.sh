@@ -241,7 +241,8 @@ sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
 # volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB.
-disk formatted 60 <<T
+# The disk ends with the NTFS volume, whose last cluster holds MP3 frames cut off by that end.
+disk formatted 59 <<T
 label: dos
 2048 16384 7
 18432 69632 c
@@ -251,6 +252,7 @@ T
 for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000" "3 fat16 43 8 320000" "4 ntfs 51 8 320000"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" sF 'formatted: items were there before'
 done
+dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none
 
 # 5. NTFS remains on FAT32: an NTFS volume filled, then FAT32 made over it.
 disk ntfsonfat 36 <<T
