@@ -715,6 +715,7 @@ namespace PrinoVex.VHDXStorage
                         p_PropertyStreamLenght = BitConverter.ToInt64(f_byteDataBuffer, p_intCompoundFileDirectoryEntryOffset);
                         break;
                     }
+                    p_intCompoundFileDirectoryEntryOffset += 0x80;
                 }
             }
             catch (Exception f_eException)
