@@ -174,7 +174,14 @@ part() {
     mkfs_ "$fs" "$raw" $s
     case $fs in
       fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
-      *) mnt "$fs" "$raw"; cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"; umnt
+      *) mnt "$fs" "$raw"
+         if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
+           cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
+           mv "$W/m"/{a.txt,deep,gone.txt} "$W/m/docs"
+         fi
+         cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"
+         [ "$fs" != ntfs ] || { mv "$W/m/gone2.txt" "$W/m/docs/gone.txt"; rm "$W/m/docs/gone.txt"; }
+         umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s

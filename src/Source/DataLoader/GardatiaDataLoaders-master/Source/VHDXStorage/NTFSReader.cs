@@ -1215,7 +1215,10 @@ namespace PrinoVex.VHDXStorage
                         #endregion
 
                         if (!AddFolder(currentFolder, ref _allFolders))
-                            return false;
+                        {
+                            currentFolder = null;
+                            continue;
+                        }
 
 
 
@@ -1293,7 +1296,10 @@ namespace PrinoVex.VHDXStorage
                     if (IsParentAlreadyFoundIn(_allFolders, currentFile))
                     {
                         if (!AddFile(currentFile, ref _allFiles))
-                            return false;
+                        {
+                            currentFile = null;
+                            continue;
+                        }
 
                         if (null != eFileFoundEvent)
                         {
@@ -1317,7 +1323,10 @@ namespace PrinoVex.VHDXStorage
                         }
                         currentFile.FileID.ParentFolderID.FolderNodeNumber = -1;
                         if (!AddFile(currentFile, ref _allFiles))
-                            return false;
+                        {
+                            currentFile = null;
+                            continue;
+                        }
 
                         if (null != eFileFoundEvent)
                         {
