@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
@@ -26,6 +27,9 @@ namespace PrinoVex.VHDXStorage.Tests
             {
                 SysFile file = result.Files.Single(found => TestImages.Relative(found.FolderPath, image, fileSystem) == TestImages.Reported(item, fileSystem));
                 Assert.Equal(TestImages.Source(image, partition, item.Path), TestImages.Recover(reader, file));
+                // the data runs end where the file ends
+                if (file.VMReaderStream is List<DataRunAttribute> runs)
+                    Assert.Equal(file.ActualSize, runs.Sum(run => run.ClusterLength));
             }
         }
 

@@ -1790,7 +1790,7 @@ namespace PrinoVex.VHDXStorage
 
             if (dataRuns.Count == 1)
             {
-                if (actualSize < clusterCount)
+                if (actualSize < dataRuns[dataRuns.Count - 1].ClusterLength)
                 {
                     dataRuns[dataRuns.Count - 1].ClusterLength = actualSize;
                 }
