@@ -178,7 +178,14 @@ part() {
     case $fs in
       fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null
             [[ $7 != *z* ]] || py nodates "$raw" ;;
-      *) mnt "$fs" "$raw"; cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"; umnt
+      *) mnt "$fs" "$raw"
+         if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
+           cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
+           mv "$W/m"/{a.txt,deep,gone.txt} "$W/m/docs"
+         fi
+         cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"
+         [ "$fs" != ntfs ] || { mv "$W/m/gone2.txt" "$W/m/docs/gone.txt"; rm "$W/m/docs/gone.txt"; }
+         umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s
@@ -245,7 +252,8 @@ sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
 # volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB.
-disk formatted 60 <<T
+# The disk ends with the NTFS volume, whose last cluster holds MP3 frames cut off by that end.
+disk formatted 59 <<T
 label: dos
 2048 16384 7
 18432 69632 c
@@ -255,6 +263,7 @@ T
 for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000 z" "3 fat16 43 8 320000 z" "4 ntfs 51 8 320000"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "sF${6:-}" 'formatted: items were there before'
 done
+dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none
 
 # 5. NTFS remains on FAT32: an NTFS volume filled, then FAT32 made over it.
 disk ntfsonfat 36 <<T
