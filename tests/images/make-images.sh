@@ -157,7 +157,8 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 
 # part IMG N FS START_MIB SIZE_MIB BIGSIZE FLAGS [NOTE]: make partition N of disk IMG.
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
-# X fill an NTFS volume, then make FAT32 over it.
+# X fill an NTFS volume, then make FAT32 over it, g append to big.bin once the other files
+# are in (its clusters then chain in the FAT).
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -174,7 +175,9 @@ part() {
     mkfs_ "$fs" "$raw" $s
     case $fs in
       fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
-      *) mnt "$fs" "$raw"; cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"; umnt
+      *) mnt "$fs" "$raw"; cp -r "$src"/. "$W/m"
+         [[ $7 != *g* ]] || head -c 5000 "$src/docs/deep/b.bin" | tee -a "$src/big.bin" >> "$W/m/big.bin"
+         sync; rm "$W/m/docs/gone.txt"; umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s
@@ -200,7 +203,7 @@ part mbr-dynamic 1 ntfs 1 8 2622674 r
 part mbr-dynamic 2 fat32 9 34 3146505 r
 part mbr-dynamic 3 fat16 43 8 327779 -
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
-part mbr-dynamic 5 exfat 52 8 333333 - logical
+part mbr-dynamic 5 exfat 52 8 333333 g logical
 vhdx mbr-dynamic
 # fixed: all blocks present (qemu-img's default would mark the zero ones ZERO)
 qemu-img convert -f raw -O vhdx -o subformat=fixed,block_state_zero=off "$W/mbr-dynamic.raw" "$OUT/mbr-fixed.vhdx"

@@ -96,6 +96,7 @@ namespace PrinoVex.VHDXStorage
         volatile bool _isStopScan;
         bool m_boolIsRawFilesNodeCreated;
         string _partialName;
+        bool _isNoFatChain;
         #endregion
         #region Public
         public static string AllCSVReportDirectoryPath = @"Reports\";
@@ -186,6 +187,7 @@ namespace PrinoVex.VHDXStorage
             _isStopScan = false;
             m_boolIsRawFilesNodeCreated = false;
             _partialName = string.Empty;
+            _isNoFatChain = false;
             _storageReaderInstance = storageReaderInstance;
             _currentPartitionInfo = currentPartitionInfo;
             _sysStorageReaderInstance = sysStorageReaderInstance;
@@ -1890,6 +1892,8 @@ namespace PrinoVex.VHDXStorage
                 clusterAddressOfFirstDataBlock = BitConverter.ToUInt32(buffer, startIndex + 20);
                 /*Data length of the given file*/
                 dataLength = BitConverter.ToInt64(buffer, startIndex + 24);
+                /*NoFatChain flag: the clusters are contiguous and have no chain in the FAT*/
+                _isNoFatChain = (buffer[startIndex + 1] & 0x2) == 0x2;
                 boolErrorState = true;
             }
             return boolErrorState;
@@ -2159,7 +2163,10 @@ namespace PrinoVex.VHDXStorage
                 if (dataRuns == null)
                     dataRuns = new List<DataRunAttribute>();
                 dataRuns.Add(dataRun);
-                currentCluster = currentCluster += 1;
+                if (_isNoFatChain || currentFile.Deleted)
+                    currentCluster += 1;
+                else
+                    boolErrorState = ReadNextClusterFromFAT(currentCluster, out currentCluster);
                 if (boolErrorState == false)
                     /*Error while moving to next cluster from FAT*/
                     break;
