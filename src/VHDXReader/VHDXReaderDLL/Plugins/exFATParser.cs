@@ -713,7 +713,7 @@ namespace PrinoVex.VHDXStorage
                 boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
                 if (boolReturnType == true)
                 {
-                    boolReturnType = ReadAllEntries(ref buffer, RootFolderNodeNumberInexFAT, 0x2);
+                    boolReturnType = ReadAllEntries(ref buffer, RootFolderNodeNumberInexFAT, _volumeBootRecord.Value.RootDirectoryFirstCluster);
                 }
             }
             return boolReturnType;
@@ -1372,7 +1372,7 @@ namespace PrinoVex.VHDXStorage
                     boolReturnType = CreateOrphanFolder(rootDirectoryOffset);
                     if (boolReturnType == true)
                     {
-                        boolReturnType = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 0x2);
+                        boolReturnType = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, _volumeBootRecord.Value.RootDirectoryFirstCluster);
                     }
                 }
             }
