@@ -41,6 +41,9 @@ namespace PrinoVex.VHDXStorage.Tests
             foreach (string partition in new[] { "NTFS", "FAT32", "FAT16", "exFAT" })
                 foreach (string path in new[] { @"\docs\a.txt", @"\docs\deep\b.bin" })
                     Assert.Contains(result.Files, file => string.Equals(file.FolderPath, @"\mbr-dynamic.vhdx\Partition(" + partition + ")" + path, StringComparison.OrdinalIgnoreCase));
+            // the exFAT root fills three clusters
+            foreach (ManifestLine item in TestImages.Manifest("mbr-dynamic.vhdx", false).Where(item => item.Path.StartsWith("long file name")))
+                Assert.Contains(result.Files, file => file.FolderPath == @"\mbr-dynamic.vhdx\Partition(exFAT)\" + item.Path);
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace PrinoVex.VHDXStorage.Tests
         [Theory]
         [InlineData("mbr-dynamic.vhdx", "NTFS")]
         [InlineData("mbr-dynamic.vhdx", "FAT16")]
+        [InlineData("mbr-dynamic.vhdx", "exFAT")]
         [InlineData("lost.vhdx", "FAT32")]
         [InlineData("gpt.vhdx", "exFAT")]
         public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)

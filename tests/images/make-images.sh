@@ -118,6 +118,7 @@ def tree(d, seed, big, flags, sd):
         f[b + 'RABC123.txt'] = r
         f[b + 'IABC123.txt'] = P('<QQQ', 1, len(r), 133486382450000000) + r'C:\Users\me\report.txt'.encode('utf-16le').ljust(520, b'\0')
     for n in os.listdir(sd) if 's' in flags else []: f['samples/' + n] = open(os.path.join(sd, n), 'rb').read()
+    if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -158,7 +159,9 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # part IMG N FS START_MIB SIZE_MIB BIGSIZE FLAGS [NOTE]: make partition N of disk IMG.
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
 # X fill an NTFS volume, then make FAT32 over it, g append to big.bin once the other files
-# are in (its clusters then chain in the FAT).
+# are in (its clusters then chain in the FAT), n 22 empty files with 129-letter names in the
+# root (11 entries each on exFAT: the root takes three 4 KiB clusters, the 10th entry set ends
+# the first, the 22nd spans the second and third).
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -203,7 +206,7 @@ part mbr-dynamic 1 ntfs 1 8 2622674 r
 part mbr-dynamic 2 fat32 9 34 3146505 r
 part mbr-dynamic 3 fat16 43 8 327779 -
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
-part mbr-dynamic 5 exfat 52 8 333333 g logical
+part mbr-dynamic 5 exfat 52 8 333333 gn logical
 vhdx mbr-dynamic
 # fixed: all blocks present (qemu-img's default would mark the zero ones ZERO)
 qemu-img convert -f raw -O vhdx -o subformat=fixed,block_state_zero=off "$W/mbr-dynamic.raw" "$OUT/mbr-fixed.vhdx"

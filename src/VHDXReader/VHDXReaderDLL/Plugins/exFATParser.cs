@@ -814,7 +814,8 @@ namespace PrinoVex.VHDXStorage
                 uint clusterAddressOfFirstDataBlock = previousClusterAddressOfFirstDataBlock;
                 long dataLength = previousDataLength;
                 string name = previousName;
-                byte completionCheck = 0;
+                /*an entry set begun in the previous cluster keeps the checks of the entries read there*/
+                byte completionCheck = (byte)(previousNode is SysFile || previousNode is SysFolder ? (previousNameLength > 0 ? 0x3 : 0x1) : 0);
                 while (startIndex + 32 <= buffer.Length)
                 {
                     if (_isStopScan)
@@ -855,6 +856,8 @@ namespace PrinoVex.VHDXStorage
                                 if (!boolIsMultipleNameBlock)
                                     completionCheck |= 1 << 2;
                             }
+                            else if (name.Length >= nameLength)
+                                completionCheck |= 1 << 2;
                         }
                     }
 
@@ -1404,7 +1407,8 @@ namespace PrinoVex.VHDXStorage
                 uint clusterAddressOfFirstDataBlock = previousClusterAddressOfFirstDataBlock;
                 long dataLength = previousDataLength;
                 string name = previousName;
-                byte completionCheck = 0;
+                /*an entry set begun in the previous cluster keeps the checks of the entries read there*/
+                byte completionCheck = (byte)(previousNode is SysFile || previousNode is SysFolder ? (previousNameLength > 0 ? 0x3 : 0x1) : 0);
                 while (startIndex + 32 <= buffer.Length)
                 {
                     if (_isStopScan)
@@ -1453,6 +1457,8 @@ namespace PrinoVex.VHDXStorage
                                 if (!boolIsMultipleNameBlock)
                                     completionCheck |= 1 << 2;
                             }
+                            else if (name.Length >= nameLength)
+                                completionCheck |= 1 << 2;
                         }
                     }
 
