@@ -344,7 +344,7 @@ namespace PrinoVex.VHDXStorage
                 boolResult = GetClusterHeapOffsetInBytes(volumeBootRecord, out rootDirectoryOffset);
                 if (boolResult == true)
                 {
-                    long clusterOffset = _volumeBootRecord.Value.RootDirectoryFirstCluster == 2 ? 2 : _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
+                    long clusterOffset = _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
                     if (ConfigurationSettings.IsExFATRootDirectoryStartClusterSet)
                         clusterOffset = ConfigurationSettings.ExFATRootDirectoryStartCluster;
                     rootDirectoryOffset = rootDirectoryOffset + (_currentPartitionInfo.Offset + (clusterOffset) * _currentPartitionInfo.BytesPerCluster);
