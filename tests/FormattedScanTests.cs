@@ -32,6 +32,9 @@ namespace PrinoVex.VHDXStorage.Tests
             // the lost docs directory becomes DIR0 on FAT32 and FAT16
             foreach (string fat in new[] { "FAT32", "FAT16" })
                 Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + @")\DIR0\A.TXT");
+            // photo.png was in the exFAT root: it is carved
+            SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(exFAT)\Raw Files\PNG\"));
+            Assert.Equal(TestImages.Source("formatted.vhdx", 1, "photo.png"), TestImages.Recover(reader, photo));
         }
 
         [Fact]

@@ -119,6 +119,7 @@ def tree(d, seed, big, flags, sd):
         f[b + 'IABC123.txt'] = P('<QQQ', 1, len(r), 133486382450000000) + r'C:\Users\me\report.txt'.encode('utf-16le').ljust(520, b'\0')
     for n in os.listdir(sd) if 's' in flags else []: f['samples/' + n] = open(os.path.join(sd, n), 'rb').read()
     if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
+    if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -161,7 +162,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # X fill an NTFS volume, then make FAT32 over it, g append to big.bin once the other files
 # are in (its clusters then chain in the FAT), n 22 empty files with 129-letter names in the
 # root (11 entries each on exFAT: the root takes three 4 KiB clusters, the 10th entry set ends
-# the first, the 22nd spans the second and third).
+# the first, the 22nd spans the second and third), p the PNG sample as photo.png in the root.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -246,7 +247,8 @@ part lost 2 fat16 35 8 350001 -
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
-# volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB.
+# volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB;
+# photo.png in the exFAT root is left to be carved.
 disk formatted 60 <<T
 label: dos
 2048 16384 7
@@ -254,8 +256,8 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000" "3 fat16 43 8 320000" "4 ntfs 51 8 320000"; do
-  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" sF 'formatted: items were there before'
+for p in "1 exfat 1 8 320000 sFp" "2 fat32 9 34 33600000 sF" "3 fat16 43 8 320000 sF" "4 ntfs 51 8 320000 sF"; do
+  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 
 # 5. NTFS remains on FAT32: an NTFS volume filled, then FAT32 made over it.

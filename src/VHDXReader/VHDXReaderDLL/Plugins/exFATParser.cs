@@ -995,7 +995,7 @@ namespace PrinoVex.VHDXStorage
             rawFilesSub.FolderType = SysFolderType.Normal;
             rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
             rawFilesSub.FolderID.FolderNodeNumber = -2;
-            rawFilesSub.ParentFolderID = 0;
+            rawFilesSub.ParentFolderID = _rootDirectoryOffsetFormattedScan;
             RaiseFolderFoundEventFormattedScan(rawFilesSub);
             m_boolIsRawFilesNodeCreated = true;
             return boolReturnType;
