@@ -1614,6 +1614,8 @@ namespace PrinoVex.VHDXStorage
             int intFileTypeID = 0;
             long rootDirectoryOffset;
             boolReturnType = GetRootDirectoryDiskOffset(_volumeBootRecord, out rootDirectoryOffset);
+            long clusterHeapOffset;
+            GetClusterHeapOffsetInBytes(_volumeBootRecord, out clusterHeapOffset);
             /* calculate start offset for traversal */
             long diskWalkThroughOffset = rootDirectoryOffset;
             long volumeEofOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
@@ -1671,7 +1673,7 @@ namespace PrinoVex.VHDXStorage
                         boolReturnType = IsDirectoryClusterFound(ref buffer1);
                         if (boolReturnType == true)
                         {
-                            boolReturnType = ReadAllEntriesFormattedScan(ref buffer1, -1, 0x2, true, false, false);
+                            boolReturnType = ReadAllEntriesFormattedScan(ref buffer1, -1, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                             if (boolReturnType)
                                 boolReturnType = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
                             if (_allPendingFolders != null)
