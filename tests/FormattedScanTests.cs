@@ -37,6 +37,9 @@ namespace PrinoVex.VHDXStorage.Tests
             foreach (string fat in new[] { "FAT32", "FAT16" })
                 foreach (string path in new[] { @"\DIR0\A.TXT", @"\DIR0\DEEP\B.BIN" })
                     Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + ")" + path);
+            // photo.png was in the exFAT root: it is carved
+            SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(exFAT)\Raw Files\PNG\"));
+            Assert.Equal(TestImages.Source("formatted.vhdx", 1, "photo.png"), TestImages.Recover(reader, photo));
         }
 
         [Fact]
@@ -46,6 +49,9 @@ namespace PrinoVex.VHDXStorage.Tests
             foreach (string partition in new[] { "NTFS", "FAT32", "FAT16", "exFAT" })
                 foreach (string path in new[] { @"\docs\a.txt", @"\docs\deep\b.bin" })
                     Assert.Contains(result.Files, file => string.Equals(file.FolderPath, @"\mbr-dynamic.vhdx\Partition(" + partition + ")" + path, StringComparison.OrdinalIgnoreCase));
+            // the exFAT root fills three clusters
+            foreach (ManifestLine item in TestImages.Manifest("mbr-dynamic.vhdx", false).Where(item => item.Path.StartsWith("long file name")))
+                Assert.Contains(result.Files, file => file.FolderPath == @"\mbr-dynamic.vhdx\Partition(exFAT)\" + item.Path);
         }
 
         [Fact]

@@ -118,6 +118,8 @@ def tree(d, seed, big, flags, sd):
         f[b + 'RABC123.txt'] = r
         f[b + 'IABC123.txt'] = P('<QQQ', 1, len(r), 133486382450000000) + r'C:\Users\me\report.txt'.encode('utf-16le').ljust(520, b'\0')
     for n in os.listdir(sd) if 's' in flags else []: f['samples/' + n] = open(os.path.join(sd, n), 'rb').read()
+    if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
+    if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -160,7 +162,11 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 
 # part IMG N FS START_MIB SIZE_MIB BIGSIZE FLAGS [NOTE]: make partition N of disk IMG.
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
-# X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt (FAT).
+# X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt (FAT),
+# g append to big.bin once the other files are in (its clusters then chain in the FAT), n 22 empty
+# files with 129-letter names in the
+# root (11 entries each on exFAT: the root takes three 4 KiB clusters, the 10th entry set ends
+# the first, the 22nd spans the second and third), p the PNG sample as photo.png in the root.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -183,7 +189,9 @@ part() {
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
            mv "$W/m"/{a.txt,deep,gone.txt} "$W/m/docs"
          fi
-         cp -r "$src"/. "$W/m"; sync; rm "$W/m/docs/gone.txt"
+         cp -r "$src"/. "$W/m"
+         [[ $7 != *g* ]] || head -c 5000 "$src/docs/deep/b.bin" | tee -a "$src/big.bin" >> "$W/m/big.bin"
+         sync; rm "$W/m/docs/gone.txt"
          [ "$fs" != ntfs ] || { mv "$W/m/gone2.txt" "$W/m/docs/gone.txt"; rm "$W/m/docs/gone.txt"; }
          umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
@@ -211,7 +219,7 @@ part mbr-dynamic 1 ntfs 1 8 2622674 r
 part mbr-dynamic 2 fat32 9 34 3146505 r
 part mbr-dynamic 3 fat16 43 8 327779 z
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
-part mbr-dynamic 5 exfat 52 8 333333 - logical
+part mbr-dynamic 5 exfat 52 8 333333 gn logical
 vhdx mbr-dynamic
 # fixed: all blocks present (qemu-img's default would mark the zero ones ZERO)
 qemu-img convert -f raw -O vhdx -o subformat=fixed,block_state_zero=off "$W/mbr-dynamic.raw" "$OUT/mbr-fixed.vhdx"
@@ -251,7 +259,8 @@ part lost 2 fat16 35 8 350001 -
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
-# volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB.
+# volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB;
+# photo.png in the exFAT root is left to be carved.
 # The disk ends with the NTFS volume, whose last cluster holds MP3 frames cut off by that end.
 disk formatted 59 <<T
 label: dos
@@ -260,8 +269,8 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000" "2 fat32 9 34 33600000 z" "3 fat16 43 8 320000 z" "4 ntfs 51 8 320000"; do
-  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "sF${6:-}" 'formatted: items were there before'
+for p in "1 exfat 1 8 320000 sFp" "2 fat32 9 34 33600000 sFz" "3 fat16 43 8 320000 sFz" "4 ntfs 51 8 320000 sF"; do
+  set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none
 

@@ -96,6 +96,7 @@ namespace PrinoVex.VHDXStorage
         volatile bool _isStopScan;
         bool m_boolIsRawFilesNodeCreated;
         string _partialName;
+        bool _isNoFatChain;
         #endregion
         #region Public
         public static string AllCSVReportDirectoryPath = @"Reports\";
@@ -186,6 +187,7 @@ namespace PrinoVex.VHDXStorage
             _isStopScan = false;
             m_boolIsRawFilesNodeCreated = false;
             _partialName = string.Empty;
+            _isNoFatChain = false;
             _storageReaderInstance = storageReaderInstance;
             _currentPartitionInfo = currentPartitionInfo;
             _sysStorageReaderInstance = sysStorageReaderInstance;
@@ -342,7 +344,7 @@ namespace PrinoVex.VHDXStorage
                 boolResult = GetClusterHeapOffsetInBytes(volumeBootRecord, out rootDirectoryOffset);
                 if (boolResult == true)
                 {
-                    long clusterOffset = _volumeBootRecord.Value.RootDirectoryFirstCluster == 2 ? 2 : _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
+                    long clusterOffset = _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
                     if (ConfigurationSettings.IsExFATRootDirectoryStartClusterSet)
                         clusterOffset = ConfigurationSettings.ExFATRootDirectoryStartCluster;
                     rootDirectoryOffset = rootDirectoryOffset + (_currentPartitionInfo.Offset + (clusterOffset) * _currentPartitionInfo.BytesPerCluster);
@@ -711,7 +713,7 @@ namespace PrinoVex.VHDXStorage
                 boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
                 if (boolReturnType == true)
                 {
-                    boolReturnType = ReadAllEntries(ref buffer, RootFolderNodeNumberInexFAT, 0x2);
+                    boolReturnType = ReadAllEntries(ref buffer, RootFolderNodeNumberInexFAT, _volumeBootRecord.Value.RootDirectoryFirstCluster);
                 }
             }
             return boolReturnType;
@@ -812,7 +814,8 @@ namespace PrinoVex.VHDXStorage
                 uint clusterAddressOfFirstDataBlock = previousClusterAddressOfFirstDataBlock;
                 long dataLength = previousDataLength;
                 string name = previousName;
-                byte completionCheck = 0;
+                /*an entry set begun in the previous cluster keeps the checks of the entries read there*/
+                byte completionCheck = (byte)(previousNode is SysFile || previousNode is SysFolder ? (previousNameLength > 0 ? 0x3 : 0x1) : 0);
                 while (startIndex + 32 <= buffer.Length)
                 {
                     if (_isStopScan)
@@ -853,6 +856,8 @@ namespace PrinoVex.VHDXStorage
                                 if (!boolIsMultipleNameBlock)
                                     completionCheck |= 1 << 2;
                             }
+                            else if (name.Length >= nameLength)
+                                completionCheck |= 1 << 2;
                         }
                     }
 
@@ -990,7 +995,7 @@ namespace PrinoVex.VHDXStorage
             rawFilesSub.FolderType = SysFolderType.Normal;
             rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
             rawFilesSub.FolderID.FolderNodeNumber = -2;
-            rawFilesSub.ParentFolderID = 0;
+            rawFilesSub.ParentFolderID = _rootDirectoryOffsetFormattedScan;
             RaiseFolderFoundEventFormattedScan(rawFilesSub);
             m_boolIsRawFilesNodeCreated = true;
             return boolReturnType;
@@ -1370,7 +1375,7 @@ namespace PrinoVex.VHDXStorage
                     boolReturnType = CreateOrphanFolder(rootDirectoryOffset);
                     if (boolReturnType == true)
                     {
-                        boolReturnType = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 0x2);
+                        boolReturnType = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, _volumeBootRecord.Value.RootDirectoryFirstCluster);
                     }
                 }
             }
@@ -1402,7 +1407,8 @@ namespace PrinoVex.VHDXStorage
                 uint clusterAddressOfFirstDataBlock = previousClusterAddressOfFirstDataBlock;
                 long dataLength = previousDataLength;
                 string name = previousName;
-                byte completionCheck = 0;
+                /*an entry set begun in the previous cluster keeps the checks of the entries read there*/
+                byte completionCheck = (byte)(previousNode is SysFile || previousNode is SysFolder ? (previousNameLength > 0 ? 0x3 : 0x1) : 0);
                 while (startIndex + 32 <= buffer.Length)
                 {
                     if (_isStopScan)
@@ -1451,6 +1457,8 @@ namespace PrinoVex.VHDXStorage
                                 if (!boolIsMultipleNameBlock)
                                     completionCheck |= 1 << 2;
                             }
+                            else if (name.Length >= nameLength)
+                                completionCheck |= 1 << 2;
                         }
                     }
 
@@ -1606,6 +1614,8 @@ namespace PrinoVex.VHDXStorage
             int intFileTypeID = 0;
             long rootDirectoryOffset;
             boolReturnType = GetRootDirectoryDiskOffset(_volumeBootRecord, out rootDirectoryOffset);
+            long clusterHeapOffset;
+            GetClusterHeapOffsetInBytes(_volumeBootRecord, out clusterHeapOffset);
             /* calculate start offset for traversal */
             long diskWalkThroughOffset = rootDirectoryOffset;
             long volumeEofOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
@@ -1663,7 +1673,7 @@ namespace PrinoVex.VHDXStorage
                         boolReturnType = IsDirectoryClusterFound(ref buffer1);
                         if (boolReturnType == true)
                         {
-                            boolReturnType = ReadAllEntriesFormattedScan(ref buffer1, -1, 0x2, true, false, false);
+                            boolReturnType = ReadAllEntriesFormattedScan(ref buffer1, -1, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                             if (boolReturnType)
                                 boolReturnType = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
                             if (_allPendingFolders != null)
@@ -1890,6 +1900,8 @@ namespace PrinoVex.VHDXStorage
                 clusterAddressOfFirstDataBlock = BitConverter.ToUInt32(buffer, startIndex + 20);
                 /*Data length of the given file*/
                 dataLength = BitConverter.ToInt64(buffer, startIndex + 24);
+                /*NoFatChain flag: the clusters are contiguous and have no chain in the FAT*/
+                _isNoFatChain = (buffer[startIndex + 1] & 0x2) == 0x2;
                 boolErrorState = true;
             }
             return boolErrorState;
@@ -2159,7 +2171,10 @@ namespace PrinoVex.VHDXStorage
                 if (dataRuns == null)
                     dataRuns = new List<DataRunAttribute>();
                 dataRuns.Add(dataRun);
-                currentCluster = currentCluster += 1;
+                if (_isNoFatChain || currentFile.Deleted)
+                    currentCluster += 1;
+                else
+                    boolErrorState = ReadNextClusterFromFAT(currentCluster, out currentCluster);
                 if (boolErrorState == false)
                     /*Error while moving to next cluster from FAT*/
                     break;
