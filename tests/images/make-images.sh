@@ -129,7 +129,12 @@ def mftcheck(raw, *ino):  # the files' MFT records outlived the FAT32 format, th
     assert {r for r in found if r >= 64} == set(map(int, ino))
 
 def nodates(raw):  # docs/a.txt's creation and access stamps zero, as where they are not kept
-    f = open(raw, 'r+b'); i = f.read().index(b'A       TXT '); f.seek(i + 13); f.write(bytes(7))
+    f = open(raw, 'r+b'); d = f.read(); i = d.find(b'A       TXT ')
+    if i >= 0: f.seek(i + 13); f.write(bytes(7)); return
+    i = d.index(b'\xc1\0' + 'a.txt'.encode('utf-16le')) - 64  # exFAT: its entry set, with a new checksum
+    e = bytearray(d[i:i + 96]); e[8:12] = e[16:20] = bytes(4); c = 0
+    for k in set(range(96)) - {2, 3}: c = ((c & 1) << 15) + (c >> 1) + e[k] & 0xffff
+    e[2:4] = P('<H', c); f.seek(i); f.write(e)
 
 globals()[sys.argv[1]](*sys.argv[2:])
 EOF
@@ -162,7 +167,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 
 # part IMG N FS START_MIB SIZE_MIB BIGSIZE FLAGS [NOTE]: make partition N of disk IMG.
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
-# X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt (FAT),
+# X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt,
 # g append to big.bin once the other files are in (its clusters then chain in the FAT), n 22 empty
 # files with 129-letter names in the
 # root (11 entries each on exFAT: the root takes three 4 KiB clusters, the 10th entry set ends
@@ -182,8 +187,7 @@ part() {
   else
     mkfs_ "$fs" "$raw" $s
     case $fs in
-      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null
-            [[ $7 != *z* ]] || py nodates "$raw" ;;
+      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
       *) mnt "$fs" "$raw"
          if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
@@ -196,6 +200,7 @@ part() {
          umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
+    [[ $7 != *z* ]] || py nodates "$raw"
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s
   fi
   dd if="$raw" of="$W/$img.raw" bs=1M seek="$4" conv=notrunc,sparse status=none
@@ -219,7 +224,7 @@ part mbr-dynamic 1 ntfs 1 8 2622674 r
 part mbr-dynamic 2 fat32 9 34 3146505 r
 part mbr-dynamic 3 fat16 43 8 327779 z
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
-part mbr-dynamic 5 exfat 52 8 333333 gn logical
+part mbr-dynamic 5 exfat 52 8 333333 gnz logical
 vhdx mbr-dynamic
 # fixed: all blocks present (qemu-img's default would mark the zero ones ZERO)
 qemu-img convert -f raw -O vhdx -o subformat=fixed,block_state_zero=off "$W/mbr-dynamic.raw" "$OUT/mbr-fixed.vhdx"
@@ -269,7 +274,7 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000 sFp" "2 fat32 9 34 33600000 sFz" "3 fat16 43 8 320000 sFz" "4 ntfs 51 8 320000 sF"; do
+for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFz" "3 fat16 43 8 320000 sFz" "4 ntfs 51 8 320000 sF"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none

@@ -1840,7 +1840,6 @@ namespace PrinoVex.VHDXStorage
                                 _csvWriter[0].AddRow(currentNode as SysFolder, ex.Message);
                             }
                         }
-                        throw;
                     }
                 }
                 else
@@ -1869,7 +1868,6 @@ namespace PrinoVex.VHDXStorage
                                 _csvWriter[0].AddRow(currentNode as SysFile, ex.Message);
                             }
                         }
-                        throw;
 
                     }
                 }
