@@ -169,9 +169,9 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # FLAGS: r recycle bin, s samples, F quick-format with the same FS after filling,
 # X fill an NTFS volume, then make FAT32 over it, z no creation and access dates on docs/a.txt,
 # g append to big.bin once the other files are in (its clusters then chain in the FAT), n 22 empty
-# files with 129-letter names in the
-# root (11 entries each on exFAT: the root takes three 4 KiB clusters, the 10th entry set ends
-# the first, the 22nd spans the second and third), p the PNG sample as photo.png in the root.
+# files with 129-letter names in the root (11 entries each on exFAT: the root takes three 4 KiB
+# clusters, the 10th entry set ends the first, the 22nd spans the second and third), p the PNG
+# sample as photo.png in the root.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
