@@ -52,6 +52,8 @@ namespace PrinoVex.VHDXStorage.Tests
             // the exFAT root fills three clusters
             foreach (ManifestLine item in TestImages.Manifest("mbr-dynamic.vhdx", false).Where(item => item.Path.StartsWith("long file name")))
                 Assert.Contains(result.Files, file => file.FolderPath == @"\mbr-dynamic.vhdx\Partition(exFAT)\" + item.Path);
+            // the sweep finds the root's second cluster as an orphan and reads on into the third through its own FAT entry
+            Assert.Contains(result.Files, file => file.FolderPath.StartsWith(@"\mbr-dynamic.vhdx\Partition(exFAT)\Orphan-Folder\long file name 21"));
         }
 
         [Fact]
