@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
@@ -35,8 +36,15 @@ namespace PrinoVex.VHDXStorage.Tests
                 AssertRecovered(reader, result, systems[item.Partition], item, "formatted.vhdx");
             // the lost docs directory becomes DIR0 on FAT32 and FAT16, with its folder deep in it
             foreach (string fat in new[] { "FAT32", "FAT16" })
+            {
                 foreach (string path in new[] { @"\DIR0\A.TXT", @"\DIR0\DEEP\B.BIN" })
                     Assert.Contains(result.Files, file => file.FolderPath == @"\formatted.vhdx\Partition(" + fat + ")" + path);
+                // list's full first cluster is read on through its own FAT entry, which the format cleared, not
+                // through cluster 2's, which now chains the new root (FAT32) or new (FAT16)
+                string dir = @"\formatted.vhdx\Partition(" + fat + @")\DIR";
+                Assert.Contains(result.Files, file => file.FolderPath.StartsWith(dir) && Regex.IsMatch(file.Name, @"^F\d\d\.TXT$"));
+                Assert.DoesNotContain(result.Files, file => file.FolderPath.StartsWith(dir) && file.Name.StartsWith("written after"));
+            }
             // photo.png was in the exFAT root: it is carved
             SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(exFAT)\Raw Files\PNG\"));
             Assert.Equal(TestImages.Source("formatted.vhdx", 1, "photo.png"), TestImages.Recover(reader, photo));

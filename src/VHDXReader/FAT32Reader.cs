@@ -1984,6 +1984,8 @@ namespace PrinoVex.VHDXStorage
             long NextUnlocatedClusterNumber = 0;
             int iPercentTemp = 0;
             bRetVal = this.GetRootDirectoryDiskOffset(out rootDirectoryOffset);
+            long dataRegionOffset;
+            this.GetDiskOffsetFrom(2, out dataRegionOffset);
 
             long iCurrentOffSet = rootDirectoryOffset;
             long partitionEndOffSet = _currentPartitionInfo.Offset +
@@ -2042,7 +2044,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (bRetVal)
                         {
-                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, 2, true, false, false);
+                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((iCurrentOffSet + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                             if (bRetVal)
                             {
@@ -2105,6 +2107,8 @@ namespace PrinoVex.VHDXStorage
             int iPercent = 0;
             int iVHDStartOffset = 0;
             long NextUnlocatedClusterNumber = 0;
+            long dataRegionOffset;
+            this.GetDiskOffsetFrom(2, out dataRegionOffset);
             try
             {
                 bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset,
@@ -2147,7 +2151,7 @@ namespace PrinoVex.VHDXStorage
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, 2, true, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((p_longStartOffset + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                                 if (bRetVal)
                                 {

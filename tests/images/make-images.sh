@@ -120,6 +120,7 @@ def tree(d, seed, big, flags, sd):
     for n in os.listdir(sd) if 's' in flags else []: f['samples/' + n] = open(os.path.join(sd, n), 'rb').read()
     if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
     if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
+    if 'w' in flags: f.update({'list/f%02d.txt' % i: b'' for i in range(40)})
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -171,9 +172,11 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # g append to big.bin once the other files are in (its clusters then chain in the FAT), n 22 empty
 # files with 129-letter names in the root (11 entries each on exFAT: the root takes three 4 KiB
 # clusters, the 10th entry set ends the first, the 22nd spans the second and third), p the PNG
-# sample as photo.png in the root.
+# sample as photo.png in the root, w 40 empty files in list/ (a full first cluster) and, after the
+# format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
+# take more than one cluster).
 part() {
-  local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino
+  local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
   rm -f "$raw"; truncate -s "$5M" "$raw"
   if [[ $7 = *X* ]]; then
@@ -202,6 +205,11 @@ part() {
     esac
     [[ $7 != *z* ]] || py nodates "$raw"
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s
+    if [[ $7 = *w* ]]; then
+      rm -rf "$W/new"; mkdir "$W/new"
+      for i in 0 1 2; do ln=$(printf "written after the format $i %.0s" {1..5}); : > "$W/new/${ln% }.txt"; done
+      mmd -i "$raw" ::/new; mcopy -Q -i "$raw" "$W/new"/* ::/new/; mcopy -Q -i "$raw" "$W/new"/* ::/
+    fi
   fi
   dd if="$raw" of="$W/$img.raw" bs=1M seek="$4" conv=notrunc,sparse status=none
   printf '# partition\t%s\t%s\t%s\t%s\t%s\n' "$n" "$fs" $(($4 << 20)) $(($5 << 20)) "${8:-}" >> "$W/$img.head"
@@ -274,7 +282,7 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFz" "3 fat16 43 8 320000 sFz" "4 ntfs 51 8 320000 sF"; do
+for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFzw" "3 fat16 43 8 320000 sFzw" "4 ntfs 51 8 320000 sF"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none

@@ -2187,6 +2187,8 @@ namespace PrinoVex.VHDXStorage
             bool isSucceeded = false;
             long directoryNodeNo = 0;
             isSucceeded = GetRootDirectoryDiskOffset(out lngMedStart);
+            long dataRegionOffset;
+            GetDiskOffsetFrom(2, out dataRegionOffset);
             long currentOffset = lngMedStart;
             long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
@@ -2255,7 +2257,7 @@ namespace PrinoVex.VHDXStorage
                             isSucceeded = CreateGenericDirectory(out directoryNodeNo);
 
                             if (isSucceeded)
-                                isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, 2, true, false, false);
+                                isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((currentOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                         }
                         else if (FileTypeSignatures.IsRawDataFound(ref temp_Buffer, out file_Type) && RawDataReader.CheckDuplication((currentOffset + iBytePosition)))
                         {
@@ -2312,6 +2314,8 @@ namespace PrinoVex.VHDXStorage
             int iBytePosition = 0;
             int percent = 0;
             long directoryNodeNo = 0;
+            long dataRegionOffset;
+            GetDiskOffsetFrom(2, out dataRegionOffset);
 
             try
             {
@@ -2347,7 +2351,7 @@ namespace PrinoVex.VHDXStorage
                         isSucceeded = CreateGenericDirectory(out directoryNodeNo);
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, 2, true, false, false);
+                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((p_longStartOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                     }
                 }
                 iBytePosition += (int)_currentPartitionInfo.BytesPerCluster;
