@@ -4,16 +4,16 @@ namespace PrinoVex.VHDXStorage
 {
     public class PossiblyCorruptFileException : Exception
     {
-        int f_intErrorCode = -1;
+        int m_intErrorCode = -1;
         public int ErrorCode
         {
-            get { return f_intErrorCode; }
+            get { return m_intErrorCode; }
             set { throw new NotImplementedException("Operation Not Supported"); }
         }
 
-        public PossiblyCorruptFileException(string p_Message, int f_intErrorCode):base(p_Message)
+        public PossiblyCorruptFileException(string p_Message, int p_intErrorCode):base(p_Message)
         {
-            this.f_intErrorCode = f_intErrorCode;
+            this.m_intErrorCode = p_intErrorCode;
         }
     }
 }

@@ -18,16 +18,16 @@ namespace PrinoVex.IO
 
         public bool Open()
         {
-            bool isSuccccess = false;
+            bool isSuccess = false;
             _binaryReader = new BinaryReader(new FileStream(_fileName, FileMode.Open, FileAccess.Read, FileShare.Read));            
             if (_binaryReader != null)
-                isSuccccess = true;
-            return isSuccccess;
+                isSuccess = true;
+            return isSuccess;
         }
 
         public bool Read(out byte[] dataBuffer, long offset, int size)
         {
-            bool isSuccccess = false;
+            bool isSuccess = false;
             dataBuffer = null;
             if (_binaryReader == null)
                 throw new NotSupportedException("File not opend successfully.");
@@ -40,19 +40,19 @@ namespace PrinoVex.IO
             dataBuffer = new byte[size];
             dataBuffer = _binaryReader.ReadBytes(size);
             if (dataBuffer.Length == size)
-                isSuccccess = true;
-            return isSuccccess;
+                isSuccess = true;
+            return isSuccess;
         }
 
         public bool Close()
         {
-            bool isSucSess = false;
+            bool isSuccess = false;
             if (_binaryReader != null)
             {
-                isSucSess = true;
+                isSuccess = true;
                 _binaryReader.Close();
             }
-            return isSucSess;
+            return isSuccess;
         }
 
         public void Dispose()
