@@ -88,15 +88,15 @@ namespace PrinoVex.VHDXStorage
                     var item = datastream[0];
 
                     // Exact either 128 mb happens or ActualSize happens or NonResident Runs reaches end.
-                    long vnoCovered = item.VCNOffset; //First VNO
+                    long vcnCovered = item.VCNOffset; //First VCN
                     foreach (var dataRunAttribute in datastream)
                     {
                         if (cnt < (128 * 1024 * 1024))
                         {
-                            if (vnoCovered == dataRunAttribute.VCNOffset)
+                            if (vcnCovered == dataRunAttribute.VCNOffset)
                             {
                                 cnt += dataRunAttribute.ClusterLength;
-                                vnoCovered = dataRunAttribute.VCNOffset + dataRunAttribute.ClusterLength;
+                                vcnCovered = dataRunAttribute.VCNOffset + dataRunAttribute.ClusterLength;
                                 NumberOfRunsRead++;
                             }
                             else
