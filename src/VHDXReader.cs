@@ -30,7 +30,7 @@ namespace PrinoVex.VHDXStorage
         private ulong _virtualDiskSize = 0;
         private UInt32 _virtualDiskLogicalSectorSize = 0;
         private UInt32 _virtualDiskPhysicalSectorSize = 0;
-        private PartitionInfo[] _patitionTable = null;
+        private PartitionInfo[] _partitionTable = null;
         private string _tempStoragePath = null;
      
         private long _currentReadBytes = 0;
@@ -93,7 +93,7 @@ namespace PrinoVex.VHDXStorage
                     out _chunkRatio
                     );
                 // Function that reads the partitions and MBR and GPT table information.
-                this.ReadPartitions(out _patitionTable, this.SysReaderInstance);
+                this.ReadPartitions(out _partitionTable, this.SysReaderInstance);
             }
             catch (PossiblyCorruptFileException)
             {
@@ -192,7 +192,7 @@ namespace PrinoVex.VHDXStorage
             out UInt32 virtualDiskLogicalSectorSize,
             out UInt32 virtualDiskPhysicalSectorSize,
             out BATEntry[] blockAllocationTable,
-            out int chunckRatio)
+            out int chunkRatio)
         {
             // Output
             bool resOutput = false;
@@ -206,7 +206,7 @@ namespace PrinoVex.VHDXStorage
             virtualDiskLogicalSectorSize = 0;
             virtualDiskPhysicalSectorSize = 0;
             blockAllocationTable = null;
-            chunckRatio = -1;
+            chunkRatio = -1;
             // Get VHDX Header
             if (resOutput = this.ReadVHDXHeader(out VHDXHeader))
             {
@@ -1660,7 +1660,7 @@ namespace PrinoVex.VHDXStorage
         }
         public void RaisePartitionEvents()
         {
-            foreach (PartitionInfo partition in this._patitionTable)
+            foreach (PartitionInfo partition in this._partitionTable)
             {
                     if (this.ePartitionFound != null)
                         this.ePartitionFound(partition);
@@ -1834,9 +1834,9 @@ namespace PrinoVex.VHDXStorage
                         if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                         {
                             m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                            this.NumberOfClustersRead = 0;
+                            this.NumberOfRunsRead = 0;
                         }
-                    bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                    bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                     if (bretOutput)
                         intReturnValue = p_btBuffer.Length;
                 }
@@ -1888,9 +1888,9 @@ namespace PrinoVex.VHDXStorage
                         if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                         {
                             m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                            this.NumberOfClustersRead = 0;
+                            this.NumberOfRunsRead = 0;
                         }
-                    bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                    bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                     if (bretOutput)
                         intReturnValue = p_btBuffer.Length;
                 }
@@ -1920,9 +1920,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
             }
@@ -1945,9 +1945,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
 
@@ -1969,9 +1969,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
             }
@@ -1992,9 +1992,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
 
@@ -2016,9 +2016,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
             }
@@ -2039,9 +2039,9 @@ namespace PrinoVex.VHDXStorage
                     if (m_objActiveTransferFile.FileID == null || m_objActiveTransferFile.FileID.FileNodeNumber != SysMonitor.CurrentSysFile.FileID.FileNodeNumber)
                     {
                         m_objActiveTransferFile = SysMonitor.CurrentSysFile;
-                        this.NumberOfClustersRead = 0;
+                        this.NumberOfRunsRead = 0;
                     }
-                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfClustersRead);
+                bretOutput = SysMonitor.GetDataBufferFromNonResidentData(fsReader.CurrentSysStorageReaderInstance, SysMonitor.CurrentSysFile, out p_btBuffer, ref this.NumberOfRunsRead);
                 if (bretOutput)
                     intReturnValue = p_btBuffer.Length;
 
@@ -2063,10 +2063,10 @@ namespace PrinoVex.VHDXStorage
             return resOutput;
         }
         /// <summary>
-        /// Function that gets the Chunck ratio of the actual BAT entries collection
+        /// Function that gets the chunk ratio of the actual BAT entries collection
         /// </summary>
         /// <returns>Returns the private variable("_chunkRatio")</returns>
-        public int GetChunckRatio()
+        public int GetChunkRatio()
         {
             return _chunkRatio;
         }
@@ -2084,7 +2084,7 @@ namespace PrinoVex.VHDXStorage
             long bufferToRead = -1;
             long bufferRead = 0;
             long bytesRead = 0;
-            byte[] p_ByteData = new byte[size];
+            byte[] readDataBuffer = new byte[size];
             byte[] buffer = new byte[_blockSize];
             long totalSize = (long)size;
             int index = 0;
@@ -2108,7 +2108,7 @@ namespace PrinoVex.VHDXStorage
                         if (bat.FileOffsetInMB == 0)
                         {
                             // All zeros
-                            System.Array.Copy(buffer, 0, p_ByteData, index, finalReadSize);
+                            System.Array.Copy(buffer, 0, readDataBuffer, index, finalReadSize);
                             diskOffset += buffer.Length;
                             bytesRead += buffer.Length;
                             index += buffer.Length;
@@ -2120,13 +2120,13 @@ namespace PrinoVex.VHDXStorage
                             int dOffset = (int)(diskOffset % (long)_fileParameters.Value.BlockSize);
                             long diskOffsetActual = _blockAllocationTable[bIndex].FileOffsetInMB + (long)dOffset;
                             resOutput = this.SysReaderInstance.Read(out buffer, diskOffsetActual, finalReadSize);
-                            System.Array.Copy(buffer, 0, p_ByteData, index, buffer.Length);
+                            System.Array.Copy(buffer, 0, readDataBuffer, index, buffer.Length);
                             index += buffer.Length;
                             diskOffset += buffer.Length;
                             bytesRead += buffer.Length;
                         }
                     }
-                    p_byteDataBuffer = p_ByteData;
+                    p_byteDataBuffer = readDataBuffer;
                 }
                 else if (this.CurrentVHDXType == VHDXTypeEnum.Fixed)
                 {
@@ -2143,7 +2143,7 @@ namespace PrinoVex.VHDXStorage
         /// Function that gets the file parametres.
         /// </summary>
         /// <returns>Returns the file Parameters.</returns>
-        public FileParametersStructure? GetFileParametes()
+        public FileParametersStructure? GetFileParameters()
         {
             return this._fileParameters;
         }
@@ -2254,7 +2254,7 @@ namespace PrinoVex.VHDXStorage
         /// <returns>Returns the partition table.</returns>
         public PartitionInfo[] GetPartitions()
         {
-            return this._patitionTable;
+            return this._partitionTable;
         }
         public SysFile FileToPreview
         {
@@ -2286,13 +2286,13 @@ namespace PrinoVex.VHDXStorage
                 fileList = new List<SysFile>();
                 
                 SysFile sysFileReturn;
-                foreach (KeyValuePair<FileID, string> p_objFileID in p_listFileIDsPath)
+                foreach (KeyValuePair<FileID, string> fileIDPath in p_listFileIDsPath)
                 {
                     if (_isStopGetFolderObjects)
                     {
                         break;
                     }
-                    sysFileReturn = this.GetFile(p_objFileID.Key, p_objFileID.Value);
+                    sysFileReturn = this.GetFile(fileIDPath.Key, fileIDPath.Value);
                     if (sysFileReturn != null)
                         fileList.Add(sysFileReturn);
                 }
@@ -2309,13 +2309,13 @@ namespace PrinoVex.VHDXStorage
             {
                 fileList = new List<SysFile>();
                 SysFile sysFileReturn;
-                foreach (FileID p_objFileID in p_objFileIDs)
+                foreach (FileID fileID in p_objFileIDs)
                 {
                     if (_isStopGetFolderObjects)
                     {
                         break;
                     }
-                    sysFileReturn = this.GetFile(p_objFileID);
+                    sysFileReturn = this.GetFile(fileID);
                     if (sysFileReturn != null)
                         fileList.Add(sysFileReturn);
                 }
@@ -2497,7 +2497,7 @@ namespace PrinoVex.VHDXStorage
         private string _readerId;
         public string ReaderID { get => _readerId; set => _readerId = value; }
 
-        public bool Scan_old(FSReaderScanParams p_objScanParams)
+        public bool FormattedScanAllPartitions(FSReaderScanParams p_objScanParams)
         {
             // Output value
             bool resOutput = true;
@@ -2509,19 +2509,19 @@ namespace PrinoVex.VHDXStorage
             this.CreateTemporaryStoragePath(this.GetTemporaryStoragePath());
 
             // Update the partition percentages to 0 and raise parition events.
-            this.RaisePartitionFoundEvents(_patitionTable);
+            this.RaisePartitionFoundEvents(_partitionTable);
 
             if (null != _fileSystemReaders && _fileSystemReaders.Count > 0)
             {
                 for (int index = 0; index < _fileSystemReaders.Count; index++)
                 {
-                    IFileSystemReader fileSystemNTFSReader = _fileSystemReaders.Values.ElementAt(index);
+                    IFileSystemReader fileSystemReader = _fileSystemReaders.Values.ElementAt(index);
                     if (this.eUpdatePercent != null)
                         this.eUpdatePercent(0);
-                    fileSystemNTFSReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
-                    fileSystemNTFSReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
-                    fileSystemNTFSReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
-                    fileSystemNTFSReader.FormattedScan(p_objScanParams);
+                    fileSystemReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
+                    fileSystemReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
+                    fileSystemReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
+                    fileSystemReader.FormattedScan(p_objScanParams);
                     // Raise progressive events
                     if (this.eUpdatePercent != null)
                         this.eUpdatePercent(100);
@@ -2578,7 +2578,7 @@ namespace PrinoVex.VHDXStorage
             }
             #endregion
             #region Scanning STARTS
-            foreach (PartitionInfo pInfoTemp in _patitionTable)
+            foreach (PartitionInfo pInfoTemp in _partitionTable)
             {
                 if (_isStopGetFolderObjects)
                     break;
@@ -2595,28 +2595,28 @@ namespace PrinoVex.VHDXStorage
                 if (p_objScanParams.CurrentPartitionInfoToScan == null)
                 {
                     // Update the partition percentages to 0 and raise parition events.
-                    this.RaisePartitionFoundEvents(_patitionTable);
+                    this.RaisePartitionFoundEvents(_partitionTable);
 
                     if (null != _fileSystemReaders && _fileSystemReaders.Count > 0)
                     {
                         for (int index = 0; index < _fileSystemReaders.Count; index++)
                         {
-                            IFileSystemReader fileSystemNTFSReader = _fileSystemReaders.Values.ElementAt(index);
+                            IFileSystemReader fileSystemReader = _fileSystemReaders.Values.ElementAt(index);
 
                             if (this.eUpdatePercent != null)
                             {
                                 this.eUpdatePercent(0);
                                 Logger.Error("UpdatePercent(0)");
                             }
-                            fileSystemNTFSReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
-                            fileSystemNTFSReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
+                            fileSystemReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
+                            fileSystemReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
 
-                            fileSystemNTFSReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
+                            fileSystemReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
                             // Scanning with both Normal and Formatted package.
                             if (p_objScanParams.ScanType == ScanType.NormalScan)
-                                fileSystemNTFSReader.NormalScan(p_objScanParams);
+                                fileSystemReader.NormalScan(p_objScanParams);
                             else if (p_objScanParams.ScanType == ScanType.FormattedScan)
-                                fileSystemNTFSReader.FormattedScan(p_objScanParams);
+                                fileSystemReader.FormattedScan(p_objScanParams);
                         }
                     }
                     else
@@ -2630,33 +2630,33 @@ namespace PrinoVex.VHDXStorage
                         if (null != _fileSystemReaders && _fileSystemReaders.Count > 0 && null != p_objScanParams.CurrentPartitionInfoToScan.PartitionID && _fileSystemReaders.ContainsKey(p_objScanParams.CurrentPartitionInfoToScan.PartitionID.ReaderId))
                         {
                             resOutput = true;
-                            IFileSystemReader fileSystemNTFSReader = _fileSystemReaders[p_objScanParams.CurrentPartitionInfoToScan.PartitionID.ReaderId];
+                            IFileSystemReader fileSystemReader = _fileSystemReaders[p_objScanParams.CurrentPartitionInfoToScan.PartitionID.ReaderId];
                             if (this.eUpdatePercent != null)
                             {
                                 this.eUpdatePercent(0);
                                 Logger.Error("UpdatePercent(0)");
                             }
                             Logger.Error("Test-1");
-                            fileSystemNTFSReader.eFileFoundEvent -= new DelFileFound(FileSystemReader_eFileFoundEvent);
-                            fileSystemNTFSReader.eFolderFoundEvent -= new DelFolderFound(FileSystemReader_eFolderFoundEvent);
-                            fileSystemNTFSReader.eUpdatePercent -= new UpdatePercent(FileSystemReader_eUpdatePercent);
-                            fileSystemNTFSReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
-                            fileSystemNTFSReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
-                            fileSystemNTFSReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
+                            fileSystemReader.eFileFoundEvent -= new DelFileFound(FileSystemReader_eFileFoundEvent);
+                            fileSystemReader.eFolderFoundEvent -= new DelFolderFound(FileSystemReader_eFolderFoundEvent);
+                            fileSystemReader.eUpdatePercent -= new UpdatePercent(FileSystemReader_eUpdatePercent);
+                            fileSystemReader.eFileFoundEvent += new DelFileFound(FileSystemReader_eFileFoundEvent);
+                            fileSystemReader.eFolderFoundEvent += new DelFolderFound(FileSystemReader_eFolderFoundEvent);
+                            fileSystemReader.eUpdatePercent += new UpdatePercent(FileSystemReader_eUpdatePercent);
 
                             if (!_DALInstance.m_isDataBaseExists)
                             {
                                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = false;
 
                                 if (p_objScanParams.ScanType == ScanType.NormalScan)
-                                    fileSystemNTFSReader.NormalScan(p_objScanParams);
+                                    fileSystemReader.NormalScan(p_objScanParams);
                                 else if (p_objScanParams.ScanType == ScanType.FormattedScan)
                                 {
-                                    fileSystemNTFSReader.FormattedScan(p_objScanParams);
+                                    fileSystemReader.FormattedScan(p_objScanParams);
 
                                     if (bool.Parse(System.Configuration.ConfigurationManager.AppSettings["CrossFormatSupported"]))
-                                        if (fileSystemNTFSReader is FAT16Reader || fileSystemNTFSReader is FAT32Reader || fileSystemNTFSReader is exFATReader)
-                                            this.ProcessNTFSonFATPartitions(fileSystemNTFSReader);
+                                        if (fileSystemReader is FAT16Reader || fileSystemReader is FAT32Reader || fileSystemReader is exFATReader)
+                                            this.ProcessNTFSonFATPartitions(fileSystemReader);
                                 }
 
                                 if (RawDataReader.m_ProcessedDiskOffsets != null)
@@ -2792,7 +2792,7 @@ namespace PrinoVex.VHDXStorage
                     if (resOutput)
                     {
                         NTFSReader NTFSReaderTemp = new NTFSReader(worker, localPartitionInfo, sysReader);
-                        string ReaderID = NTFSReaderTemp.PartitionOffset.ToString();
+                        string offsetReaderID = NTFSReaderTemp.PartitionOffset.ToString();
                         char[] charArray = NTFSReaderTemp.PartitionOffset.ToString().ToCharArray();
                         Array.Reverse(charArray);
                         string ReaderID_reversed = new String(charArray);
@@ -2835,7 +2835,7 @@ namespace PrinoVex.VHDXStorage
                                     }
                                     catch (System.Exception exp)
                                     {
-                                        NTFSReaderTemp.ReaderID = ReaderID;
+                                        NTFSReaderTemp.ReaderID = offsetReaderID;
 
                                         Logger.Error("Test-5Excep : " + exp.StackTrace);
                                     }
@@ -3051,7 +3051,7 @@ namespace PrinoVex.VHDXStorage
             // Output
             bool isOutPut = false;
             // Local
-            Dictionary<long, RecycledBinChangedFolderClass> changedFileName = null;
+            Dictionary<long, RecycledBinChangedFolderClass> changedFolders = null;
             try
             {
                 if (null != mappingINodeToRNodeNames)
@@ -3087,10 +3087,10 @@ namespace PrinoVex.VHDXStorage
                                         // Keep the changed folder to update the paths of its content
                                         obj.ChangedSysFolderPath = _allRecycleBinFolders[mappingINodeToRNodeNames[key]].FolderPath += newName;
 
-                                        if (null == changedFileName)
-                                            changedFileName = new Dictionary<long, RecycledBinChangedFolderClass>();
-                                        if (!changedFileName.ContainsKey(mappingINodeToRNodeNames[key]))
-                                            changedFileName.Add(mappingINodeToRNodeNames[key], obj);
+                                        if (null == changedFolders)
+                                            changedFolders = new Dictionary<long, RecycledBinChangedFolderClass>();
+                                        if (!changedFolders.ContainsKey(mappingINodeToRNodeNames[key]))
+                                            changedFolders.Add(mappingINodeToRNodeNames[key], obj);
                                         isOutPut = true;
 
                                     }
@@ -3144,11 +3144,11 @@ namespace PrinoVex.VHDXStorage
                 mappingINodeToRNodeNames = null;
 
                 // First Process the Pending Folders Items
-                isOutPut = this.ProcessingRecycledBinFolders(changedFileName);
+                isOutPut = this.ProcessingRecycledBinFolders(changedFolders);
                 isOutPut = this.ProcessPendingRecycledbinFolders();
 
                 // Do the same changed for files
-                isOutPut = this.ProcessingRecycledBinFiles(changedFileName);
+                isOutPut = this.ProcessingRecycledBinFiles(changedFolders);
             }
             catch (System.Exception ex)
             {
@@ -3491,7 +3491,7 @@ namespace PrinoVex.VHDXStorage
         #endregion
 
         
-        private long NumberOfClustersRead = 0;
+        private long NumberOfRunsRead = 0;
         private long Extended13HBlock_OffsetInSector = 0;
         private Dictionary<long, SysFolder> _allRecycleBinPendingFolders = null;
         private Dictionary<string, IFileSystemReader> _fileSystemReaders = null;
