@@ -161,7 +161,6 @@ namespace PrinoVex.VHDXStorage
             if (string.IsNullOrEmpty(_tempStoragePath))
             {
                 string executingAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string onlydir = executingAssemblyPath.Remove(executingAssemblyPath.LastIndexOf("\\"));
                 String codeStorage = executingAssemblyPath.Remove(executingAssemblyPath.LastIndexOf("\\")) + "\\Temp";
                 return codeStorage  ;
             }
@@ -831,7 +830,7 @@ namespace PrinoVex.VHDXStorage
                 if (this.IsFileIdentifierFound(ref VHDXHeader))
                 {
                     // Get File Identifier
-                    System.Nullable<FileIdentifier> fileIdentifier = GetFileIdentifier(ref VHDXHeader);
+                    GetFileIdentifier(ref VHDXHeader);
                     resOutput = true;
                 }
             }
@@ -924,7 +923,6 @@ namespace PrinoVex.VHDXStorage
         /// <param name="p_MBROffsetInVHDX">MBR Offset.</param>
         private void ReadDeletedPartitions(PrinoVex.IO.SysReader sysReaderInstance, ref List<PartitionInfo> partitionTable, long p_MBROffsetInVHDX)
         {
-            bool isPartitionFound = false;
             List<long> listOfProbableSectorOffsets = new List<long>(2);
             listOfProbableSectorOffsets.Add(128);
             listOfProbableSectorOffsets.Add(2048);
@@ -1015,7 +1013,7 @@ namespace PrinoVex.VHDXStorage
                 if (p_objSystemType == FileSystemType.msDataNTFS)
                 {
                     logicalSectorsIndex = 40;
-                    plngTotalLogicalSectors = (long)(System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex));
+                    plngTotalLogicalSectors = System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex);
                     plngTotalLogicalSectors = plngTotalLogicalSectors + 1;
                 }
                 else if (p_objSystemType == FileSystemType.msDataFAT32)
@@ -1175,7 +1173,7 @@ namespace PrinoVex.VHDXStorage
                         currentPartitionOffSet = currentPartitionDiskOffSet * (long)512;
                         // Get the Total space occupied
                         partitionSize = (long)(System.BitConverter.ToUInt32(dataBuffer, i));
-                        partitionInfoOutput.TotalSpace = (long)(partitionSize * (long)512);
+                        partitionInfoOutput.TotalSpace = partitionSize * (long)512;
                         i += 4;
                         if (partitionTable == null)
                             partitionTable = new List<PartitionInfo>();
@@ -1349,7 +1347,7 @@ namespace PrinoVex.VHDXStorage
             {
                 partitionInfo.BytesPerSectors = (long)System.BitConverter.ToUInt16(bootSectorData, 11);
                 partitionInfo.SectorsPerCluster = bootSectorData[13];
-                partitionInfo.BytesPerCluster = (long)partitionInfo.BytesPerSectors * (long)partitionInfo.SectorsPerCluster;
+                partitionInfo.BytesPerCluster = partitionInfo.BytesPerSectors * partitionInfo.SectorsPerCluster;
                 System.Nullable<FileSystemType> type = this.GetFileSystemType(bootSectorData);
                 if (type.HasValue)
                 {
@@ -1793,11 +1791,11 @@ namespace PrinoVex.VHDXStorage
         /// <param name="dataBuffer">Data buffer.</param>
         private bool IsRemoveSequenceNumber(ref byte[] dataBuffer)
         {
-            bool isFromresOutput = true;
+            bool resOutput = true;
             ushort UpdateSequenceCount = System.BitConverter.ToUInt16(dataBuffer, 4);//next 2
-            dataBuffer[0x1fe] = (byte)dataBuffer[UpdateSequenceCount + 2];
-            dataBuffer[0x1ff] = (byte)dataBuffer[UpdateSequenceCount + 3];
-            return isFromresOutput;
+            dataBuffer[0x1fe] = dataBuffer[UpdateSequenceCount + 2];
+            dataBuffer[0x1ff] = dataBuffer[UpdateSequenceCount + 3];
+            return resOutput;
         }
         private int ReadFromNTFS(IFileSystemReader currentFileSystemReader, FileID p_objFileID, out byte[] p_btBuffer, int p_intSize)
         {
@@ -1815,7 +1813,6 @@ namespace PrinoVex.VHDXStorage
                 if (SysMonitor.CurrentSysFile.IsDataResident)
                 {
                     long actualSize = SysMonitor.CurrentSysFile.ActualSize;
-                    long FileNodeNumber = SysMonitor.CurrentSysFile.FileID.FileNodeNumber;
                     long ReaderStreamOffSet = (long)SysMonitor.CurrentSysFile.ReaderStream;
                     // Read One MFT Record
                     bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, 1024);
@@ -1823,9 +1820,9 @@ namespace PrinoVex.VHDXStorage
                     // first remove  , Sequence Number
                     this.IsRemoveSequenceNumber(ref p_btBuffer);
 
-                    byte[] p_btBufferData = new byte[actualSize];
-                    System.Array.Copy(p_btBuffer, (long)SysMonitor.CurrentSysFile.VMReaderStream, p_btBufferData, 0, actualSize);
-                    p_btBuffer = p_btBufferData;
+                    byte[] residentDataBuffer = new byte[actualSize];
+                    System.Array.Copy(p_btBuffer, (long)SysMonitor.CurrentSysFile.VMReaderStream, residentDataBuffer, 0, actualSize);
+                    p_btBuffer = residentDataBuffer;
                     intReturnValue = p_btBuffer.Length;
                 }
                 else
@@ -1866,7 +1863,6 @@ namespace PrinoVex.VHDXStorage
                 if (SysMonitor.CurrentSysFile.IsDataResident)
                 {
                     long actualSize = SysMonitor.CurrentSysFile.ActualSize;
-                    long FileNodeNumber = SysMonitor.CurrentSysFile.FileID.FileNodeNumber;
                     long ReaderStreamOffSet = (long)SysMonitor.CurrentSysFile.ReaderStream;
                     // Read One MFT Record
                     // reinforce 1024 reading everytime we read a NTFS record
@@ -1876,9 +1872,9 @@ namespace PrinoVex.VHDXStorage
                     // first remove  , Sequence Number
                     this.IsRemoveSequenceNumber(ref p_btBuffer);
 
-                    byte[] p_btBufferData = new byte[actualSize];
-                    System.Array.Copy(p_btBuffer, (long)SysMonitor.CurrentSysFile.VMReaderStream, p_btBufferData, 0, actualSize);
-                    p_btBuffer = p_btBufferData;
+                    byte[] residentDataBuffer = new byte[actualSize];
+                    System.Array.Copy(p_btBuffer, (long)SysMonitor.CurrentSysFile.VMReaderStream, residentDataBuffer, 0, actualSize);
+                    p_btBuffer = residentDataBuffer;
                     intReturnValue = p_btBuffer.Length;
 
                 }
@@ -2397,7 +2393,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         if (currentFileSystemReader != null && String.Compare(currentFileSystemReader.ReaderID, p_objFolderID.ReaderID, true) == 0)
                         {
-                            currentFileSystemReader.GetFolderObjects(p_objFolderID as FolderID);
+                            currentFileSystemReader.GetFolderObjects(p_objFolderID);
                         }
                     }
                     else
@@ -2468,7 +2464,7 @@ namespace PrinoVex.VHDXStorage
                 currentFileSystemReader = this._fileSystemReaders[p_objFolderID.PartitionID.ReaderId];
                 if (currentFileSystemReader != null && String.Compare(currentFileSystemReader.ReaderID, p_objFolderID.ReaderID, true) == 0)
                 {
-                    object[] objectsList = currentFileSystemReader.GetFolderObjects(p_objFolderID as FolderID);
+                    object[] objectsList = currentFileSystemReader.GetFolderObjects(p_objFolderID);
                     foreach (object obj in objectsList)
                     {
                         if (obj is SysFile)
@@ -2933,7 +2929,7 @@ namespace PrinoVex.VHDXStorage
             {
                 outPut = ((p_CurrentRow * 95) / totalrowCnt);
                 if (outPut > previousPercentage)
-                    this.eUpdatePercent((int)outPut);
+                    this.eUpdatePercent(outPut);
             }
             catch (System.Exception)
             {
