@@ -539,7 +539,7 @@ namespace PrinoVex.VHDXStorage
                 if (metaDataTableHeader.Value.EntryCount > 0)
                 {
                     // First initialize byte index
-                    int byteIndex = 32;
+                    int byteIndex = Common.MetaDataHeaderSize;
                     // Allocate table entres
                     resOutput = new MetaDataTableEntry[metaDataTableHeader.Value.EntryCount];
                     // Read each table entry
@@ -582,7 +582,7 @@ namespace PrinoVex.VHDXStorage
             int byteIndex = 0;
             o_retHeader.Signature = System.BitConverter.ToUInt64(metaData, byteIndex);
             // "metadata" signature
-            if (o_retHeader.Signature != 7022344802737087853UL)
+            if (o_retHeader.Signature != Common.MetaDataRegionHeaderSignature)
                 return new System.Nullable<MetaDataTableHeader>();
             byteIndex += 8;
 
@@ -684,7 +684,7 @@ namespace PrinoVex.VHDXStorage
             {
                 resOutput = new RegionTableEntry[regionTableHeader.Value.EntryCount];
                 // Entries follow the 16 byte header of region table 1
-                int byteIndex = 0x30010;
+                int byteIndex = Common.StartOffsetOfRegionTable1Entries;
                 while (i < regionTableHeader.Value.EntryCount)
                 {
                     // Read id
@@ -724,10 +724,10 @@ namespace PrinoVex.VHDXStorage
         {
             RegionTableHeader regionTableHeader = new RegionTableHeader();
             // Region table 1 starts at 192 KB
-            int byteIndex = 0x30000;
+            int byteIndex = Common.StartOffsetOfRegionTable1;
             regionTableHeader.Signature = System.BitConverter.ToUInt32(vhdxHeader, byteIndex);
             // "regi" signature
-            if (regionTableHeader.Signature != 1768383858U)
+            if (regionTableHeader.Signature != Common.RegionTableHeaderSignature)
                 return new System.Nullable<RegionTableHeader>();
             byteIndex += 4;
             regionTableHeader.Checksum = System.BitConverter.ToUInt32(vhdxHeader, byteIndex);
@@ -759,7 +759,7 @@ namespace PrinoVex.VHDXStorage
             {
                 resOutput = new RegionTableEntry[regionTableHeader.Value.EntryCount];
                 // Entries follow the 16 byte header of region table 2
-                int byteIndex = 0x40010;
+                int byteIndex = Common.StartOffsetOfRegionTable2Entries;
                 while (i < regionTableHeader.Value.EntryCount)
                 {
                     // Read id
@@ -800,10 +800,10 @@ namespace PrinoVex.VHDXStorage
             // Output
             RegionTableHeader regionTableHeader = new RegionTableHeader();
             // Region table 2 starts at 256 KB
-            int byteIndex = 0x40000;
+            int byteIndex = Common.StartOffsetOfRegionTable2;
             regionTableHeader.Signature = System.BitConverter.ToUInt32(vhdxHeader, byteIndex);
             // Check for the signature of the region table 
-            if (regionTableHeader.Signature != 1768383858U)
+            if (regionTableHeader.Signature != Common.RegionTableHeaderSignature)
                 return new System.Nullable<RegionTableHeader>();
             byteIndex += 4;
             regionTableHeader.Checksum = System.BitConverter.ToUInt32(vhdxHeader, byteIndex);
@@ -824,8 +824,8 @@ namespace PrinoVex.VHDXStorage
             VHDXHeader = null;
             bool resOutput = false;
             // The header section is 1 MB long
-            this.SysReaderInstance.Read(out VHDXHeader, 0, 1048576);
-            if( VHDXHeader.Length == 1048576)
+            this.SysReaderInstance.Read(out VHDXHeader, 0, Common.HeaderTotalSize);
+            if( VHDXHeader.Length == Common.HeaderTotalSize)
             { 
                 if (this.IsFileIdentifierFound(ref VHDXHeader))
                 {
@@ -871,7 +871,7 @@ namespace PrinoVex.VHDXStorage
             {
                 UInt64 fileId = System.BitConverter.ToUInt64(VHDXHeader, 0);
                 // "vhdxfile" signature
-                if (fileId == 7308332184142899318UL)
+                if (fileId == Common.FileIdentifierSignature)
                 {
                     resOutput = true;
                 }
@@ -950,7 +950,7 @@ namespace PrinoVex.VHDXStorage
             long probableStartOffset;
             long diskSize = 0;
             bool isPartitionfound = false;
-            probableStartOffset = nextProbablePartitionOffsetInSector * 512;
+            probableStartOffset = nextProbablePartitionOffsetInSector * Common.DiskSectorSize;
             // Get the Partition from offset.
             PartitionInfo partitionInfoObject = new PartitionInfo();
             do
@@ -968,7 +968,7 @@ namespace PrinoVex.VHDXStorage
                         continue;
                     }
                     partitionInfoObject.BootSector = dataBuffer;
-                    partitionInfoObject.OffsetInSectors = probableStartOffset / 512;
+                    partitionInfoObject.OffsetInSectors = probableStartOffset / Common.DiskSectorSize;
                     partitionInfoObject.Offset = probableStartOffset;
                     partitionInfoObject.TotalSpace = this.ObtainTotalSizeFromRecord(partitionInfoObject.BootSector, partitionInfoObject.FileSystemType);
                     if (partitionInfoObject.TotalSpace == 0)
@@ -985,7 +985,7 @@ namespace PrinoVex.VHDXStorage
                             partitionTable = new List<PartitionInfo>();
                         partitionTable.Add(partitionInfoObject);
                     }
-                    nextProbablePartitionOffsetInSector = partitionInfoObject.OffsetInSectors + partitionInfoObject.TotalSpace / 512;
+                    nextProbablePartitionOffsetInSector = partitionInfoObject.OffsetInSectors + partitionInfoObject.TotalSpace / Common.DiskSectorSize;
                     isPartitionfound = true;
                     break;
                 }
@@ -1224,7 +1224,7 @@ namespace PrinoVex.VHDXStorage
                         nextPartitionDiskOffsetFromExtended = partitionInfoOutput.OffsetInSectors + partitionSize;
                     }
                     // Goto next
-                    index += 16;
+                    index += Common.PartitionEntrySizeInBootRecord;
                 }
             }
             // Fianlly 
@@ -1245,7 +1245,7 @@ namespace PrinoVex.VHDXStorage
             {
                 // Disk end Control byte
                 byte[] controlData;
-                resOutput = this.GetDataBufferFromDiskOffset(startOffset, out controlData, 512);
+                resOutput = this.GetDataBufferFromDiskOffset(startOffset, out controlData, Common.BootSectorSize);
                 resOutput = this.IsBootSignatureFound(ref controlData);
                 currentPartitionInfo.BootSector = controlData;
             }
@@ -1286,13 +1286,13 @@ namespace PrinoVex.VHDXStorage
                         PartitionInfo partitionInfo = new PartitionInfo();
                         partitionInfo.OffsetInSectors = System.BitConverter.ToInt64(dataBuffer, startDataArrayIndex);
                         startDataArrayIndex += 8;
-                        partitionInfo.Offset = (partitionInfo.OffsetInSectors * 512);
+                        partitionInfo.Offset = (partitionInfo.OffsetInSectors * Common.DiskSectorSize);
                         partitionInfo.PartitionID = new PartitionId();
                         partitionInfo.PartitionID.ReaderId = this.ReaderID;
                         partitionInfo.PartitionID.PartitionIdOrOffset = partitionInfo.Offset;
                         // Find size of each partition and update in the partition size property : 
                         // Total size = (end 8 byte value - start 8 byte value ) * 512
-                        partitionInfo.TotalSpace = ((System.BitConverter.ToInt64(dataBuffer, startDataArrayIndex) + 1) * 512) - partitionInfo.Offset;
+                        partitionInfo.TotalSpace = ((System.BitConverter.ToInt64(dataBuffer, startDataArrayIndex) + 1) * Common.DiskSectorSize) - partitionInfo.Offset;
                         startDataArrayIndex += 8;
                         // Skip the 8 bytes of attributes.
                         startDataArrayIndex += 8;
@@ -1342,8 +1342,8 @@ namespace PrinoVex.VHDXStorage
             long offset = partitionInfo.Offset;
             byte[] bootSectorData = null;
             // try to read the boot sector.
-            resOutput = this.GetDataBufferFromDiskOffset(offset, out bootSectorData, 512);
-            if (resOutput && bootSectorData != null && bootSectorData.Length == 512)
+            resOutput = this.GetDataBufferFromDiskOffset(offset, out bootSectorData, Common.BootSectorSize);
+            if (resOutput && bootSectorData != null && bootSectorData.Length == Common.BootSectorSize)
             {
                 partitionInfo.BytesPerSectors = (long)System.BitConverter.ToUInt16(bootSectorData, 11);
                 partitionInfo.SectorsPerCluster = bootSectorData[13];
@@ -1466,7 +1466,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     buffer = null;
                     // Start offset is indeed the exted offset. Different from extended offset in inner entries
-                    resOutput = this.GetDataBufferFromDiskOffset(partitionTable[index].Offset, out buffer, 512);
+                    resOutput = this.GetDataBufferFromDiskOffset(partitionTable[index].Offset, out buffer, Common.DiskSectorSize);
                     if (resOutput && this.IsBootSignatureFound(ref buffer))
                     {
                         resOutput = this.ReadPartitions(0, ref buffer, out extendedPartitionTable, partitionTable[index], 0);
@@ -1533,7 +1533,7 @@ namespace PrinoVex.VHDXStorage
                             dataOffset = dataOffset + 1 + 3;
                             resOutput[countCheck].OffsetInSectors = (long)(System.BitConverter.ToUInt32(dataBuffer, dataOffset));
                             dataOffset += 4;
-                            resOutput[countCheck].Offset = resOutput[countCheck].OffsetInSectors * 512;
+                            resOutput[countCheck].Offset = resOutput[countCheck].OffsetInSectors * Common.DiskSectorSize;
                             resOutput[countCheck].TotalSpace = (long)(System.BitConverter.ToUInt32(dataBuffer, dataOffset) * 512);
                             dataOffset += 4;
                             countCheck++;
@@ -1815,7 +1815,7 @@ namespace PrinoVex.VHDXStorage
                     long actualSize = SysMonitor.CurrentSysFile.ActualSize;
                     long ReaderStreamOffSet = (long)SysMonitor.CurrentSysFile.ReaderStream;
                     // Read One MFT Record
-                    bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, 1024);
+                    bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, Common.MFTRecordSize);
 
                     // first remove  , Sequence Number
                     this.IsRemoveSequenceNumber(ref p_btBuffer);
@@ -1866,7 +1866,7 @@ namespace PrinoVex.VHDXStorage
                     long ReaderStreamOffSet = (long)SysMonitor.CurrentSysFile.ReaderStream;
                     // Read One MFT Record
                     // reinforce 1024 reading everytime we read a NTFS record
-                    bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, 1024);
+                    bretOutput = GetDataBufferFromDiskOffset(ReaderStreamOffSet, out p_btBuffer, Common.MFTRecordSize);
 
 
                     // first remove  , Sequence Number
