@@ -75,7 +75,7 @@ namespace PrinoVex.VHDXStorage
 
         private List<long> m_lstStrayNTFSFiles = null;
         private List<String> RegisteredPath = null;
-        List<long> m_VHDInternalData = null;
+        List<long> m_FileDataStartOffsets = null;
         /// <summary>
         /// US_10_Report csv record 23/10/2014:
         /// CSV report generator
@@ -712,13 +712,13 @@ namespace PrinoVex.VHDXStorage
 
             if (bRetVal)
             {
-                byte[] bootSectorBuffer = null;
+                byte[] directoryBuffer = null;
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                 if (bRetVal)
                 {
-                    bRetVal = this.ReadAllEntries(ref bootSectorBuffer, 0, 2, false, false, false);
+                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, 2, false, false, false);
                 }
             }
 
@@ -785,13 +785,13 @@ namespace PrinoVex.VHDXStorage
 
                         if (bRetVal)
                         {
-                            byte[] bootSectorBuffer = null;
+                            byte[] directoryBuffer = null;
 
-                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntries(ref bootSectorBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
+                                bRetVal = this.ReadAllEntries(ref directoryBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
                             }
                         }
                     }
@@ -1069,7 +1069,7 @@ namespace PrinoVex.VHDXStorage
                 if (this._allPendingFolderClusters != null)
                     this._allPendingFolderClusters.Clear();
                 
-                bRetVal = this.TraverseRemainingBlock_Improved();
+                bRetVal = this.TraverseRemainingBlockInChunks();
                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
             }
 
@@ -1103,10 +1103,10 @@ namespace PrinoVex.VHDXStorage
             this.RaiseFolderFoundEventFormattedScan(sysFolder);
             return bRetVal;
         }
-        private bool CreateGenericDirectory(out long f_longDirectroyNodeNumber)
+        private bool CreateGenericDirectory(out long p_longDirectoryNodeNumber)
         {
             bool bRetVal = true;
-            f_longDirectroyNodeNumber = 0;
+            p_longDirectoryNodeNumber = 0;
 
             SysFolder sysFolder = new SysFolder();
             sysFolder.Deleted = true;
@@ -1117,7 +1117,7 @@ namespace PrinoVex.VHDXStorage
             sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), this.GenericDirectoryIterator.ToString());
             sysFolder.FolderID.FolderNodeNumber = this.GenericDirectoryIterator;
             sysFolder.ParentFolderID = this.RootFolderNodeNumberInFAT32FormattedScan;
-            f_longDirectroyNodeNumber = this.GenericDirectoryIterator++;
+            p_longDirectoryNodeNumber = this.GenericDirectoryIterator++;
             RaiseFolderFoundEventFormattedScan(sysFolder);
             return bRetVal;
         }
@@ -1136,7 +1136,7 @@ namespace PrinoVex.VHDXStorage
             m_boolIsRawFilesNodeCreated = true;
             return bRetVal;
         }
-        private bool CreateExtensionFolder(int f_intFileTypeID, string p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, string p_strFileName)
         {
             bool bRetVal = false;
             try
@@ -1148,8 +1148,8 @@ namespace PrinoVex.VHDXStorage
                 sysFolder.FolderType = SysFolderType.Folder;
                 sysFolder.FolderID = new FolderID(this.ReaderID,
                     this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
-                    RawDataReader.InverseID(f_intFileTypeID).ToString());
-                sysFolder.FolderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
+                    RawDataReader.InverseID(p_intFileTypeID).ToString());
+                sysFolder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
                 sysFolder.ParentFolderID = -2;
                 this.RaiseFolderFoundEventFormattedScan(sysFolder);
                 bRetVal = true;
@@ -1160,22 +1160,22 @@ namespace PrinoVex.VHDXStorage
             }
             return bRetVal;
         }
-        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile p_objFileFromRaw)
         {
             long lngID = -1;
            
             lngID = RawDataReader.InverseID(p_intFileTypeID);
 
             #region Set File details for RAW Files
-            f_objFileFromRaw.Deleted = true;
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = this._nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngID.ToString());
+            p_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = this._nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngID.ToString());
             this._nodeIterator++;
             #endregion
 
-            if (this.IsShown(f_objFileFromRaw))
-                this.RaiseFileFoundEventFormattedScan(f_objFileFromRaw);
+            if (this.IsShown(p_objFileFromRaw))
+                this.RaiseFileFoundEventFormattedScan(p_objFileFromRaw);
         }
 
         private void RaiseFolderFoundEventFormattedScan(SysFolder folder)
@@ -1571,9 +1571,9 @@ namespace PrinoVex.VHDXStorage
 
             if (bRetVal)
             {
-                byte[] bootSectorBuffer = null;
+                byte[] directoryBuffer = null;
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                 if (null == this._allProcessedDiskOffsets)
                     this._allProcessedDiskOffsets = new HashSet<long>();
@@ -1588,7 +1588,7 @@ namespace PrinoVex.VHDXStorage
                     bRetVal = this.CreateOrphanFolder(offset);
                     if (bRetVal)
                     {
-                        bRetVal = this.ReadAllEntriesFormattedScan(ref bootSectorBuffer, offset, 0x02, false, false, false);
+                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, 0x02, false, false, false);
                     }
                 }
             }
@@ -1604,7 +1604,7 @@ namespace PrinoVex.VHDXStorage
             UInt32 clusterChainValue = 0;
             int iPercent = 1;
             int iTotalCountOfItems = 1;
-            SysFolder sysFoler = null;
+            SysFolder currentFolder = null;
             if (pendingFolders != null && pendingFolders.Count > 0)
             {
                 iTotalCountOfItems = pendingFolders.Count + 1;
@@ -1620,8 +1620,8 @@ namespace PrinoVex.VHDXStorage
 
                 if (pendingFolders.ContainsKey(nodeNumber))
                 {
-                    sysFoler = pendingFolders[nodeNumber];
-                    bRetVal = pendingFolders.Remove(sysFoler.FolderID.FolderNodeNumber);
+                    currentFolder = pendingFolders[nodeNumber];
+                    bRetVal = pendingFolders.Remove(currentFolder.FolderID.FolderNodeNumber);
                 }
 
                 if (null != pendingFoldersCluster && pendingFoldersCluster.Count > 0 && pendingFoldersCluster.ContainsKey(nodeNumber))
@@ -1643,9 +1643,9 @@ namespace PrinoVex.VHDXStorage
 
                         if (bRetVal)
                         {
-                            byte[] bootSectorBuffer = null;
+                            byte[] directoryBuffer = null;
 
-                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                             if (null == this._allProcessedDiskOffsets)
                                 this._allProcessedDiskOffsets = new HashSet<long>();
@@ -1655,7 +1655,7 @@ namespace PrinoVex.VHDXStorage
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref bootSectorBuffer, nodeNumber, clusterChainValue, sysFoler.Deleted, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
                             }
                         }
                     }
@@ -1884,10 +1884,10 @@ namespace PrinoVex.VHDXStorage
             {
                 foreach(DataRunAttribute dataRun in dataRuns)
                 {
-                    if (m_VHDInternalData == null)
-                        m_VHDInternalData = new List<long>();
-                    if(!m_VHDInternalData.Contains(dataRun.VCNOffset))
-                        m_VHDInternalData.Add(dataRun.VCNOffset);
+                    if (m_FileDataStartOffsets == null)
+                        m_FileDataStartOffsets = new List<long>();
+                    if(!m_FileDataStartOffsets.Contains(dataRun.VCNOffset))
+                        m_FileDataStartOffsets.Add(dataRun.VCNOffset);
                     break;
                 }
             }
@@ -1976,12 +1976,12 @@ namespace PrinoVex.VHDXStorage
             return bRetVal;
         }
 
-        private bool TraverseRemainingBlock_Improved()
+        private bool TraverseRemainingBlockInChunks()
         {
             long rootDirectoryOffset;
             bool bRetVal = false;
 
-            long NextUnlocatedClusterNumber = 0;
+            long directoryNodeNo = 0;
             int iPercentTemp = 0;
             bRetVal = this.GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
@@ -1991,9 +1991,9 @@ namespace PrinoVex.VHDXStorage
             long partitionEndOffSet = _currentPartitionInfo.Offset +
             _currentPartitionInfo.TotalSpace -
             _currentPartitionInfo.BytesPerSectors;
-            int iVHDStartOffset = 0;
+            int iBytePosition = 0;
             if (eUpdatePercent != null)
-                this.eUpdatePercent(iVHDStartOffset);
+                this.eUpdatePercent(iBytePosition);
 
             while (iCurrentOffSet + (32 * 1024 * 1024) <= partitionEndOffSet)
             {
@@ -2010,41 +2010,41 @@ namespace PrinoVex.VHDXStorage
                         iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
                         continue;
                     }
-                    iVHDStartOffset = 0;
+                    iBytePosition = 0;
                 }
                 catch (Exception)
                 {
                    iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
                    continue;
                 }
-                while (iVHDStartOffset + _currentPartitionInfo.BytesPerCluster <= dataBuffer.Length)
+                while (iBytePosition + _currentPartitionInfo.BytesPerCluster <= dataBuffer.Length)
                 {
-                    if (m_VHDInternalData != null && m_VHDInternalData.Count > 0)
+                    if (m_FileDataStartOffsets != null && m_FileDataStartOffsets.Count > 0)
                     {
-                        if (m_VHDInternalData.Contains(iCurrentOffSet + iVHDStartOffset))
+                        if (m_FileDataStartOffsets.Contains(iCurrentOffSet + iBytePosition))
                         {
-                            iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                            iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                             continue;
                         }
                     }
 
                     int fileTypeID = -1;
                     byte[] sampleBuffer = new byte[_currentPartitionInfo.BytesPerCluster];
-                    Array.Copy(dataBuffer, iVHDStartOffset, sampleBuffer, 0, sampleBuffer.LongLength);
+                    Array.Copy(dataBuffer, iBytePosition, sampleBuffer, 0, sampleBuffer.LongLength);
 
-                    if (!this._allProcessedDiskOffsets.Contains(iCurrentOffSet + iVHDStartOffset))
+                    if (!this._allProcessedDiskOffsets.Contains(iCurrentOffSet + iBytePosition))
                     {
                         #region Check anomalies of remanant NTFS Presence
-                        bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (iCurrentOffSet + iVHDStartOffset));
+                        bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (iCurrentOffSet + iBytePosition));
                         #endregion
                         bRetVal = this.IsDirectoryClusterFound(ref sampleBuffer);
 
                         if (bRetVal)
-                            bRetVal = this.CreateGenericDirectory(out NextUnlocatedClusterNumber);
+                            bRetVal = this.CreateGenericDirectory(out directoryNodeNo);
 
                         if (bRetVal)
                         {
-                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((iCurrentOffSet + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, directoryNodeNo, (UInt32)((iCurrentOffSet + iBytePosition - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                             if (bRetVal)
                             {
@@ -2055,11 +2055,11 @@ namespace PrinoVex.VHDXStorage
                             if (this._allPendingFolders != null)
                                 this._allPendingFolderClusters.Clear();
                         }
-                        else if (FileTypeSignatures.IsRawDataFound(ref sampleBuffer, out fileTypeID) && RawDataReader.CheckDuplication(iCurrentOffSet + iVHDStartOffset))
+                        else if (FileTypeSignatures.IsRawDataFound(ref sampleBuffer, out fileTypeID) && RawDataReader.CheckDuplication(iCurrentOffSet + iBytePosition))
                         {
                             SysFile f_objFileFromRaw = null;
 
-                            bRetVal = RawDataReader.GenerateFileFromRawData(this._storageReaderInstance, this.CurrentPartitionInfo.BytesPerCluster, (iCurrentOffSet + iVHDStartOffset), out f_objFileFromRaw, ref fileTypeID, ref this._allProcessedDiskOffsets);
+                            bRetVal = RawDataReader.GenerateFileFromRawData(this._storageReaderInstance, this.CurrentPartitionInfo.BytesPerCluster, (iCurrentOffSet + iBytePosition), out f_objFileFromRaw, ref fileTypeID, ref this._allProcessedDiskOffsets);
 
                             if (bRetVal)
                                 if (!this.m_boolIsRawFilesNodeCreated)
@@ -2077,7 +2077,7 @@ namespace PrinoVex.VHDXStorage
                              }
                         }
                     }
-                    iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                    iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                 }
                 if (eUpdatePercent != null)
                 {
@@ -2095,25 +2095,25 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// 
         /// </summary>
-        /// <param name="p_longTotalPartitionSpace">Total Storage Length of Partition</param>
+        /// <param name="p_longPartitionEndOffset">End offset of the partition</param>
         /// <param name="p_longStartOffset">Start Offest to chuck off the buffer</param>
         /// <returns>Returns True (if Reading is successufl) falis otherwise</returns>
-        private bool ReadLastChunk(long p_longTotalPartitionSpace, long p_longStartOffset)
+        private bool ReadLastChunk(long p_longPartitionEndOffset, long p_longStartOffset)
         {
             bool bRetVal = false;
 
             
             byte[] dataBuffer = null;
             int iPercent = 0;
-            int iVHDStartOffset = 0;
-            long NextUnlocatedClusterNumber = 0;
+            int iBytePosition = 0;
+            long directoryNodeNo = 0;
             long dataRegionOffset;
             this.GetDiskOffsetFrom(2, out dataRegionOffset);
             try
             {
                 bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset,
                     out dataBuffer,
-                    (int)(p_longTotalPartitionSpace - p_longStartOffset));
+                    (int)(p_longPartitionEndOffset - p_longStartOffset));
             }
             catch (Exception)
             {
@@ -2124,34 +2124,34 @@ namespace PrinoVex.VHDXStorage
             {
                 if (dataBuffer.Length > 0)
                 {
-                    while ((iVHDStartOffset + _currentPartitionInfo.BytesPerCluster) <= dataBuffer.Length)
+                    while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= dataBuffer.Length)
                     {
                         byte[] sampleBuffer = new byte[_currentPartitionInfo.BytesPerCluster];
 
-                        Array.Copy(dataBuffer, iVHDStartOffset, sampleBuffer, 0, sampleBuffer.LongLength);
+                        Array.Copy(dataBuffer, iBytePosition, sampleBuffer, 0, sampleBuffer.LongLength);
 
-                        if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iVHDStartOffset))
+                        if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
                         {
                             #region ADDED TODAY
                             if (null == this._allProcessedDiskOffsets)
                                 this._allProcessedDiskOffsets = new HashSet<long>();
 
-                            if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iVHDStartOffset))
-                                this._allProcessedDiskOffsets.Add(p_longStartOffset + iVHDStartOffset);
+                            if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
+                                this._allProcessedDiskOffsets.Add(p_longStartOffset + iBytePosition);
                             else
                                 break;
                             #endregion
                             #region Check anomalies of remanant NTFS Presence
-                            bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (p_longStartOffset + iVHDStartOffset));
+                            bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (p_longStartOffset + iBytePosition));
                             #endregion
                             bRetVal = this.IsDirectoryClusterFound(ref sampleBuffer);
 
                             if (bRetVal)
-                                bRetVal = this.CreateGenericDirectory(out NextUnlocatedClusterNumber);
+                                bRetVal = this.CreateGenericDirectory(out directoryNodeNo);
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((p_longStartOffset + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, directoryNodeNo, (UInt32)((p_longStartOffset + iBytePosition - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                                 if (bRetVal)
                                 {
@@ -2163,13 +2163,13 @@ namespace PrinoVex.VHDXStorage
                                     this._allPendingFolderClusters.Clear();
                             }
                         }
-                        iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                        iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                     }
                 }
             }
             if (eUpdatePercent != null)
             {
-                iPercent = (int)((p_longStartOffset * 100.0) / p_longTotalPartitionSpace);
+                iPercent = (int)((p_longStartOffset * 100.0) / p_longPartitionEndOffset);
                 if (iPercent >= 0 && iPercent <= 100)
                 {
                     this.eUpdatePercent(iPercent);
@@ -2415,10 +2415,10 @@ namespace PrinoVex.VHDXStorage
             diskOffset = -1;
 
             diskOffset = this._currentPartitionInfo.Offset;
-            long ffa = this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT);
-            ffa += ((long)(startClusterNumber - 2) * this._bootSector.Value.LogicalSectorsPerCluster);
-            ffa *= this._bootSector.Value.BytesPerLogicalSector;
-            diskOffset = diskOffset + ffa;
+            long offsetInPartition = this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT);
+            offsetInPartition += ((long)(startClusterNumber - 2) * this._bootSector.Value.LogicalSectorsPerCluster);
+            offsetInPartition *= this._bootSector.Value.BytesPerLogicalSector;
+            diskOffset = diskOffset + offsetInPartition;
 
             return bRetVal;
         }
