@@ -43,12 +43,10 @@ namespace PrinoVex.VHDXStorage
 
         #region Internal Fields
         /// <summary>
-	    /// US_20_No_Of_Identified_RawFiles_24_10_2014 :
         /// Variable to store count of number of folders identified in formatted scan
 	    /// </summary>
         public int FolderCount = 0;
         /// <summary>
-        /// US_20_No_Of_Identified_RawFiles_24_10_2014 :
         /// Variable to store count of number of files identified in formatted scan
         /// </summary>
         public int FileCount = 0;
@@ -77,7 +75,6 @@ namespace PrinoVex.VHDXStorage
         private List<String> RegisteredPath = null;
         List<long> m_FileDataStartOffsets = null;
         /// <summary>
-        /// US_10_Report csv record 23/10/2014:
         /// CSV report generator
         /// </summary>
         private CSVWriter[] _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
@@ -2132,7 +2129,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
                         {
-                            #region ADDED TODAY
+                            #region Mark the cluster as processed
                             if (null == this._allProcessedDiskOffsets)
                                 this._allProcessedDiskOffsets = new HashSet<long>();
 
