@@ -205,13 +205,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = this._bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                UInt16 CountOfReservedLogicalSectors = this._bootSector.Value.CountOfReservedLogicalSectors;
-                UInt32 NumberOfSectorsPerFAT = this._bootSector.Value.NumberOfSectorsPerFAT;
-                UInt32 NumberOfCopiesOfFileAllocationTables = this._bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 this.GetRootDirectoryDiskOffset(out rootOffest);
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, 512);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, Common.DiskSectorSize);
 
                 //Fetching volume label whose attribute value is 8 in Root Directory.
                 currentPartitionInfo.PartitionLabel = string.Empty;
@@ -255,13 +251,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = this._bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                UInt16 CountOfReservedLogicalSectors = this._bootSector.Value.CountOfReservedLogicalSectors;
-                UInt32 NumberOfSectorsPerFAT = this._bootSector.Value.NumberOfSectorsPerFAT;
-                UInt32 NumberOfCopiesOfFileAllocationTables = this._bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 this.GetRootDirectoryDiskOffset(out rootOffest);
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, 512);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, Common.DiskSectorSize);
 
                 //Fetching volume label whose attribute value is 8 in Root Directory.
                 currentPartitionInfo.PartitionLabel = string.Empty;
@@ -1126,8 +1118,8 @@ namespace PrinoVex.VHDXStorage
             sysFolder.Name = "Raw Files";
             sysFolder.FolderPath = @"\" + this._currentPartitionInfo.PartitionLabel + @"\" + sysFolder.Name;
             sysFolder.FolderType = SysFolderType.Folder;
-            sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
-            sysFolder.FolderID.FolderNodeNumber = -2;
+            sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), Common.RawFilesParentFolderID.ToString());
+            sysFolder.FolderID.FolderNodeNumber = Common.RawFilesParentFolderID;
             sysFolder.ParentFolderID = this.RootFolderNodeNumberInFAT32FormattedScan;
             this.RaiseFolderFoundEventFormattedScan(sysFolder);
             m_boolIsRawFilesNodeCreated = true;
@@ -1147,7 +1139,7 @@ namespace PrinoVex.VHDXStorage
                     this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
                     RawDataReader.InverseID(p_intFileTypeID).ToString());
                 sysFolder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
-                sysFolder.ParentFolderID = -2;
+                sysFolder.ParentFolderID = Common.RawFilesParentFolderID;
                 this.RaiseFolderFoundEventFormattedScan(sysFolder);
                 bRetVal = true;
             }
@@ -1833,10 +1825,6 @@ namespace PrinoVex.VHDXStorage
 
             if (isLongName)
                 file.Name = name.Trim();
-            else
-            {
-                string shortName = Encoding.ASCII.GetString(buffer, startIndex, 8).Trim() + "." + Encoding.ASCII.GetString(buffer, startIndex + 8, 3).Trim();
-            }
 
             file.ShortName = Encoding.ASCII.GetString(buffer, startIndex, 8).Trim() + "." + Encoding.ASCII.GetString(buffer, startIndex + 8, 3).Trim();
             ValidateName(file);
@@ -1967,7 +1955,7 @@ namespace PrinoVex.VHDXStorage
             {
                 this.FolderCount++;
                 this.RaiseFolderFoundEventFormattedScan(folder);
-                this.AddFolderToPendingStateFormattedScan(folder, (UInt32)newCurrentClusterNumber);
+                this.AddFolderToPendingStateFormattedScan(folder, newCurrentClusterNumber);
             }
 
             return bRetVal;
@@ -2001,7 +1989,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] dataBuffer = null;
                 try
                 {
-                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (int)(32 * 1024 * 1024));
+                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (32 * 1024 * 1024));
                     if (dataBuffer == null)
                     {
                         iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
@@ -2460,7 +2448,7 @@ namespace PrinoVex.VHDXStorage
                 if (false == currentFile.Deleted)
                     bRetVal = this.ReadNextClusterFromFAT(newCurrentClusterNumber, out newCurrentClusterNumber);
                 else
-                    newCurrentClusterNumber = (UInt32)(++newCurrentClusterNumber);
+                    newCurrentClusterNumber = ++newCurrentClusterNumber;
 
                 if (!bRetVal)
                     break;
@@ -2525,7 +2513,6 @@ namespace PrinoVex.VHDXStorage
 
         private void ValidateName(object fileSystemItem)
         {
-            int iCounter;
             string anomalyFileName = NoNameFileName;
             // Validate against the name for anomaly. If it has, then use short name else use a constant name.
             if (fileSystemItem is SysFile)
@@ -2534,7 +2521,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (string.IsNullOrEmpty((fileSystemItem as SysFile).ShortName))
                     {
-                        (fileSystemItem as SysFile).Name = (fileSystemItem as SysFile).ShortName = (anomalyFileName + (iCounter = ++this._noNameFileIterator).ToString());
+                        (fileSystemItem as SysFile).Name = (fileSystemItem as SysFile).ShortName = (anomalyFileName + (++this._noNameFileIterator).ToString());
                     }
                     else
                     {
@@ -2549,7 +2536,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (string.IsNullOrEmpty((fileSystemItem as SysFolder).ShortName))
                     {
-                        (fileSystemItem as SysFolder).Name = (fileSystemItem as SysFolder).ShortName = (anomalyFileName + (iCounter = ++this._noNameFileIterator).ToString());
+                        (fileSystemItem as SysFolder).Name = (fileSystemItem as SysFolder).ShortName = (anomalyFileName + (++this._noNameFileIterator).ToString());
                     }
                     else
                     {
@@ -2562,7 +2549,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsShown(object fileSystemItem)
         {
             bool bRetVal = false;
-            bool isSystemFile = false;
             bRetVal = true;
             return bRetVal;
         }
