@@ -963,10 +963,10 @@ namespace PrinoVex.VHDXStorage
                 LoggerInstance.Error(ex.Message);
             }
 
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)newCurrentClusterNumber;
+            file.ReaderStream = (object)firstClusterNumber;
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.IsDataResident = false;
@@ -1025,8 +1025,8 @@ namespace PrinoVex.VHDXStorage
                 LoggerInstance.Error(ex.Message);
             }
 
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
             if (!string.IsNullOrEmpty(folder.Name) && string.Equals(folder.Name, "$RECYCLEBIN", System.StringComparison.InvariantCultureIgnoreCase))
             {
@@ -1036,7 +1036,7 @@ namespace PrinoVex.VHDXStorage
             if (this.IsShown(folder))
             {
                 this.RaiseFolderFoundEvent(folder);
-                this.AddFolderToPendingState(folder, newCurrentClusterNumber);
+                this.AddFolderToPendingState(folder, firstClusterNumber);
             }
 
             return bRetVal;
@@ -1855,10 +1855,10 @@ namespace PrinoVex.VHDXStorage
                 }
             }
            
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)newCurrentClusterNumber;
+            file.ReaderStream = (object)firstClusterNumber;
 
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
@@ -1937,12 +1937,12 @@ namespace PrinoVex.VHDXStorage
                 }
             }
             
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
             Int64 clusterOffset = -1;
 
-            bRetVal = this.GetDiskOffsetFrom(newCurrentClusterNumber, out clusterOffset);
+            bRetVal = this.GetDiskOffsetFrom(firstClusterNumber, out clusterOffset);
 
             folder.FolderID.FolderNodeNumber = clusterOffset;
 
@@ -1955,7 +1955,7 @@ namespace PrinoVex.VHDXStorage
             {
                 this.FolderCount++;
                 this.RaiseFolderFoundEventFormattedScan(folder);
-                this.AddFolderToPendingStateFormattedScan(folder, newCurrentClusterNumber);
+                this.AddFolderToPendingStateFormattedScan(folder, firstClusterNumber);
             }
 
             return bRetVal;
