@@ -43,12 +43,10 @@ namespace PrinoVex.VHDXStorage
 
         #region Internal Fields
         /// <summary>
-	    /// US_20_No_Of_Identified_RawFiles_24_10_2014 :
         /// Variable to store count of number of folders identified in formatted scan
 	    /// </summary>
         public int FolderCount = 0;
         /// <summary>
-        /// US_20_No_Of_Identified_RawFiles_24_10_2014 :
         /// Variable to store count of number of files identified in formatted scan
         /// </summary>
         public int FileCount = 0;
@@ -75,9 +73,8 @@ namespace PrinoVex.VHDXStorage
 
         private List<long> m_lstStrayNTFSFiles = null;
         private List<String> RegisteredPath = null;
-        List<long> m_VHDInternalData = null;
+        List<long> m_FileDataStartOffsets = null;
         /// <summary>
-        /// US_10_Report csv record 23/10/2014:
         /// CSV report generator
         /// </summary>
         private CSVWriter[] _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
@@ -208,13 +205,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = this._bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                UInt16 CountOfReservedLogicalSectors = this._bootSector.Value.CountOfReservedLogicalSectors;
-                UInt32 NumberOfSectorsPerFAT = this._bootSector.Value.NumberOfSectorsPerFAT;
-                UInt32 NumberOfCopiesOfFileAllocationTables = this._bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 this.GetRootDirectoryDiskOffset(out rootOffest);
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, 512);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, Common.DiskSectorSize);
 
                 //Fetching volume label whose attribute value is 8 in Root Directory.
                 currentPartitionInfo.PartitionLabel = string.Empty;
@@ -258,13 +251,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = this._bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                UInt16 CountOfReservedLogicalSectors = this._bootSector.Value.CountOfReservedLogicalSectors;
-                UInt32 NumberOfSectorsPerFAT = this._bootSector.Value.NumberOfSectorsPerFAT;
-                UInt32 NumberOfCopiesOfFileAllocationTables = this._bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 this.GetRootDirectoryDiskOffset(out rootOffest);
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, 512);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(rootOffest, out buffer, Common.DiskSectorSize);
 
                 //Fetching volume label whose attribute value is 8 in Root Directory.
                 currentPartitionInfo.PartitionLabel = string.Empty;
@@ -712,13 +701,13 @@ namespace PrinoVex.VHDXStorage
 
             if (bRetVal)
             {
-                byte[] bootSectorBuffer = null;
+                byte[] directoryBuffer = null;
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                 if (bRetVal)
                 {
-                    bRetVal = this.ReadAllEntries(ref bootSectorBuffer, 0, 2, false, false, false);
+                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, 2, false, false, false);
                 }
             }
 
@@ -785,13 +774,13 @@ namespace PrinoVex.VHDXStorage
 
                         if (bRetVal)
                         {
-                            byte[] bootSectorBuffer = null;
+                            byte[] directoryBuffer = null;
 
-                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntries(ref bootSectorBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
+                                bRetVal = this.ReadAllEntries(ref directoryBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
                             }
                         }
                     }
@@ -974,10 +963,10 @@ namespace PrinoVex.VHDXStorage
                 LoggerInstance.Error(ex.Message);
             }
 
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)newCurrentClusterNumber;
+            file.ReaderStream = (object)firstClusterNumber;
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.IsDataResident = false;
@@ -1036,8 +1025,8 @@ namespace PrinoVex.VHDXStorage
                 LoggerInstance.Error(ex.Message);
             }
 
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
             if (!string.IsNullOrEmpty(folder.Name) && string.Equals(folder.Name, "$RECYCLEBIN", System.StringComparison.InvariantCultureIgnoreCase))
             {
@@ -1047,7 +1036,7 @@ namespace PrinoVex.VHDXStorage
             if (this.IsShown(folder))
             {
                 this.RaiseFolderFoundEvent(folder);
-                this.AddFolderToPendingState(folder, newCurrentClusterNumber);
+                this.AddFolderToPendingState(folder, firstClusterNumber);
             }
 
             return bRetVal;
@@ -1069,7 +1058,7 @@ namespace PrinoVex.VHDXStorage
                 if (this._allPendingFolderClusters != null)
                     this._allPendingFolderClusters.Clear();
                 
-                bRetVal = this.TraverseRemainingBlock_Improved();
+                bRetVal = this.TraverseRemainingBlockInChunks();
                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
             }
 
@@ -1103,10 +1092,10 @@ namespace PrinoVex.VHDXStorage
             this.RaiseFolderFoundEventFormattedScan(sysFolder);
             return bRetVal;
         }
-        private bool CreateGenericDirectory(out long f_longDirectroyNodeNumber)
+        private bool CreateGenericDirectory(out long p_longDirectoryNodeNumber)
         {
             bool bRetVal = true;
-            f_longDirectroyNodeNumber = 0;
+            p_longDirectoryNodeNumber = 0;
 
             SysFolder sysFolder = new SysFolder();
             sysFolder.Deleted = true;
@@ -1117,7 +1106,7 @@ namespace PrinoVex.VHDXStorage
             sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), this.GenericDirectoryIterator.ToString());
             sysFolder.FolderID.FolderNodeNumber = this.GenericDirectoryIterator;
             sysFolder.ParentFolderID = this.RootFolderNodeNumberInFAT32FormattedScan;
-            f_longDirectroyNodeNumber = this.GenericDirectoryIterator++;
+            p_longDirectoryNodeNumber = this.GenericDirectoryIterator++;
             RaiseFolderFoundEventFormattedScan(sysFolder);
             return bRetVal;
         }
@@ -1129,14 +1118,14 @@ namespace PrinoVex.VHDXStorage
             sysFolder.Name = "Raw Files";
             sysFolder.FolderPath = @"\" + this._currentPartitionInfo.PartitionLabel + @"\" + sysFolder.Name;
             sysFolder.FolderType = SysFolderType.Folder;
-            sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
-            sysFolder.FolderID.FolderNodeNumber = -2;
+            sysFolder.FolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), Common.RawFilesParentFolderID.ToString());
+            sysFolder.FolderID.FolderNodeNumber = Common.RawFilesParentFolderID;
             sysFolder.ParentFolderID = this.RootFolderNodeNumberInFAT32FormattedScan;
             this.RaiseFolderFoundEventFormattedScan(sysFolder);
             m_boolIsRawFilesNodeCreated = true;
             return bRetVal;
         }
-        private bool CreateExtensionFolder(int f_intFileTypeID, string p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, string p_strFileName)
         {
             bool bRetVal = false;
             try
@@ -1148,9 +1137,9 @@ namespace PrinoVex.VHDXStorage
                 sysFolder.FolderType = SysFolderType.Folder;
                 sysFolder.FolderID = new FolderID(this.ReaderID,
                     this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
-                    RawDataReader.InverseID(f_intFileTypeID).ToString());
-                sysFolder.FolderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
-                sysFolder.ParentFolderID = -2;
+                    RawDataReader.InverseID(p_intFileTypeID).ToString());
+                sysFolder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
+                sysFolder.ParentFolderID = Common.RawFilesParentFolderID;
                 this.RaiseFolderFoundEventFormattedScan(sysFolder);
                 bRetVal = true;
             }
@@ -1160,22 +1149,22 @@ namespace PrinoVex.VHDXStorage
             }
             return bRetVal;
         }
-        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile p_objFileFromRaw)
         {
             long lngID = -1;
            
             lngID = RawDataReader.InverseID(p_intFileTypeID);
 
             #region Set File details for RAW Files
-            f_objFileFromRaw.Deleted = true;
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = this._nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngID.ToString());
+            p_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = this._nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, this._currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngID.ToString());
             this._nodeIterator++;
             #endregion
 
-            if (this.IsShown(f_objFileFromRaw))
-                this.RaiseFileFoundEventFormattedScan(f_objFileFromRaw);
+            if (this.IsShown(p_objFileFromRaw))
+                this.RaiseFileFoundEventFormattedScan(p_objFileFromRaw);
         }
 
         private void RaiseFolderFoundEventFormattedScan(SysFolder folder)
@@ -1571,9 +1560,9 @@ namespace PrinoVex.VHDXStorage
 
             if (bRetVal)
             {
-                byte[] bootSectorBuffer = null;
+                byte[] directoryBuffer = null;
 
-                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                 if (null == this._allProcessedDiskOffsets)
                     this._allProcessedDiskOffsets = new HashSet<long>();
@@ -1588,7 +1577,7 @@ namespace PrinoVex.VHDXStorage
                     bRetVal = this.CreateOrphanFolder(offset);
                     if (bRetVal)
                     {
-                        bRetVal = this.ReadAllEntriesFormattedScan(ref bootSectorBuffer, offset, 0x02, false, false, false);
+                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, 0x02, false, false, false);
                     }
                 }
             }
@@ -1604,7 +1593,7 @@ namespace PrinoVex.VHDXStorage
             UInt32 clusterChainValue = 0;
             int iPercent = 1;
             int iTotalCountOfItems = 1;
-            SysFolder sysFoler = null;
+            SysFolder currentFolder = null;
             if (pendingFolders != null && pendingFolders.Count > 0)
             {
                 iTotalCountOfItems = pendingFolders.Count + 1;
@@ -1620,8 +1609,8 @@ namespace PrinoVex.VHDXStorage
 
                 if (pendingFolders.ContainsKey(nodeNumber))
                 {
-                    sysFoler = pendingFolders[nodeNumber];
-                    bRetVal = pendingFolders.Remove(sysFoler.FolderID.FolderNodeNumber);
+                    currentFolder = pendingFolders[nodeNumber];
+                    bRetVal = pendingFolders.Remove(currentFolder.FolderID.FolderNodeNumber);
                 }
 
                 if (null != pendingFoldersCluster && pendingFoldersCluster.Count > 0 && pendingFoldersCluster.ContainsKey(nodeNumber))
@@ -1643,9 +1632,9 @@ namespace PrinoVex.VHDXStorage
 
                         if (bRetVal)
                         {
-                            byte[] bootSectorBuffer = null;
+                            byte[] directoryBuffer = null;
 
-                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out bootSectorBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
+                            bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(offset, out directoryBuffer, (int)this._currentPartitionInfo.BytesPerCluster);
 
                             if (null == this._allProcessedDiskOffsets)
                                 this._allProcessedDiskOffsets = new HashSet<long>();
@@ -1655,7 +1644,7 @@ namespace PrinoVex.VHDXStorage
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref bootSectorBuffer, nodeNumber, clusterChainValue, sysFoler.Deleted, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, nodeNumber, clusterChainValue, currentFolder.Deleted, false, false);
                             }
                         }
                     }
@@ -1836,10 +1825,6 @@ namespace PrinoVex.VHDXStorage
 
             if (isLongName)
                 file.Name = name.Trim();
-            else
-            {
-                string shortName = Encoding.ASCII.GetString(buffer, startIndex, 8).Trim() + "." + Encoding.ASCII.GetString(buffer, startIndex + 8, 3).Trim();
-            }
 
             file.ShortName = Encoding.ASCII.GetString(buffer, startIndex, 8).Trim() + "." + Encoding.ASCII.GetString(buffer, startIndex + 8, 3).Trim();
             ValidateName(file);
@@ -1870,10 +1855,10 @@ namespace PrinoVex.VHDXStorage
                 }
             }
            
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)newCurrentClusterNumber;
+            file.ReaderStream = (object)firstClusterNumber;
 
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
@@ -1884,10 +1869,10 @@ namespace PrinoVex.VHDXStorage
             {
                 foreach(DataRunAttribute dataRun in dataRuns)
                 {
-                    if (m_VHDInternalData == null)
-                        m_VHDInternalData = new List<long>();
-                    if(!m_VHDInternalData.Contains(dataRun.VCNOffset))
-                        m_VHDInternalData.Add(dataRun.VCNOffset);
+                    if (m_FileDataStartOffsets == null)
+                        m_FileDataStartOffsets = new List<long>();
+                    if(!m_FileDataStartOffsets.Contains(dataRun.VCNOffset))
+                        m_FileDataStartOffsets.Add(dataRun.VCNOffset);
                     break;
                 }
             }
@@ -1952,12 +1937,12 @@ namespace PrinoVex.VHDXStorage
                 }
             }
             
-            UInt32 newCurrentClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
-            newCurrentClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
+            UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
+            firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
             Int64 clusterOffset = -1;
 
-            bRetVal = this.GetDiskOffsetFrom(newCurrentClusterNumber, out clusterOffset);
+            bRetVal = this.GetDiskOffsetFrom(firstClusterNumber, out clusterOffset);
 
             folder.FolderID.FolderNodeNumber = clusterOffset;
 
@@ -1970,18 +1955,18 @@ namespace PrinoVex.VHDXStorage
             {
                 this.FolderCount++;
                 this.RaiseFolderFoundEventFormattedScan(folder);
-                this.AddFolderToPendingStateFormattedScan(folder, (UInt32)newCurrentClusterNumber);
+                this.AddFolderToPendingStateFormattedScan(folder, firstClusterNumber);
             }
 
             return bRetVal;
         }
 
-        private bool TraverseRemainingBlock_Improved()
+        private bool TraverseRemainingBlockInChunks()
         {
             long rootDirectoryOffset;
             bool bRetVal = false;
 
-            long NextUnlocatedClusterNumber = 0;
+            long directoryNodeNo = 0;
             int iPercentTemp = 0;
             bRetVal = this.GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
@@ -1991,9 +1976,9 @@ namespace PrinoVex.VHDXStorage
             long partitionEndOffSet = _currentPartitionInfo.Offset +
             _currentPartitionInfo.TotalSpace -
             _currentPartitionInfo.BytesPerSectors;
-            int iVHDStartOffset = 0;
+            int iBytePosition = 0;
             if (eUpdatePercent != null)
-                this.eUpdatePercent(iVHDStartOffset);
+                this.eUpdatePercent(iBytePosition);
 
             while (iCurrentOffSet + (32 * 1024 * 1024) <= partitionEndOffSet)
             {
@@ -2004,47 +1989,47 @@ namespace PrinoVex.VHDXStorage
                 byte[] dataBuffer = null;
                 try
                 {
-                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (int)(32 * 1024 * 1024));
+                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (32 * 1024 * 1024));
                     if (dataBuffer == null)
                     {
                         iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
                         continue;
                     }
-                    iVHDStartOffset = 0;
+                    iBytePosition = 0;
                 }
                 catch (Exception)
                 {
                    iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
                    continue;
                 }
-                while (iVHDStartOffset + _currentPartitionInfo.BytesPerCluster <= dataBuffer.Length)
+                while (iBytePosition + _currentPartitionInfo.BytesPerCluster <= dataBuffer.Length)
                 {
-                    if (m_VHDInternalData != null && m_VHDInternalData.Count > 0)
+                    if (m_FileDataStartOffsets != null && m_FileDataStartOffsets.Count > 0)
                     {
-                        if (m_VHDInternalData.Contains(iCurrentOffSet + iVHDStartOffset))
+                        if (m_FileDataStartOffsets.Contains(iCurrentOffSet + iBytePosition))
                         {
-                            iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                            iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                             continue;
                         }
                     }
 
                     int fileTypeID = -1;
                     byte[] sampleBuffer = new byte[_currentPartitionInfo.BytesPerCluster];
-                    Array.Copy(dataBuffer, iVHDStartOffset, sampleBuffer, 0, sampleBuffer.LongLength);
+                    Array.Copy(dataBuffer, iBytePosition, sampleBuffer, 0, sampleBuffer.LongLength);
 
-                    if (!this._allProcessedDiskOffsets.Contains(iCurrentOffSet + iVHDStartOffset))
+                    if (!this._allProcessedDiskOffsets.Contains(iCurrentOffSet + iBytePosition))
                     {
                         #region Check anomalies of remanant NTFS Presence
-                        bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (iCurrentOffSet + iVHDStartOffset));
+                        bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (iCurrentOffSet + iBytePosition));
                         #endregion
                         bRetVal = this.IsDirectoryClusterFound(ref sampleBuffer);
 
                         if (bRetVal)
-                            bRetVal = this.CreateGenericDirectory(out NextUnlocatedClusterNumber);
+                            bRetVal = this.CreateGenericDirectory(out directoryNodeNo);
 
                         if (bRetVal)
                         {
-                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((iCurrentOffSet + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                            bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, directoryNodeNo, (UInt32)((iCurrentOffSet + iBytePosition - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                             if (bRetVal)
                             {
@@ -2055,11 +2040,11 @@ namespace PrinoVex.VHDXStorage
                             if (this._allPendingFolders != null)
                                 this._allPendingFolderClusters.Clear();
                         }
-                        else if (FileTypeSignatures.IsRawDataFound(ref sampleBuffer, out fileTypeID) && RawDataReader.CheckDuplication(iCurrentOffSet + iVHDStartOffset))
+                        else if (FileTypeSignatures.IsRawDataFound(ref sampleBuffer, out fileTypeID) && RawDataReader.CheckDuplication(iCurrentOffSet + iBytePosition))
                         {
                             SysFile f_objFileFromRaw = null;
 
-                            bRetVal = RawDataReader.GenerateFileFromRawData(this._storageReaderInstance, this.CurrentPartitionInfo.BytesPerCluster, (iCurrentOffSet + iVHDStartOffset), out f_objFileFromRaw, ref fileTypeID, ref this._allProcessedDiskOffsets);
+                            bRetVal = RawDataReader.GenerateFileFromRawData(this._storageReaderInstance, this.CurrentPartitionInfo.BytesPerCluster, (iCurrentOffSet + iBytePosition), out f_objFileFromRaw, ref fileTypeID, ref this._allProcessedDiskOffsets);
 
                             if (bRetVal)
                                 if (!this.m_boolIsRawFilesNodeCreated)
@@ -2077,7 +2062,7 @@ namespace PrinoVex.VHDXStorage
                              }
                         }
                     }
-                    iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                    iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                 }
                 if (eUpdatePercent != null)
                 {
@@ -2095,25 +2080,25 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// 
         /// </summary>
-        /// <param name="p_longTotalPartitionSpace">Total Storage Length of Partition</param>
+        /// <param name="p_longPartitionEndOffset">End offset of the partition</param>
         /// <param name="p_longStartOffset">Start Offest to chuck off the buffer</param>
         /// <returns>Returns True (if Reading is successufl) falis otherwise</returns>
-        private bool ReadLastChunk(long p_longTotalPartitionSpace, long p_longStartOffset)
+        private bool ReadLastChunk(long p_longPartitionEndOffset, long p_longStartOffset)
         {
             bool bRetVal = false;
 
             
             byte[] dataBuffer = null;
             int iPercent = 0;
-            int iVHDStartOffset = 0;
-            long NextUnlocatedClusterNumber = 0;
+            int iBytePosition = 0;
+            long directoryNodeNo = 0;
             long dataRegionOffset;
             this.GetDiskOffsetFrom(2, out dataRegionOffset);
             try
             {
                 bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset,
                     out dataBuffer,
-                    (int)(p_longTotalPartitionSpace - p_longStartOffset));
+                    (int)(p_longPartitionEndOffset - p_longStartOffset));
             }
             catch (Exception)
             {
@@ -2124,34 +2109,34 @@ namespace PrinoVex.VHDXStorage
             {
                 if (dataBuffer.Length > 0)
                 {
-                    while ((iVHDStartOffset + _currentPartitionInfo.BytesPerCluster) <= dataBuffer.Length)
+                    while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= dataBuffer.Length)
                     {
                         byte[] sampleBuffer = new byte[_currentPartitionInfo.BytesPerCluster];
 
-                        Array.Copy(dataBuffer, iVHDStartOffset, sampleBuffer, 0, sampleBuffer.LongLength);
+                        Array.Copy(dataBuffer, iBytePosition, sampleBuffer, 0, sampleBuffer.LongLength);
 
-                        if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iVHDStartOffset))
+                        if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
                         {
-                            #region ADDED TODAY
+                            #region Mark the cluster as processed
                             if (null == this._allProcessedDiskOffsets)
                                 this._allProcessedDiskOffsets = new HashSet<long>();
 
-                            if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iVHDStartOffset))
-                                this._allProcessedDiskOffsets.Add(p_longStartOffset + iVHDStartOffset);
+                            if (!this._allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
+                                this._allProcessedDiskOffsets.Add(p_longStartOffset + iBytePosition);
                             else
                                 break;
                             #endregion
                             #region Check anomalies of remanant NTFS Presence
-                            bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (p_longStartOffset + iVHDStartOffset));
+                            bRetVal = this.ExamineClusterForNTFSFiles(ref sampleBuffer, (p_longStartOffset + iBytePosition));
                             #endregion
                             bRetVal = this.IsDirectoryClusterFound(ref sampleBuffer);
 
                             if (bRetVal)
-                                bRetVal = this.CreateGenericDirectory(out NextUnlocatedClusterNumber);
+                                bRetVal = this.CreateGenericDirectory(out directoryNodeNo);
 
                             if (bRetVal)
                             {
-                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, NextUnlocatedClusterNumber, (UInt32)((p_longStartOffset + iVHDStartOffset - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                                bRetVal = this.ReadAllEntriesFormattedScan(ref sampleBuffer, directoryNodeNo, (UInt32)((p_longStartOffset + iBytePosition - dataRegionOffset) / this._currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                                 if (bRetVal)
                                 {
@@ -2163,13 +2148,13 @@ namespace PrinoVex.VHDXStorage
                                     this._allPendingFolderClusters.Clear();
                             }
                         }
-                        iVHDStartOffset = iVHDStartOffset + (int)_currentPartitionInfo.BytesPerCluster;
+                        iBytePosition = iBytePosition + (int)_currentPartitionInfo.BytesPerCluster;
                     }
                 }
             }
             if (eUpdatePercent != null)
             {
-                iPercent = (int)((p_longStartOffset * 100.0) / p_longTotalPartitionSpace);
+                iPercent = (int)((p_longStartOffset * 100.0) / p_longPartitionEndOffset);
                 if (iPercent >= 0 && iPercent <= 100)
                 {
                     this.eUpdatePercent(iPercent);
@@ -2415,10 +2400,10 @@ namespace PrinoVex.VHDXStorage
             diskOffset = -1;
 
             diskOffset = this._currentPartitionInfo.Offset;
-            long ffa = this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT);
-            ffa += ((long)(startClusterNumber - 2) * this._bootSector.Value.LogicalSectorsPerCluster);
-            ffa *= this._bootSector.Value.BytesPerLogicalSector;
-            diskOffset = diskOffset + ffa;
+            long offsetInPartition = this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT);
+            offsetInPartition += ((long)(startClusterNumber - 2) * this._bootSector.Value.LogicalSectorsPerCluster);
+            offsetInPartition *= this._bootSector.Value.BytesPerLogicalSector;
+            diskOffset = diskOffset + offsetInPartition;
 
             return bRetVal;
         }
@@ -2463,7 +2448,7 @@ namespace PrinoVex.VHDXStorage
                 if (false == currentFile.Deleted)
                     bRetVal = this.ReadNextClusterFromFAT(newCurrentClusterNumber, out newCurrentClusterNumber);
                 else
-                    newCurrentClusterNumber = (UInt32)(++newCurrentClusterNumber);
+                    newCurrentClusterNumber = ++newCurrentClusterNumber;
 
                 if (!bRetVal)
                     break;
@@ -2528,7 +2513,6 @@ namespace PrinoVex.VHDXStorage
 
         private void ValidateName(object fileSystemItem)
         {
-            int iCounter;
             string anomalyFileName = NoNameFileName;
             // Validate against the name for anomaly. If it has, then use short name else use a constant name.
             if (fileSystemItem is SysFile)
@@ -2537,7 +2521,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (string.IsNullOrEmpty((fileSystemItem as SysFile).ShortName))
                     {
-                        (fileSystemItem as SysFile).Name = (fileSystemItem as SysFile).ShortName = (anomalyFileName + (iCounter = ++this._noNameFileIterator).ToString());
+                        (fileSystemItem as SysFile).Name = (fileSystemItem as SysFile).ShortName = (anomalyFileName + (++this._noNameFileIterator).ToString());
                     }
                     else
                     {
@@ -2552,7 +2536,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (string.IsNullOrEmpty((fileSystemItem as SysFolder).ShortName))
                     {
-                        (fileSystemItem as SysFolder).Name = (fileSystemItem as SysFolder).ShortName = (anomalyFileName + (iCounter = ++this._noNameFileIterator).ToString());
+                        (fileSystemItem as SysFolder).Name = (fileSystemItem as SysFolder).ShortName = (anomalyFileName + (++this._noNameFileIterator).ToString());
                     }
                     else
                     {
@@ -2565,7 +2549,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsShown(object fileSystemItem)
         {
             bool bRetVal = false;
-            bool isSystemFile = false;
             bRetVal = true;
             return bRetVal;
         }
