@@ -361,7 +361,7 @@ namespace PrinoVex.VHDXStorage
             p_RawDataEndOffset = -1;
             bool p_boolIsSuccess = true;
             byte[] p_byteCurrentClusterData = null;
-            bool p_boolIsRead_nextCycle = false;
+            bool p_boolReadNextCluster = false;
             int p_intSignatureOffset = 0;
             int p_intOffsetInNextFrame = 0;
             p_boolIsSuccess = p_sysStorageInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteCurrentClusterData, (int)p_longClusterSize);
@@ -370,17 +370,17 @@ namespace PrinoVex.VHDXStorage
                 if (p_byteCurrentClusterData[0] == 0x49 && p_byteCurrentClusterData[1] == 0x44 && p_byteCurrentClusterData[2] == 0x33)
                     p_intSignatureOffset = 10;
             }
-            while (p_boolIsSuccess || p_boolIsRead_nextCycle)
+            while (p_boolIsSuccess || p_boolReadNextCluster)
             {
                 if (m_boolIsStopScan)
                 {
                     break;
                 }
-                if (p_boolIsRead_nextCycle)
+                if (p_boolReadNextCluster)
                 {
                     p_longOffset += p_longClusterSize;
                     p_boolIsSuccess = p_sysStorageInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteCurrentClusterData, (int)p_longClusterSize);
-                    p_boolIsRead_nextCycle = false;
+                    p_boolReadNextCluster = false;
                     if (p_hashAllProcessedDiskOffsets == null)
                         p_hashAllProcessedDiskOffsets = new HashSet<Int64>();
                     if (!p_hashAllProcessedDiskOffsets.Contains(p_longOffset))
@@ -388,7 +388,7 @@ namespace PrinoVex.VHDXStorage
                 }
                 if (p_boolIsSuccess)
                 {
-                    p_boolIsSuccess = ReadMP3Frames(ref p_byteCurrentClusterData, out p_boolIsRead_nextCycle, ref p_intSignatureOffset, ref p_intOffsetInNextFrame, ref p_RawDataEndOffset);
+                    p_boolIsSuccess = ReadMP3Frames(ref p_byteCurrentClusterData, out p_boolReadNextCluster, ref p_intSignatureOffset, ref p_intOffsetInNextFrame, ref p_RawDataEndOffset);
                 }
             }
             return p_boolIsSuccess;
@@ -416,25 +416,25 @@ namespace PrinoVex.VHDXStorage
                     int mp3FrameLength = 0;
                     if (p_intSignatureOffset >= p_byteDataBuffer.Length - 2)
                         return false;
-                    byte lenriformatvbitrateregister = (byte)(p_byteDataBuffer[p_intSignatureOffset + 1] & 0x0F);
-                    byte idformatvbitrateregister = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 0x08) >> 3);
-                    byte layerriformatvbitrateregister = (byte)((lenriformatvbitrateregister & 0x06) >> 1);
+                    byte versionLayerBits = (byte)(p_byteDataBuffer[p_intSignatureOffset + 1] & 0x0F);
+                    byte versionBit = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 0x08) >> 3);
+                    byte layerBits = (byte)((versionLayerBits & 0x06) >> 1);
 
-                    byte bitratesriformatvreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0xF0) >> 4);
-                    byte sampleratfrreformatvreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x0C) >> 2);
-                    byte paddingriformaterverreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x02) >> 1);
+                    byte bitrateIndex = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0xF0) >> 4);
+                    byte sampleRateIndex = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x0C) >> 2);
+                    byte paddingBit = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x02) >> 1);
 
-                    int indexfortargetcolumn = MP3Encoding.ObtainColumnIndexForBitrates(idformatvbitrateregister, layerriformatvbitrateregister);
-                    int bitratevalue = MP3Encoding.BitrateEncoding[bitratesriformatvreg, indexfortargetcolumn];
-                    int sampleratevalue = MP3Encoding.FrequencyEncoding[sampleratfrreformatvreg, idformatvbitrateregister];
+                    int bitrateColumn = MP3Encoding.ObtainColumnIndexForBitrates(versionBit, layerBits);
+                    int bitratevalue = MP3Encoding.BitrateEncoding[bitrateIndex, bitrateColumn];
+                    int sampleratevalue = MP3Encoding.FrequencyEncoding[sampleRateIndex, versionBit];
 
-                    if (paddingriformaterverreg == 0)
+                    if (paddingBit == 0)
                     {
                         mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue);
                     }
                     else
                     {
-                        mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue) + paddingriformaterverreg;
+                        mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue) + paddingBit;
                     }
                     if (p_intSignatureOffset + mp3FrameLength >= p_byteDataBuffer.Length)
                     {
