@@ -621,14 +621,14 @@ namespace PrinoVex.VHDXStorage
         /// function to read 97-2003 office apps file
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="p_intOffset"></param>
+        /// <param name="p_longOffset"></param>
         /// <param name="p_longClusterSize"></param>
         /// <param name="p_longRawDataEndOffset"></param>
         /// <param name="p_strFileAuthor"></param>
         /// <param name="p_strOfficeApp"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ReadRawOffice97_2003Files(VHDXReader p_sysStorageReaderInstance, Int64 p_intOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
+        private static bool ReadRawOffice97_2003Files(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
         {
             p_longRawDataEndOffset = 0;
             p_strFileAuthor = string.Empty;
@@ -636,24 +636,24 @@ namespace PrinoVex.VHDXStorage
             bool f_boolRetValue = false;
             byte[] f_byteDataBuffer = null;
             Int32 p_intOffsetInClusterStream = 0;
-            Int64 p_lognPropertyStreamLength = 0;
+            Int64 p_longPropertyStreamLength = 0;
             Int32 p_intPropertyStreamOffset = 0;
 
             try
             {
-                f_boolRetValue = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_intOffset, out f_byteDataBuffer, (Int32)p_longClusterSize);
+                f_boolRetValue = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out f_byteDataBuffer, (Int32)p_longClusterSize);
                 if (f_boolRetValue)
                 {
-                    p_intOffsetInClusterStream = 0x30; //first empty sector number(FAT length) offset.
-                    Int32 p_intFirstEmptySectorInFAT = BitConverter.ToInt32(f_byteDataBuffer, p_intOffsetInClusterStream);
-                    Int64 p_niFirstEmptySectorDataOffset = (p_intFirstEmptySectorInFAT + 1) * 512;//512 is sector length
-                    p_niFirstEmptySectorDataOffset += p_intOffset;
-                    ParseCompoundFileDirectoryEntry(p_sysStorageReaderInstance, p_niFirstEmptySectorDataOffset, (Int32)p_longClusterSize, out p_intPropertyStreamOffset, out p_lognPropertyStreamLength);
+                    p_intOffsetInClusterStream = 0x30; //first directory sector number offset.
+                    Int32 p_intFirstDirectorySector = BitConverter.ToInt32(f_byteDataBuffer, p_intOffsetInClusterStream);
+                    Int64 p_longDirectoryOffset = (p_intFirstDirectorySector + 1) * 512;//512 is sector length
+                    p_longDirectoryOffset += p_longOffset;
+                    ParseCompoundFileDirectoryEntry(p_sysStorageReaderInstance, p_longDirectoryOffset, (Int32)p_longClusterSize, out p_intPropertyStreamOffset, out p_longPropertyStreamLength);
                     //parse the property set offset
 
                     Int64 p_longPropertySetOffset = (p_intPropertyStreamOffset + 1) * 512;
-                    p_longPropertySetOffset += p_intOffset;
-                    ParsePropertySetStream(p_sysStorageReaderInstance, p_longPropertySetOffset, p_lognPropertyStreamLength, out p_strFileAuthor, out p_strOfficeApp);
+                    p_longPropertySetOffset += p_longOffset;
+                    ParsePropertySetStream(p_sysStorageReaderInstance, p_longPropertySetOffset, p_longPropertyStreamLength, out p_strFileAuthor, out p_strOfficeApp);
 
                     f_boolRetValue = true;
                 }
@@ -669,15 +669,15 @@ namespace PrinoVex.VHDXStorage
         /// function to parse the Compound file directory entry with the contents
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="Offset"></param>
-        /// <param name="p_longClusterSize"></param>
+        /// <param name="p_longOffset"></param>
+        /// <param name="p_intClusterSize"></param>
         /// <param name="p_PropertyStreamOffset"></param>
-        /// <param name="p_PropertyStreamLenght"></param>
+        /// <param name="p_PropertyStreamLength"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ParseCompoundFileDirectoryEntry(VHDXReader p_sysStorageReaderInstance, Int64 Offset, Int32 p_longClusterSize, out Int32 p_PropertyStreamOffset, out Int64 p_PropertyStreamLenght)
+        private static bool ParseCompoundFileDirectoryEntry(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int32 p_intClusterSize, out Int32 p_PropertyStreamOffset, out Int64 p_PropertyStreamLength)
         {
-            p_PropertyStreamLenght = 0;
+            p_PropertyStreamLength = 0;
             p_PropertyStreamOffset = 0;
             bool f_boolRetValue = false;
 
@@ -687,8 +687,8 @@ namespace PrinoVex.VHDXStorage
 
             try
             {
-                f_boolRetValue = (p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(Offset, out f_byteDataBuffer, p_longClusterSize));
-                while (!(p_intCompoundFileDirectoryEntryOffset + 0x80 > p_longClusterSize))
+                f_boolRetValue = (p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out f_byteDataBuffer, p_intClusterSize));
+                while (!(p_intCompoundFileDirectoryEntryOffset + 0x80 > p_intClusterSize))
                 {
                     if (m_boolIsStopScan)
                     {
@@ -712,7 +712,7 @@ namespace PrinoVex.VHDXStorage
                         p_intCompoundFileDirectoryEntryOffset += 4;
 
                         //get the length of the PropertySet stream 
-                        p_PropertyStreamLenght = BitConverter.ToInt64(f_byteDataBuffer, p_intCompoundFileDirectoryEntryOffset);
+                        p_PropertyStreamLength = BitConverter.ToInt64(f_byteDataBuffer, p_intCompoundFileDirectoryEntryOffset);
                         break;
                     }
                     p_intCompoundFileDirectoryEntryOffset += 0x80;
@@ -793,26 +793,26 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to parse the string betweeen non zero values from property items
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_intOffset"></param>
-        /// <param name="f_intPropertyOffset"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_intPropertyBaseOffset"></param>
+        /// <param name="p_intPropertyOffset"></param>
         /// <param name="Value"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static bool ReadPropertyValue(ref byte[] f_byteDataBuffer, Int32 f_intOffset, Int32 f_intPropertyOffset, out string Value)
+        static bool ReadPropertyValue(ref byte[] p_byteDataBuffer, Int32 p_intPropertyBaseOffset, Int32 p_intPropertyOffset, out string Value)
         {
             Value = string.Empty;
             bool f_boolRetValue = false;
 
-            Int32 p_intActualBufferOffset = (f_intOffset + f_intPropertyOffset);
+            Int32 p_intActualBufferOffset = (p_intPropertyBaseOffset + p_intPropertyOffset);
             try
             {
-                if ((f_byteDataBuffer[p_intActualBufferOffset] == 0x1E) && (f_byteDataBuffer[p_intActualBufferOffset + 1] == 0x00) && (f_byteDataBuffer[p_intActualBufferOffset + 2] == 0x00) && (f_byteDataBuffer[p_intActualBufferOffset + 3] == 0x00))
+                if ((p_byteDataBuffer[p_intActualBufferOffset] == 0x1E) && (p_byteDataBuffer[p_intActualBufferOffset + 1] == 0x00) && (p_byteDataBuffer[p_intActualBufferOffset + 2] == 0x00) && (p_byteDataBuffer[p_intActualBufferOffset + 3] == 0x00))
                 {
                     p_intActualBufferOffset += 4;
-                    Int32 p_intCharacterLength = BitConverter.ToInt32(f_byteDataBuffer, p_intActualBufferOffset);
+                    Int32 p_intCharacterLength = BitConverter.ToInt32(p_byteDataBuffer, p_intActualBufferOffset);
                     p_intActualBufferOffset += 4;
-                    Value = System.Text.Encoding.ASCII.GetString(f_byteDataBuffer, (p_intActualBufferOffset), p_intCharacterLength).Replace("\0", "").Trim();
+                    Value = System.Text.Encoding.ASCII.GetString(p_byteDataBuffer, (p_intActualBufferOffset), p_intCharacterLength).Replace("\0", "").Trim();
                 }
             }
             catch (Exception f_eException)
@@ -826,23 +826,23 @@ namespace PrinoVex.VHDXStorage
         /// function to validate bounds of the files being recovered
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="p_intOffset"></param>
-        /// <param name="p_intClusterSize"></param>
+        /// <param name="p_longOffset"></param>
+        /// <param name="p_longClusterSize"></param>
         /// <param name="p_intFileTypeID"></param>
         /// <param name="p_RawDataEndOffset"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ValidateFileBounds(VHDXReader p_sysStorageReaderInstance, Int64 p_intOffset, Int64 p_intClusterSize, Int32 p_intFileTypeID, out Int64 p_RawDataEndOffset, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
+        internal static bool ValidateFileBounds(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, Int32 p_intFileTypeID, out Int64 p_RawDataEndOffset, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             p_RawDataEndOffset = -1;
             bool isBoundsMatched = false;
             byte[] p_byteBuffer = null;
             Int32 trailerOffset = 0;
             Int32 p_intNumOfClustersScanned = 0;
-            Int64 p_longParentOffset = p_intOffset;
+            Int64 p_longStartOffset = p_longOffset;
             try
             {
-                while (p_intNumOfClustersScanned * p_intClusterSize < ConfigurationSettings.MaxSizeForCarving)
+                while (p_intNumOfClustersScanned * p_longClusterSize < ConfigurationSettings.MaxSizeForCarving)
                 {
                     if (m_boolIsStopScan)
                     {
@@ -850,22 +850,22 @@ namespace PrinoVex.VHDXStorage
                     }
                     if (p_hashAllProcessedDiskOffsets == null)
                         p_hashAllProcessedDiskOffsets = new HashSet<Int64>();
-                    if (!p_hashAllProcessedDiskOffsets.Contains(p_intOffset))
+                    if (!p_hashAllProcessedDiskOffsets.Contains(p_longOffset))
                     {
-                        p_hashAllProcessedDiskOffsets.Add(p_intOffset);
+                        p_hashAllProcessedDiskOffsets.Add(p_longOffset);
                     }
-                    isBoundsMatched = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_intOffset, out p_byteBuffer, (Int32)p_intClusterSize);
+                    isBoundsMatched = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteBuffer, (Int32)p_longClusterSize);
                     if (isBoundsMatched)
                     {
                         isBoundsMatched = FileTypeSignatures.CheckTrailerSignature(p_intFileTypeID, ref p_byteBuffer, out trailerOffset);
                         if (isBoundsMatched)
                         {
-                            p_RawDataEndOffset = p_longParentOffset + ((p_intNumOfClustersScanned * p_intClusterSize) + trailerOffset);
+                            p_RawDataEndOffset = p_longStartOffset + ((p_intNumOfClustersScanned * p_longClusterSize) + trailerOffset);
                             break;
                         }
                     }
                     p_intNumOfClustersScanned++;
-                    p_intOffset += p_intClusterSize;
+                    p_longOffset += p_longClusterSize;
                 }
             }
             catch (Exception f_eException)
