@@ -227,7 +227,7 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ParseContentTypeXML(string p_strXMLDirectory, ref Int32 p_intFileTypeID)
         {
-            bool p_boolifSuccess = false;
+            bool p_boolIsSuccess = false;
             try
             {
                 string f_strContentTypeXMLPath = Path.Combine(p_strXMLDirectory, Common.OOXMLContentTypeName);
@@ -242,30 +242,30 @@ namespace PrinoVex.VHDXStorage
                         doc = System.Xml.Linq.XDocument.Load(f_objReader);
                     }
                     System.Xml.Linq.XNamespace xmlns = doc.Root.GetDefaultNamespace();
-                    System.Xml.Linq.XName attributeNames = "{" + xmlns.ToString() + "}" + Common.OOXMLOverrideAttributeName;
-                    var DescendantNodes = doc.Root.Descendants(attributeNames);
-                    var DescendantNodesAttributes = from e in DescendantNodes
+                    System.Xml.Linq.XName overrideElementName = "{" + xmlns.ToString() + "}" + Common.OOXMLOverrideAttributeName;
+                    var DescendantNodes = doc.Root.Descendants(overrideElementName);
+                    var partNames = from e in DescendantNodes
                                                     select (string)e.Attribute(Common.OOXMLPartNameAttribute);
-                    foreach (string DescendantNodesAttribut in DescendantNodesAttributes)
+                    foreach (string partName in partNames)
                     {
-                        if (DescendantNodesAttribut != null)
+                        if (partName != null)
                         {
-                            if (DescendantNodesAttribut.Contains(Common.XLSXIdentifierInOOXML))
+                            if (partName.Contains(Common.XLSXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.XLSX;
-                            else if (DescendantNodesAttribut.Contains(Common.PPTXIdentifierInOOXML))
+                            else if (partName.Contains(Common.PPTXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.PPTX;
-                            else if (DescendantNodesAttribut.Contains(Common.DOCXIdentifierInOOXML))
+                            else if (partName.Contains(Common.DOCXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.DOCX;
                         }
                     }
-                    p_boolifSuccess = true;
+                    p_boolIsSuccess = true;
                 }
             }
             catch (Exception f_eException)
             {
                 ErrorLogger.Error(f_eException);
             }
-            return p_boolifSuccess;
+            return p_boolIsSuccess;
         }
 
         /// <summary>
@@ -275,9 +275,8 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetTemporaryArchivePath()
         {
-            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, Common.TempStorageFolderName);
             string p_strTemporaryArchiveName = "Temp.zip";
-            String p_strTemporaryArchiveFilePath = Path.Combine(p_strTemporaryArchivePath, p_strTemporaryArchiveName);
 
             if (!Directory.Exists(p_strTemporaryArchivePath))
             {
@@ -293,9 +292,8 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetExtractFolderPath()
         {
-            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, Common.TempStorageFolderName);
             string p_strExtractFolderName = "Temp";
-            string p_strExtractFolderPath = Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
             return Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
         }
 
@@ -887,7 +885,6 @@ namespace PrinoVex.VHDXStorage
         internal static bool ConvertRawDataClusterToDataRuns(SysFile p_objFileFromRaw, Int64 p_longOffset, Int64 p_longRawDataEnd, Int64 p_longDiskClusterSize, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool isSuccess = false;
-            Int64 p_intFileSize = p_longRawDataEnd - p_longOffset;
             try
             {
                 List<DataRunAttribute> p_lstDataRunAttribute = new List<DataRunAttribute>();
@@ -920,18 +917,15 @@ namespace PrinoVex.VHDXStorage
         internal static bool ConvertRawDataClusterToDataRuns(Int32 p_intFileTypeID, SysFile p_objFileFromRaw, Int64 p_longOffset, Int64 p_longRawDataEnd, Int64 p_longDiskClusterSize, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool isSuccess = false;
-            Int64 p_intFileSize = 0;
             Int64 clusterLength = 0;
             switch (p_intFileTypeID)
             {
                 case (int)FileTypeIDEnum.FileType.MP3:
-                    p_intFileSize = p_longRawDataEnd;
                     clusterLength = p_longRawDataEnd;
                     break;
                 case (int)FileTypeIDEnum.FileType.AVI:
                 case (int)FileTypeIDEnum.FileType.WAV:
                 case (int)FileTypeIDEnum.FileType.BMP:
-                    p_intFileSize = p_longRawDataEnd;
                     clusterLength = p_longRawDataEnd;
                     break;
 
@@ -949,7 +943,6 @@ namespace PrinoVex.VHDXStorage
                     p_lstDataRunAttribute = new List<DataRunAttribute>();
                 p_lstDataRunAttribute.Add(f_objDataRun);
                 p_objFileFromRaw.VMReaderStream = p_lstDataRunAttribute;
-                int p_intClustersScanned = (int)(p_longOffset + p_longRawDataEnd) / (int)p_longDiskClusterSize;
                 isSuccess = true;
             }
             catch (Exception f_eException)
