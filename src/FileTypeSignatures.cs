@@ -8,36 +8,36 @@ namespace PrinoVex.VHDXStorage
         static ILog ErrorLogger = LogManager.GetLogger(typeof(FileTypeSignatures));
 
         internal static bool CheckTrailerSignature
-            (int p_intFileTypeID, ref byte[] f_byteBuffer
+            (int p_intFileTypeID, ref byte[] p_byteBuffer
                                     /*File Buffer*/,out int OffsetFromStart)
         {
-            bool IsDetectionStart = false;
+            bool isSignatureFound = false;
             OffsetFromStart = -1;
             try
             {
                 switch (p_intFileTypeID)
                 {
                     case (int)FileTypeIDEnum.FileType.ZIP:
-                        if (IsZipTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsZipTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.JPEG:
-                        if (IsJPEGTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsJPEGTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.GIF:
-                        if (IsGIFTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsGIFTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.PDF:
-                        if (IsPDFTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsPDFTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.PNG:
-                        if (IsPNGTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsPNGTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.OFFICE2007_15:
-                        if (IsOffice2007_2015TrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsOffice2007_2015TrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.MPG:
-                        if (IsMPEGTrailerSignatureFound(ref f_byteBuffer, out OffsetFromStart))
-                            IsDetectionStart = true; break;
+                        if (IsMPEGTrailerSignatureFound(ref p_byteBuffer, out OffsetFromStart))
+                            isSignatureFound = true; break;
                     case (int)FileTypeIDEnum.FileType.OFFICE972003:
                         break;
                     case (int)FileTypeIDEnum.FileType.DOC:
@@ -68,13 +68,13 @@ namespace PrinoVex.VHDXStorage
             {
                ErrorLogger.Error(ex);
             }
-            return IsDetectionStart;
+            return isSignatureFound;
         }
 
         internal static bool IsRawDataFound(ref byte[] p_byteBuffer,
                                                 out int p_intFileTypeID)
         {
-            bool IsDetectionStart = false;
+            bool isSignatureFound = false;
             p_intFileTypeID = (int)FileTypeIDEnum.FileType.None;
 
             if (IsJPEGSignatureFound(ref p_byteBuffer, out p_intFileTypeID) ||
@@ -88,17 +88,17 @@ namespace PrinoVex.VHDXStorage
                 IsAVISignatureFound(ref p_byteBuffer, out p_intFileTypeID) ||
                 IsBMPSignatureFound(ref p_byteBuffer, out p_intFileTypeID))
             {
-                IsDetectionStart = true;
+                isSignatureFound = true;
             }
-            return IsDetectionStart;
+            return isSignatureFound;
         }
 
-        internal static byte GetLowerNibble(byte p_intByte)
+        internal static byte GetUpperNibble(byte p_byteValue)
         {
             Byte num = 0;
             try
             {
-                num = (Byte)((p_intByte & 240) >> 4);
+                num = (Byte)((p_byteValue & 240) >> 4);
             }
             catch(Exception ex)
             {
@@ -241,7 +241,7 @@ namespace PrinoVex.VHDXStorage
                     if (p_byteBuffer[i] == 0 &&
                         p_byteBuffer[i + 1] == 59 && p_byteBuffer[i + 3] == 0 && p_byteBuffer[i + 4] == 0)
                     {
-                        // GIF SIGNATURE FOUND
+                        // GIF TRAILER SIGNATURE FOUND
                         OffsetFromStart = i + 2;
                         p_isSignatureFound = true;
                         break;
@@ -565,7 +565,7 @@ namespace PrinoVex.VHDXStorage
             bool p_isSignatureFound = false;
             p_intFileTypeID = (int)FileTypeIDEnum.FileType.None;
 
-            if ((p_byteBuffer[0] == 0 && p_byteBuffer[1] == 0 && p_byteBuffer[2] == 1 && GetLowerNibble(p_byteBuffer[3]) == 11))
+            if ((p_byteBuffer[0] == 0 && p_byteBuffer[1] == 0 && p_byteBuffer[2] == 1 && GetUpperNibble(p_byteBuffer[3]) == 11))
             {
                 // MPEG SIGNATURE FOUND
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.MPG;
