@@ -18,7 +18,7 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// holds count for number of raw files generated
         /// </summary>
-        static Int64 S_intRawFilesIterator;
+        static Int64 m_longRawFilesCount;
         /// <summary>
         /// holds flag for stopping the carving process intermediately
         /// </summary>
@@ -42,17 +42,17 @@ namespace PrinoVex.VHDXStorage
         /// True:Folder already exists
         /// False:Folder not exists
         /// </summary>
-        /// <param name="f_intFileTypeID"></param>
+        /// <param name="p_intFileTypeID"></param>
         /// <param name="p_AllFolders"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool CheckIfFolderForExtensionIsCreated(int f_intFileTypeID, ref Dictionary<Int64, Dictionary<Int64, object>> p_AllFolders)
+        internal static bool CheckIfFolderForExtensionIsCreated(int p_intFileTypeID, ref Dictionary<Int64, Dictionary<Int64, object>> p_AllFolders)
         {
             bool f_boolFlag = false;
             try
             {
-                Int64 f_intFolderID = InverseID(f_intFileTypeID);
-                f_boolFlag = p_AllFolders.ContainsKey(f_intFolderID);
+                Int64 f_longFolderID = InverseID(p_intFileTypeID);
+                f_boolFlag = p_AllFolders.ContainsKey(f_longFolderID);
             }
             catch (Exception f_eException)
             {
@@ -136,7 +136,7 @@ namespace PrinoVex.VHDXStorage
                 if (isSuccess)
                 {
                     strExtension = ((FileTypeIDEnum.FileType)p_intFileTypeID).ToString();
-                    p_objFileFromRaw.Name = strExtension + (S_intRawFilesIterator++) + "." + strExtension.ToLower();
+                    p_objFileFromRaw.Name = strExtension + (m_longRawFilesCount++) + "." + strExtension.ToLower();
                     p_objFileFromRaw.Modified = p_objFileFromRaw.Created = p_objFileFromRaw.LastAccess = DateTime.Today;
                     m_ProcessedDiskOffsets.Add(p_longOffset);
                 }
@@ -500,20 +500,20 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to read avi, wave file size
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_longFileSizeInBytes"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_longFileSizeInBytes"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRIFFBasedFileSize(ref byte[] f_byteDataBuffer, out Int64 f_longFileSizeInBytes)
+        internal static bool ReadRIFFBasedFileSize(ref byte[] p_byteDataBuffer, out Int64 p_longFileSizeInBytes)
         {
             bool isSuccess = false;
-            f_longFileSizeInBytes = 0;
+            p_longFileSizeInBytes = 0;
             try
             {
                 Int32 f_intOffset = 0;
                 f_intOffset += 4; // to bypass RIFF signature
-                f_longFileSizeInBytes = BitConverter.ToInt32(f_byteDataBuffer, f_intOffset);
-                f_longFileSizeInBytes = f_longFileSizeInBytes + 8;//size of Actual length in the header+8 is size of file.
+                p_longFileSizeInBytes = BitConverter.ToInt32(p_byteDataBuffer, f_intOffset);
+                p_longFileSizeInBytes = p_longFileSizeInBytes + 8;//size of Actual length in the header+8 is size of file.
                 isSuccess = true;
             }
             catch (Exception f_eException)
@@ -562,21 +562,21 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to read bmp file size
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_longFileSizeInBytes"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_longFileSizeInBytes"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadBMPFileSize(ref byte[] f_byteDataBuffer, out Int64 f_longFileSizeInBytes)
+        internal static bool ReadBMPFileSize(ref byte[] p_byteDataBuffer, out Int64 p_longFileSizeInBytes)
         {
             bool isSuccess = false;
-            f_longFileSizeInBytes = 0;
+            p_longFileSizeInBytes = 0;
             Int64 f_longMaxFileSizeInBytes = 20971520;// i.e. 20MB
             try
             {
                 Int32 f_intOffset = 0;
                 f_intOffset += 2;// to bypass BM Signature
-                f_longFileSizeInBytes = BitConverter.ToInt32(f_byteDataBuffer, f_intOffset);
-                if (f_longFileSizeInBytes < 0 || f_longFileSizeInBytes > f_longMaxFileSizeInBytes)
+                p_longFileSizeInBytes = BitConverter.ToInt32(p_byteDataBuffer, f_intOffset);
+                if (p_longFileSizeInBytes < 0 || p_longFileSizeInBytes > f_longMaxFileSizeInBytes)
                     return isSuccess;
                 isSuccess = true;
             }
@@ -593,17 +593,17 @@ namespace PrinoVex.VHDXStorage
         /// <param name="p_sysStorageReaderInstance"></param>
         /// <param name="p_longOffset"></param>
         /// <param name="p_longClusterSize"></param>
-        /// <param name="f_longRawDataEnd"></param>
+        /// <param name="p_longRawDataEnd"></param>
         /// <param name="p_intFileTypeID"></param>
         /// <param name="p_objFileFromRaw"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ConstructRawOfficeFiles(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 f_longRawDataEnd, ref Int32 p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
+        internal static bool ConstructRawOfficeFiles(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEnd, ref Int32 p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool f_boolRetValue = false;
             string p_strAuthor = string.Empty, p_strOfficeApp = string.Empty;
-            f_longRawDataEnd = -1;
-            f_boolRetValue = ReadRawOffice97_2003Files(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out f_longRawDataEnd, out p_strAuthor, out p_strOfficeApp);
+            p_longRawDataEnd = -1;
+            f_boolRetValue = ReadRawOffice97_2003Files(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out p_longRawDataEnd, out p_strAuthor, out p_strOfficeApp);
             if (p_strOfficeApp.Contains("Word"))
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.DOC;
             else if (p_strOfficeApp.Contains("PowerPoint"))
@@ -611,7 +611,7 @@ namespace PrinoVex.VHDXStorage
             else if (p_strOfficeApp.Contains("Excel"))
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.XLS;
             string extension = ((FileTypeIDEnum.FileType)p_intFileTypeID).ToString();
-            p_objFileFromRaw.Name = p_strAuthor + (S_intRawFilesIterator++) + "." + extension.ToLower();
+            p_objFileFromRaw.Name = p_strAuthor + (m_longRawFilesCount++) + "." + extension.ToLower();
             return f_boolRetValue;
         }
 
