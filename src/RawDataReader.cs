@@ -18,7 +18,7 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// holds count for number of raw files generated
         /// </summary>
-        static Int64 S_intRawFilesIterator;
+        static Int64 m_longRawFilesCount;
         /// <summary>
         /// holds flag for stopping the carving process intermediately
         /// </summary>
@@ -42,17 +42,17 @@ namespace PrinoVex.VHDXStorage
         /// True:Folder already exists
         /// False:Folder not exists
         /// </summary>
-        /// <param name="f_intFileTypeID"></param>
+        /// <param name="p_intFileTypeID"></param>
         /// <param name="p_AllFolders"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool CheckIfFolderForExtensionIsCreated(int f_intFileTypeID, ref Dictionary<Int64, Dictionary<Int64, object>> p_AllFolders)
+        internal static bool CheckIfFolderForExtensionIsCreated(int p_intFileTypeID, ref Dictionary<Int64, Dictionary<Int64, object>> p_AllFolders)
         {
             bool f_boolFlag = false;
             try
             {
-                Int64 f_intFolderID = InverseID(f_intFileTypeID);
-                f_boolFlag = p_AllFolders.ContainsKey(f_intFolderID);
+                Int64 f_longFolderID = InverseID(p_intFileTypeID);
+                f_boolFlag = p_AllFolders.ContainsKey(f_longFolderID);
             }
             catch (Exception f_eException)
             {
@@ -136,7 +136,7 @@ namespace PrinoVex.VHDXStorage
                 if (isSuccess)
                 {
                     strExtension = ((FileTypeIDEnum.FileType)p_intFileTypeID).ToString();
-                    p_objFileFromRaw.Name = strExtension + (S_intRawFilesIterator++) + "." + strExtension.ToLower();
+                    p_objFileFromRaw.Name = strExtension + (m_longRawFilesCount++) + "." + strExtension.ToLower();
                     p_objFileFromRaw.Modified = p_objFileFromRaw.Created = p_objFileFromRaw.LastAccess = DateTime.Today;
                     m_ProcessedDiskOffsets.Add(p_longOffset);
                 }
@@ -227,7 +227,7 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ParseContentTypeXML(string p_strXMLDirectory, ref Int32 p_intFileTypeID)
         {
-            bool p_boolifSuccess = false;
+            bool p_boolIsSuccess = false;
             try
             {
                 string f_strContentTypeXMLPath = Path.Combine(p_strXMLDirectory, Common.OOXMLContentTypeName);
@@ -242,30 +242,30 @@ namespace PrinoVex.VHDXStorage
                         doc = System.Xml.Linq.XDocument.Load(f_objReader);
                     }
                     System.Xml.Linq.XNamespace xmlns = doc.Root.GetDefaultNamespace();
-                    System.Xml.Linq.XName attributeNames = "{" + xmlns.ToString() + "}" + Common.OOXMLOverrideAttributeName;
-                    var DescendantNodes = doc.Root.Descendants(attributeNames);
-                    var DescendantNodesAttributes = from e in DescendantNodes
+                    System.Xml.Linq.XName overrideElementName = "{" + xmlns.ToString() + "}" + Common.OOXMLOverrideAttributeName;
+                    var DescendantNodes = doc.Root.Descendants(overrideElementName);
+                    var partNames = from e in DescendantNodes
                                                     select (string)e.Attribute(Common.OOXMLPartNameAttribute);
-                    foreach (string DescendantNodesAttribut in DescendantNodesAttributes)
+                    foreach (string partName in partNames)
                     {
-                        if (DescendantNodesAttribut != null)
+                        if (partName != null)
                         {
-                            if (DescendantNodesAttribut.Contains(Common.XLSXIdentifierInOOXML))
+                            if (partName.Contains(Common.XLSXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.XLSX;
-                            else if (DescendantNodesAttribut.Contains(Common.PPTXIdentifierInOOXML))
+                            else if (partName.Contains(Common.PPTXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.PPTX;
-                            else if (DescendantNodesAttribut.Contains(Common.DOCXIdentifierInOOXML))
+                            else if (partName.Contains(Common.DOCXIdentifierInOOXML))
                                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.DOCX;
                         }
                     }
-                    p_boolifSuccess = true;
+                    p_boolIsSuccess = true;
                 }
             }
             catch (Exception f_eException)
             {
                 ErrorLogger.Error(f_eException);
             }
-            return p_boolifSuccess;
+            return p_boolIsSuccess;
         }
 
         /// <summary>
@@ -275,9 +275,8 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetTemporaryArchivePath()
         {
-            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, Common.TempStorageFolderName);
             string p_strTemporaryArchiveName = "Temp.zip";
-            String p_strTemporaryArchiveFilePath = Path.Combine(p_strTemporaryArchivePath, p_strTemporaryArchiveName);
 
             if (!Directory.Exists(p_strTemporaryArchivePath))
             {
@@ -293,9 +292,8 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetExtractFolderPath()
         {
-            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, "Temp");
+            string p_strTemporaryArchivePath = Path.Combine(System.Environment.CurrentDirectory, Common.TempStorageFolderName);
             string p_strExtractFolderName = "Temp";
-            string p_strExtractFolderPath = Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
             return Path.Combine(p_strTemporaryArchivePath, p_strExtractFolderName);
         }
 
@@ -361,7 +359,7 @@ namespace PrinoVex.VHDXStorage
             p_RawDataEndOffset = -1;
             bool p_boolIsSuccess = true;
             byte[] p_byteCurrentClusterData = null;
-            bool p_boolIsRead_nextCycle = false;
+            bool p_boolReadNextCluster = false;
             int p_intSignatureOffset = 0;
             int p_intOffsetInNextFrame = 0;
             p_boolIsSuccess = p_sysStorageInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteCurrentClusterData, (int)p_longClusterSize);
@@ -370,17 +368,17 @@ namespace PrinoVex.VHDXStorage
                 if (p_byteCurrentClusterData[0] == 0x49 && p_byteCurrentClusterData[1] == 0x44 && p_byteCurrentClusterData[2] == 0x33)
                     p_intSignatureOffset = 10;
             }
-            while (p_boolIsSuccess || p_boolIsRead_nextCycle)
+            while (p_boolIsSuccess || p_boolReadNextCluster)
             {
                 if (m_boolIsStopScan)
                 {
                     break;
                 }
-                if (p_boolIsRead_nextCycle)
+                if (p_boolReadNextCluster)
                 {
                     p_longOffset += p_longClusterSize;
                     p_boolIsSuccess = p_sysStorageInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteCurrentClusterData, (int)p_longClusterSize);
-                    p_boolIsRead_nextCycle = false;
+                    p_boolReadNextCluster = false;
                     if (p_hashAllProcessedDiskOffsets == null)
                         p_hashAllProcessedDiskOffsets = new HashSet<Int64>();
                     if (!p_hashAllProcessedDiskOffsets.Contains(p_longOffset))
@@ -388,7 +386,7 @@ namespace PrinoVex.VHDXStorage
                 }
                 if (p_boolIsSuccess)
                 {
-                    p_boolIsSuccess = ReadMP3Frames(ref p_byteCurrentClusterData, out p_boolIsRead_nextCycle, ref p_intSignatureOffset, ref p_intOffsetInNextFrame, ref p_RawDataEndOffset);
+                    p_boolIsSuccess = ReadMP3Frames(ref p_byteCurrentClusterData, out p_boolReadNextCluster, ref p_intSignatureOffset, ref p_intOffsetInNextFrame, ref p_RawDataEndOffset);
                 }
             }
             return p_boolIsSuccess;
@@ -416,25 +414,25 @@ namespace PrinoVex.VHDXStorage
                     int mp3FrameLength = 0;
                     if (p_intSignatureOffset >= p_byteDataBuffer.Length - 2)
                         return false;
-                    byte lenriformatvbitrateregister = (byte)(p_byteDataBuffer[p_intSignatureOffset + 1] & 0x0F);
-                    byte idformatvbitrateregister = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 0x08) >> 3);
-                    byte layerriformatvbitrateregister = (byte)((lenriformatvbitrateregister & 0x06) >> 1);
+                    byte versionLayerBits = (byte)(p_byteDataBuffer[p_intSignatureOffset + 1] & 0x0F);
+                    byte versionBit = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 0x08) >> 3);
+                    byte layerBits = (byte)((versionLayerBits & 0x06) >> 1);
 
-                    byte bitratesriformatvreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0xF0) >> 4);
-                    byte sampleratfrreformatvreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x0C) >> 2);
-                    byte paddingriformaterverreg = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x02) >> 1);
+                    byte bitrateIndex = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0xF0) >> 4);
+                    byte sampleRateIndex = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x0C) >> 2);
+                    byte paddingBit = (byte)((p_byteDataBuffer[p_intSignatureOffset + 2] & 0x02) >> 1);
 
-                    int indexfortargetcolumn = MP3Encoding.ObtainColumnIndexForBitrates(idformatvbitrateregister, layerriformatvbitrateregister);
-                    int bitratevalue = MP3Encoding.BitrateEncoding[bitratesriformatvreg, indexfortargetcolumn];
-                    int sampleratevalue = MP3Encoding.FrequencyEncoding[sampleratfrreformatvreg, idformatvbitrateregister];
+                    int bitrateColumn = MP3Encoding.ObtainColumnIndexForBitrates(versionBit, layerBits);
+                    int bitratevalue = MP3Encoding.BitrateEncoding[bitrateIndex, bitrateColumn];
+                    int sampleratevalue = MP3Encoding.FrequencyEncoding[sampleRateIndex, versionBit];
 
-                    if (paddingriformaterverreg == 0)
+                    if (paddingBit == 0)
                     {
                         mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue);
                     }
                     else
                     {
-                        mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue) + paddingriformaterverreg;
+                        mp3FrameLength = ((144 * (bitratevalue * 1000)) / sampleratevalue) + paddingBit;
                     }
                     if (p_intSignatureOffset + mp3FrameLength >= p_byteDataBuffer.Length)
                     {
@@ -502,20 +500,20 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to read avi, wave file size
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_longFileSizeInBytes"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_longFileSizeInBytes"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRIFFBasedFileSize(ref byte[] f_byteDataBuffer, out Int64 f_longFileSizeInBytes)
+        internal static bool ReadRIFFBasedFileSize(ref byte[] p_byteDataBuffer, out Int64 p_longFileSizeInBytes)
         {
             bool isSuccess = false;
-            f_longFileSizeInBytes = 0;
+            p_longFileSizeInBytes = 0;
             try
             {
                 Int32 f_intOffset = 0;
                 f_intOffset += 4; // to bypass RIFF signature
-                f_longFileSizeInBytes = BitConverter.ToInt32(f_byteDataBuffer, f_intOffset);
-                f_longFileSizeInBytes = f_longFileSizeInBytes + 8;//size of Actual length in the header+8 is size of file.
+                p_longFileSizeInBytes = BitConverter.ToInt32(p_byteDataBuffer, f_intOffset);
+                p_longFileSizeInBytes = p_longFileSizeInBytes + 8;//size of Actual length in the header+8 is size of file.
                 isSuccess = true;
             }
             catch (Exception f_eException)
@@ -564,21 +562,21 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to read bmp file size
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_longFileSizeInBytes"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_longFileSizeInBytes"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadBMPFileSize(ref byte[] f_byteDataBuffer, out Int64 f_longFileSizeInBytes)
+        internal static bool ReadBMPFileSize(ref byte[] p_byteDataBuffer, out Int64 p_longFileSizeInBytes)
         {
             bool isSuccess = false;
-            f_longFileSizeInBytes = 0;
+            p_longFileSizeInBytes = 0;
             Int64 f_longMaxFileSizeInBytes = 20971520;// i.e. 20MB
             try
             {
                 Int32 f_intOffset = 0;
                 f_intOffset += 2;// to bypass BM Signature
-                f_longFileSizeInBytes = BitConverter.ToInt32(f_byteDataBuffer, f_intOffset);
-                if (f_longFileSizeInBytes < 0 || f_longFileSizeInBytes > f_longMaxFileSizeInBytes)
+                p_longFileSizeInBytes = BitConverter.ToInt32(p_byteDataBuffer, f_intOffset);
+                if (p_longFileSizeInBytes < 0 || p_longFileSizeInBytes > f_longMaxFileSizeInBytes)
                     return isSuccess;
                 isSuccess = true;
             }
@@ -595,17 +593,17 @@ namespace PrinoVex.VHDXStorage
         /// <param name="p_sysStorageReaderInstance"></param>
         /// <param name="p_longOffset"></param>
         /// <param name="p_longClusterSize"></param>
-        /// <param name="f_longRawDataEnd"></param>
+        /// <param name="p_longRawDataEnd"></param>
         /// <param name="p_intFileTypeID"></param>
         /// <param name="p_objFileFromRaw"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ConstructRawOfficeFiles(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 f_longRawDataEnd, ref Int32 p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
+        internal static bool ConstructRawOfficeFiles(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEnd, ref Int32 p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool f_boolRetValue = false;
             string p_strAuthor = string.Empty, p_strOfficeApp = string.Empty;
-            f_longRawDataEnd = -1;
-            f_boolRetValue = ReadRawOffice97_2003Files(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out f_longRawDataEnd, out p_strAuthor, out p_strOfficeApp);
+            p_longRawDataEnd = -1;
+            f_boolRetValue = ReadRawOffice97_2003Files(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out p_longRawDataEnd, out p_strAuthor, out p_strOfficeApp);
             if (p_strOfficeApp.Contains("Word"))
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.DOC;
             else if (p_strOfficeApp.Contains("PowerPoint"))
@@ -613,7 +611,7 @@ namespace PrinoVex.VHDXStorage
             else if (p_strOfficeApp.Contains("Excel"))
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.XLS;
             string extension = ((FileTypeIDEnum.FileType)p_intFileTypeID).ToString();
-            p_objFileFromRaw.Name = p_strAuthor + (S_intRawFilesIterator++) + "." + extension.ToLower();
+            p_objFileFromRaw.Name = p_strAuthor + (m_longRawFilesCount++) + "." + extension.ToLower();
             return f_boolRetValue;
         }
 
@@ -621,14 +619,14 @@ namespace PrinoVex.VHDXStorage
         /// function to read 97-2003 office apps file
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="p_intOffset"></param>
+        /// <param name="p_longOffset"></param>
         /// <param name="p_longClusterSize"></param>
         /// <param name="p_longRawDataEndOffset"></param>
         /// <param name="p_strFileAuthor"></param>
         /// <param name="p_strOfficeApp"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ReadRawOffice97_2003Files(VHDXReader p_sysStorageReaderInstance, Int64 p_intOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
+        private static bool ReadRawOffice97_2003Files(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, out Int64 p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
         {
             p_longRawDataEndOffset = 0;
             p_strFileAuthor = string.Empty;
@@ -636,24 +634,24 @@ namespace PrinoVex.VHDXStorage
             bool f_boolRetValue = false;
             byte[] f_byteDataBuffer = null;
             Int32 p_intOffsetInClusterStream = 0;
-            Int64 p_lognPropertyStreamLength = 0;
+            Int64 p_longPropertyStreamLength = 0;
             Int32 p_intPropertyStreamOffset = 0;
 
             try
             {
-                f_boolRetValue = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_intOffset, out f_byteDataBuffer, (Int32)p_longClusterSize);
+                f_boolRetValue = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out f_byteDataBuffer, (Int32)p_longClusterSize);
                 if (f_boolRetValue)
                 {
-                    p_intOffsetInClusterStream = 0x30; //first empty sector number(FAT length) offset.
-                    Int32 p_intFirstEmptySectorInFAT = BitConverter.ToInt32(f_byteDataBuffer, p_intOffsetInClusterStream);
-                    Int64 p_niFirstEmptySectorDataOffset = (p_intFirstEmptySectorInFAT + 1) * 512;//512 is sector length
-                    p_niFirstEmptySectorDataOffset += p_intOffset;
-                    ParseCompoundFileDirectoryEntry(p_sysStorageReaderInstance, p_niFirstEmptySectorDataOffset, (Int32)p_longClusterSize, out p_intPropertyStreamOffset, out p_lognPropertyStreamLength);
+                    p_intOffsetInClusterStream = 0x30; //first directory sector number offset.
+                    Int32 p_intFirstDirectorySector = BitConverter.ToInt32(f_byteDataBuffer, p_intOffsetInClusterStream);
+                    Int64 p_longDirectoryOffset = (p_intFirstDirectorySector + 1) * 512;//512 is sector length
+                    p_longDirectoryOffset += p_longOffset;
+                    ParseCompoundFileDirectoryEntry(p_sysStorageReaderInstance, p_longDirectoryOffset, (Int32)p_longClusterSize, out p_intPropertyStreamOffset, out p_longPropertyStreamLength);
                     //parse the property set offset
 
                     Int64 p_longPropertySetOffset = (p_intPropertyStreamOffset + 1) * 512;
-                    p_longPropertySetOffset += p_intOffset;
-                    ParsePropertySetStream(p_sysStorageReaderInstance, p_longPropertySetOffset, p_lognPropertyStreamLength, out p_strFileAuthor, out p_strOfficeApp);
+                    p_longPropertySetOffset += p_longOffset;
+                    ParsePropertySetStream(p_sysStorageReaderInstance, p_longPropertySetOffset, p_longPropertyStreamLength, out p_strFileAuthor, out p_strOfficeApp);
 
                     f_boolRetValue = true;
                 }
@@ -669,15 +667,15 @@ namespace PrinoVex.VHDXStorage
         /// function to parse the Compound file directory entry with the contents
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="Offset"></param>
-        /// <param name="p_longClusterSize"></param>
+        /// <param name="p_longOffset"></param>
+        /// <param name="p_intClusterSize"></param>
         /// <param name="p_PropertyStreamOffset"></param>
-        /// <param name="p_PropertyStreamLenght"></param>
+        /// <param name="p_PropertyStreamLength"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ParseCompoundFileDirectoryEntry(VHDXReader p_sysStorageReaderInstance, Int64 Offset, Int32 p_longClusterSize, out Int32 p_PropertyStreamOffset, out Int64 p_PropertyStreamLenght)
+        private static bool ParseCompoundFileDirectoryEntry(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int32 p_intClusterSize, out Int32 p_PropertyStreamOffset, out Int64 p_PropertyStreamLength)
         {
-            p_PropertyStreamLenght = 0;
+            p_PropertyStreamLength = 0;
             p_PropertyStreamOffset = 0;
             bool f_boolRetValue = false;
 
@@ -687,8 +685,8 @@ namespace PrinoVex.VHDXStorage
 
             try
             {
-                f_boolRetValue = (p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(Offset, out f_byteDataBuffer, p_longClusterSize));
-                while (!(p_intCompoundFileDirectoryEntryOffset + 0x80 > p_longClusterSize))
+                f_boolRetValue = (p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out f_byteDataBuffer, p_intClusterSize));
+                while (!(p_intCompoundFileDirectoryEntryOffset + 0x80 > p_intClusterSize))
                 {
                     if (m_boolIsStopScan)
                     {
@@ -712,7 +710,7 @@ namespace PrinoVex.VHDXStorage
                         p_intCompoundFileDirectoryEntryOffset += 4;
 
                         //get the length of the PropertySet stream 
-                        p_PropertyStreamLenght = BitConverter.ToInt64(f_byteDataBuffer, p_intCompoundFileDirectoryEntryOffset);
+                        p_PropertyStreamLength = BitConverter.ToInt64(f_byteDataBuffer, p_intCompoundFileDirectoryEntryOffset);
                         break;
                     }
                     p_intCompoundFileDirectoryEntryOffset += 0x80;
@@ -793,26 +791,26 @@ namespace PrinoVex.VHDXStorage
         /// <summary>
         /// function to parse the string betweeen non zero values from property items
         /// </summary>
-        /// <param name="f_byteDataBuffer"></param>
-        /// <param name="f_intOffset"></param>
-        /// <param name="f_intPropertyOffset"></param>
+        /// <param name="p_byteDataBuffer"></param>
+        /// <param name="p_intPropertyBaseOffset"></param>
+        /// <param name="p_intPropertyOffset"></param>
         /// <param name="Value"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static bool ReadPropertyValue(ref byte[] f_byteDataBuffer, Int32 f_intOffset, Int32 f_intPropertyOffset, out string Value)
+        static bool ReadPropertyValue(ref byte[] p_byteDataBuffer, Int32 p_intPropertyBaseOffset, Int32 p_intPropertyOffset, out string Value)
         {
             Value = string.Empty;
             bool f_boolRetValue = false;
 
-            Int32 p_intActualBufferOffset = (f_intOffset + f_intPropertyOffset);
+            Int32 p_intActualBufferOffset = (p_intPropertyBaseOffset + p_intPropertyOffset);
             try
             {
-                if ((f_byteDataBuffer[p_intActualBufferOffset] == 0x1E) && (f_byteDataBuffer[p_intActualBufferOffset + 1] == 0x00) && (f_byteDataBuffer[p_intActualBufferOffset + 2] == 0x00) && (f_byteDataBuffer[p_intActualBufferOffset + 3] == 0x00))
+                if ((p_byteDataBuffer[p_intActualBufferOffset] == 0x1E) && (p_byteDataBuffer[p_intActualBufferOffset + 1] == 0x00) && (p_byteDataBuffer[p_intActualBufferOffset + 2] == 0x00) && (p_byteDataBuffer[p_intActualBufferOffset + 3] == 0x00))
                 {
                     p_intActualBufferOffset += 4;
-                    Int32 p_intCharacterLength = BitConverter.ToInt32(f_byteDataBuffer, p_intActualBufferOffset);
+                    Int32 p_intCharacterLength = BitConverter.ToInt32(p_byteDataBuffer, p_intActualBufferOffset);
                     p_intActualBufferOffset += 4;
-                    Value = System.Text.Encoding.ASCII.GetString(f_byteDataBuffer, (p_intActualBufferOffset), p_intCharacterLength).Replace("\0", "").Trim();
+                    Value = System.Text.Encoding.ASCII.GetString(p_byteDataBuffer, (p_intActualBufferOffset), p_intCharacterLength).Replace("\0", "").Trim();
                 }
             }
             catch (Exception f_eException)
@@ -826,23 +824,23 @@ namespace PrinoVex.VHDXStorage
         /// function to validate bounds of the files being recovered
         /// </summary>
         /// <param name="p_sysStorageReaderInstance"></param>
-        /// <param name="p_intOffset"></param>
-        /// <param name="p_intClusterSize"></param>
+        /// <param name="p_longOffset"></param>
+        /// <param name="p_longClusterSize"></param>
         /// <param name="p_intFileTypeID"></param>
         /// <param name="p_RawDataEndOffset"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ValidateFileBounds(VHDXReader p_sysStorageReaderInstance, Int64 p_intOffset, Int64 p_intClusterSize, Int32 p_intFileTypeID, out Int64 p_RawDataEndOffset, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
+        internal static bool ValidateFileBounds(VHDXReader p_sysStorageReaderInstance, Int64 p_longOffset, Int64 p_longClusterSize, Int32 p_intFileTypeID, out Int64 p_RawDataEndOffset, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             p_RawDataEndOffset = -1;
             bool isBoundsMatched = false;
             byte[] p_byteBuffer = null;
             Int32 trailerOffset = 0;
             Int32 p_intNumOfClustersScanned = 0;
-            Int64 p_longParentOffset = p_intOffset;
+            Int64 p_longStartOffset = p_longOffset;
             try
             {
-                while (p_intNumOfClustersScanned * p_intClusterSize < ConfigurationSettings.MaxSizeForCarving)
+                while (p_intNumOfClustersScanned * p_longClusterSize < ConfigurationSettings.MaxSizeForCarving)
                 {
                     if (m_boolIsStopScan)
                     {
@@ -850,22 +848,22 @@ namespace PrinoVex.VHDXStorage
                     }
                     if (p_hashAllProcessedDiskOffsets == null)
                         p_hashAllProcessedDiskOffsets = new HashSet<Int64>();
-                    if (!p_hashAllProcessedDiskOffsets.Contains(p_intOffset))
+                    if (!p_hashAllProcessedDiskOffsets.Contains(p_longOffset))
                     {
-                        p_hashAllProcessedDiskOffsets.Add(p_intOffset);
+                        p_hashAllProcessedDiskOffsets.Add(p_longOffset);
                     }
-                    isBoundsMatched = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_intOffset, out p_byteBuffer, (Int32)p_intClusterSize);
+                    isBoundsMatched = p_sysStorageReaderInstance.GetDataBufferFromDiskOffset(p_longOffset, out p_byteBuffer, (Int32)p_longClusterSize);
                     if (isBoundsMatched)
                     {
                         isBoundsMatched = FileTypeSignatures.CheckTrailerSignature(p_intFileTypeID, ref p_byteBuffer, out trailerOffset);
                         if (isBoundsMatched)
                         {
-                            p_RawDataEndOffset = p_longParentOffset + ((p_intNumOfClustersScanned * p_intClusterSize) + trailerOffset);
+                            p_RawDataEndOffset = p_longStartOffset + ((p_intNumOfClustersScanned * p_longClusterSize) + trailerOffset);
                             break;
                         }
                     }
                     p_intNumOfClustersScanned++;
-                    p_intOffset += p_intClusterSize;
+                    p_longOffset += p_longClusterSize;
                 }
             }
             catch (Exception f_eException)
@@ -887,7 +885,6 @@ namespace PrinoVex.VHDXStorage
         internal static bool ConvertRawDataClusterToDataRuns(SysFile p_objFileFromRaw, Int64 p_longOffset, Int64 p_longRawDataEnd, Int64 p_longDiskClusterSize, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool isSuccess = false;
-            Int64 p_intFileSize = p_longRawDataEnd - p_longOffset;
             try
             {
                 List<DataRunAttribute> p_lstDataRunAttribute = new List<DataRunAttribute>();
@@ -920,18 +917,15 @@ namespace PrinoVex.VHDXStorage
         internal static bool ConvertRawDataClusterToDataRuns(Int32 p_intFileTypeID, SysFile p_objFileFromRaw, Int64 p_longOffset, Int64 p_longRawDataEnd, Int64 p_longDiskClusterSize, ref HashSet<Int64> p_hashAllProcessedDiskOffsets)
         {
             bool isSuccess = false;
-            Int64 p_intFileSize = 0;
             Int64 clusterLength = 0;
             switch (p_intFileTypeID)
             {
                 case (int)FileTypeIDEnum.FileType.MP3:
-                    p_intFileSize = p_longRawDataEnd;
                     clusterLength = p_longRawDataEnd;
                     break;
                 case (int)FileTypeIDEnum.FileType.AVI:
                 case (int)FileTypeIDEnum.FileType.WAV:
                 case (int)FileTypeIDEnum.FileType.BMP:
-                    p_intFileSize = p_longRawDataEnd;
                     clusterLength = p_longRawDataEnd;
                     break;
 
@@ -949,7 +943,6 @@ namespace PrinoVex.VHDXStorage
                     p_lstDataRunAttribute = new List<DataRunAttribute>();
                 p_lstDataRunAttribute.Add(f_objDataRun);
                 p_objFileFromRaw.VMReaderStream = p_lstDataRunAttribute;
-                int p_intClustersScanned = (int)(p_longOffset + p_longRawDataEnd) / (int)p_longDiskClusterSize;
                 isSuccess = true;
             }
             catch (Exception f_eException)
