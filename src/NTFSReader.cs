@@ -367,7 +367,7 @@ namespace PrinoVex.VHDXStorage
 
                     long mftFileSize = (mftNode as SysFile).ActualSize;
                     int loopCount = 1024;
-                    long totalMFTRead = 0; int percent = 0;
+                    long totalMFTRead = 0;
 
                     if (!mftFile.IsDataResident)
                     {
@@ -376,7 +376,7 @@ namespace PrinoVex.VHDXStorage
                         long RelativeOffset = 0;
                         totalMFTRead = 1024;
 
-                        int ct = 0;
+                        int percent = 0;
                         long lngLastVal = MFTStartOffset;
 
                         foreach (DataRunAttribute item in dataRun)
@@ -401,9 +401,9 @@ namespace PrinoVex.VHDXStorage
                                     if (totalMFTRead >= mftFile.ActualSize)
                                         return true;
 
-                                    ct = (int)(totalMFTRead * 100 / mftFile.ActualSize);
-                                    if (ct > 0 && ct <= 100)
-                                        _storageReaderInstance.RaisePercentageEvent(ct / 2);
+                                    percent = (int)(totalMFTRead * 100 / mftFile.ActualSize);
+                                    if (percent > 0 && percent <= 100)
+                                        _storageReaderInstance.RaisePercentageEvent(percent / 2);
 
 
                                     status = GetMFTFile(lngLastVal, loopCount, ref dataBuffer, out mftNode, RelativeOffset);
@@ -682,20 +682,20 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
             p_longEndOffset = 0;
-            int CreatedIndex = 0;
-            CreatedIndex += 450;
+            int partitionTypeIndex = 0;
+            partitionTypeIndex += 450;
             long lngStart = p_longStartOffset;
-            while (CreatedIndex < 512) // Max. 4 Partitions can exist. 
+            while (partitionTypeIndex < 512) // Max. 4 Partitions can exist. 
             {
-                if (p_byteBootSector[CreatedIndex] == 0x00)
+                if (p_byteBootSector[partitionTypeIndex] == 0x00)
                 {
                     break;
                 }
-                else if (((p_byteBootSector[CreatedIndex] == 0x07)) &&
+                else if (((p_byteBootSector[partitionTypeIndex] == 0x07)) &&
                     (p_byteBootSector[0x1FF] == 0xAA) &&
                     (p_byteBootSector[0x1FE] == 0x55))
                 {
-                    int index1 = CreatedIndex;
+                    int index1 = partitionTypeIndex;
                     index1 += 4;
                     long partitionRelativeOffset = BitConverter.ToInt32(p_byteBootSector, index1);
                     p_longStartOffset += (partitionRelativeOffset * 512);
@@ -712,7 +712,7 @@ namespace PrinoVex.VHDXStorage
                     p_longStartOffset = 0;
                     p_longEndOffset = 0;
                 }
-                CreatedIndex += 16;
+                partitionTypeIndex += 16;
             }
             return status;
         }
@@ -1149,9 +1149,9 @@ namespace PrinoVex.VHDXStorage
             bool isNewParentCreated = false;
             int index = 0;
             int per = 0;
-            int iter = 0;
+            int pendingFolderCount = 0;
             if (_allPendingFolders != null)
-                iter = (int)_allPendingFolders.Count;
+                pendingFolderCount = (int)_allPendingFolders.Count;
             if (_allPendingFolders != null && _allPendingFolders.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(50);
             while (((null != _allPendingFolders) && (_allPendingFolders.Count > 0)))
@@ -1161,9 +1161,9 @@ namespace PrinoVex.VHDXStorage
                     break;
                 }
                 index++;
-                if (index <= iter)
+                if (index <= pendingFolderCount)
                 {
-                    per = 50 + (int)((index * 100 / (iter)) / 4.0f);
+                    per = 50 + (int)((index * 100 / (pendingFolderCount)) / 4.0f);
 
                     _storageReaderInstance.RaisePercentageEvent(per);
                 }
@@ -1261,9 +1261,9 @@ namespace PrinoVex.VHDXStorage
             bool isParentPending = false;
             int index = 0;
             int sum = 0;
-            int lppp = 0;
+            int pendingFileCount = 0;
             if (_allPendingFiles != null)
-                lppp = (int)_allPendingFiles.Count;
+                pendingFileCount = (int)_allPendingFiles.Count;
             if (_allPendingFiles != null && _allPendingFiles.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(75);
             while (((null != _allPendingFiles) && (_allPendingFiles.Count > 0)))
@@ -1273,9 +1273,9 @@ namespace PrinoVex.VHDXStorage
                     break;
                 }
                 index++;
-                if (index <= lppp)
+                if (index <= pendingFileCount)
                 {
-                    int percent = 75 + (int)((index * 100 / (lppp)) / 4.0f);
+                    int percent = 75 + (int)((index * 100 / (pendingFileCount)) / 4.0f);
                     if (percent > sum)
                     {
                         sum = percent;
@@ -1504,12 +1504,12 @@ namespace PrinoVex.VHDXStorage
                     {
                         int currentPositionOfIndex = index - 0x08;
                         index += 0x08;
-                        uint lengrhOfVolumeData = BitConverter.ToUInt32(mftFileEntry, index);
+                        uint lengthOfVolumeData = BitConverter.ToUInt32(mftFileEntry, index);
                         index += 0x04;
                         uint attributeOffset = BitConverter.ToUInt32(mftFileEntry, index);
                         index += 0x04;
 
-                        partitionLabel = Encoding.Unicode.GetString(mftFileEntry, currentPositionOfIndex + (int)attributeOffset, (int)lengrhOfVolumeData);
+                        partitionLabel = Encoding.Unicode.GetString(mftFileEntry, currentPositionOfIndex + (int)attributeOffset, (int)lengthOfVolumeData);
 
                         if (string.IsNullOrEmpty(partitionLabel))
                             partitionLabel = Common.DefaultPartitionLabel;
@@ -1551,11 +1551,11 @@ namespace PrinoVex.VHDXStorage
 
                 startIndex += 0x02;
 
-                bool c8d3 = false;
+                bool isDosName = false;
                 if (dataBuffer[attributeStartIndex + contentOffset + 0x41] == 0x02)
-                    c8d3 = true;
+                    isDosName = true;
                 else
-                    c8d3 = false;
+                    isDosName = false;
 
                 string strFileName = Encoding.Unicode.GetString(dataBuffer, startIndex, nameLength * 2);
 
@@ -1566,7 +1566,7 @@ namespace PrinoVex.VHDXStorage
                 if (isDirectory)
                 {
                     (mftNode as SysFolder).ParentFolderID = parentMFTRecordNumber;
-                    if (c8d3)
+                    if (isDosName)
                         (mftNode as SysFolder).ShortName = strFileName;
                     else
                         (mftNode as SysFolder).Name = strFileName;
@@ -1574,7 +1574,7 @@ namespace PrinoVex.VHDXStorage
                 else if (!isDirectory)
                 {
                     (mftNode as SysFile).FileID.ParentFolderID.FolderNodeNumber = parentMFTRecordNumber;
-                    if (c8d3)
+                    if (isDosName)
                         (mftNode as SysFile).ShortName = strFileName;
                     else
                         (mftNode as SysFile).Name = strFileName;
@@ -1595,30 +1595,30 @@ namespace PrinoVex.VHDXStorage
             {
                 startIndex = attributeStartIndex + 0x18;
 
-                long ctime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long creationTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
-                long atime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long modificationTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 startIndex += 0x08;
-                long vtime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long accessTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 integerFileAttributes = BitConverter.ToInt32(dataBuffer, startIndex);
 
-                DateTime ct = DateTime.FromFileTime(ctime);
-                DateTime at = DateTime.FromFileTime(atime);
-                DateTime vt = DateTime.FromFileTime(vtime);
+                DateTime created = DateTime.FromFileTime(creationTime);
+                DateTime modified = DateTime.FromFileTime(modificationTime);
+                DateTime lastAccess = DateTime.FromFileTime(accessTime);
                 if (!isDirectory)
                 {
-                    (mftNode as SysFile).Modified = at;
-                    (mftNode as SysFile).LastAccess = vt;
-                    (mftNode as SysFile).Created = ct;
+                    (mftNode as SysFile).Modified = modified;
+                    (mftNode as SysFile).LastAccess = lastAccess;
+                    (mftNode as SysFile).Created = created;
                     (mftNode as SysFile).Attributes = integerFileAttributes;
                 }
                 else if (isDirectory)
                 {
-                    (mftNode as SysFolder).Modified = at;
-                    (mftNode as SysFolder).LastAccess = vt;
-                    (mftNode as SysFolder).Created = ct;
+                    (mftNode as SysFolder).Modified = modified;
+                    (mftNode as SysFolder).LastAccess = lastAccess;
+                    (mftNode as SysFolder).Created = created;
                     (mftNode as SysFolder).Attributes = integerFileAttributes;
                 }
 
@@ -1629,7 +1629,7 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ReadAttributeData(long currentMFTRecordDiskOffset, int currentMFTIndex, int startIndex, ref byte[] dataBuffer, int attributeStartIndex, bool isDirectory, ref object mftNode, int dataAttributeCounter,int mftIndex)
+        private bool ReadAttributeData(long currentMFTRecordDiskOffset, int attributeOffsetInRecord, int startIndex, ref byte[] dataBuffer, int attributeStartIndex, bool isDirectory, ref object mftNode, int dataAttributeCounter,int mftRecordStartIndex)
         {
             bool status = true;
             long index1 = startIndex;
@@ -1648,7 +1648,7 @@ namespace PrinoVex.VHDXStorage
             if (!isDataAttributeResident && !isDirectory)
             {
                 startIndex = attributeStartIndex + 0x28;
-                long actualSize = BitConverter.ToInt64(dataBuffer, startIndex);
+                long allocatedSize = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 long currentFileSize = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
@@ -1657,25 +1657,25 @@ namespace PrinoVex.VHDXStorage
 
 
                 startIndex = attributeStartIndex + 0x04;
-                int oFfSetToDatarunList = BitConverter.ToInt16(dataBuffer, startIndex);
+                int attributeLength = BitConverter.ToInt16(dataBuffer, startIndex);
 
                 startIndex = attributeStartIndex + 0x20;
                 Int16 dataRunsOffSet = BitConverter.ToInt16(dataBuffer, startIndex);
-                int end = attributeStartIndex + dataRunsOffSet;
+                int dataRunStartIndex = attributeStartIndex + dataRunsOffSet;
 
 
-                List<DataRunAttribute> finalAttri = null;
-                if (ReadDataRun(dataBuffer, attributeStartIndex + oFfSetToDatarunList, end, out finalAttri))
+                List<DataRunAttribute> dataRuns = null;
+                if (ReadDataRun(dataBuffer, attributeStartIndex + attributeLength, dataRunStartIndex, out dataRuns))
                 {
-                    if (null != finalAttri && finalAttri.Count > 0)
+                    if (null != dataRuns && dataRuns.Count > 0)
                     {
                         if (!isDirectory)
                         {
-                            DoDataRunSlices(currentFileSize, ref finalAttri);
+                            DoDataRunSlices(currentFileSize, ref dataRuns);
 
-                            if (null != finalAttri && finalAttri.Count > 0)
+                            if (null != dataRuns && dataRuns.Count > 0)
                             {
-                                foreach (var o in finalAttri)
+                                foreach (var o in dataRuns)
                                 {
                                     if (null == m_VHDInternalData)
                                         m_VHDInternalData = new HashSet<long>();
@@ -1683,14 +1683,14 @@ namespace PrinoVex.VHDXStorage
                                         m_VHDInternalData.Add(o.VCNOffset);
                                 }
                             }
-                            (mftNode as SysFile).VMReaderStream = finalAttri;
+                            (mftNode as SysFile).VMReaderStream = dataRuns;
                         }
                     }
                 }
 
                 (mftNode as SysFile).IsDataResident = isDataAttributeResident;
                 (mftNode as SysFile).ActualSize = currentFileSize;
-                (mftNode as SysFile).SizeOnDisk = actualSize;
+                (mftNode as SysFile).SizeOnDisk = allocatedSize;
             }
             else
             {
@@ -1699,8 +1699,8 @@ namespace PrinoVex.VHDXStorage
                     (mftNode as SysFile).IsDataResident = isDataAttributeResident;
                     (mftNode as SysFile).ActualSize = (long)BitConverter.ToUInt32(dataBuffer, attributeStartIndex + 0x10);
                     (mftNode as SysFile).SizeOnDisk = 1024;
-                    (mftNode as SysFile).ReaderStream = currentMFTRecordDiskOffset + mftIndex;
-                    (mftNode as SysFile).VMReaderStream = currentMFTIndex + 0x18;
+                    (mftNode as SysFile).ReaderStream = currentMFTRecordDiskOffset + mftRecordStartIndex;
+                    (mftNode as SysFile).VMReaderStream = attributeOffsetInRecord + 0x18;
                 }
 
             }
@@ -1866,20 +1866,20 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ReadDataRun(byte[] dataBuffer, int attributeLength, int dataRunStartOffsetInMFTFileRecord, out List<DataRunAttribute> dataRuns)
+        private bool ReadDataRun(byte[] dataBuffer, int attributeEndIndex, int dataRunStartOffsetInMFTFileRecord, out List<DataRunAttribute> dataRuns)
         {
             bool status = false;
             dataRuns = null;
             DataRunAttribute dataRunAttribute = null;
 
             byte tempValue = 0;
-            byte lowNibbleValLow = 0;
-            byte lowNibbleValHigh = 0;
+            byte lengthFieldSize = 0;
+            byte offsetFieldSize = 0;
 
             byte[] eightByteBuffer = null;
             try
             {
-                while (dataRunStartOffsetInMFTFileRecord < attributeLength)
+                while (dataRunStartOffsetInMFTFileRecord < attributeEndIndex)
                 {
                     if (_isStopScan)
                     {
@@ -1893,15 +1893,15 @@ namespace PrinoVex.VHDXStorage
                     if (tempValue == 0x00)
                         break;
 
-                    lowNibbleValLow = (byte)(tempValue & 0x0F);
-                    lowNibbleValHigh = (byte)((tempValue & 0xF0) >> 4);
+                    lengthFieldSize = (byte)(tempValue & 0x0F);
+                    offsetFieldSize = (byte)((tempValue & 0xF0) >> 4);
 
-                    if (lowNibbleValLow > 0)
+                    if (lengthFieldSize > 0)
                     {
                         eightByteBuffer = new byte[8];
                         try
                         {
-                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lowNibbleValLow);
+                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lengthFieldSize);
                             dataRunAttribute.LogicalClusterLength = BitConverter.ToInt64(eightByteBuffer, 0);
                             dataRunAttribute.ClusterLength = dataRunAttribute.LogicalClusterLength * _currentPartitionInfo.BytesPerCluster;
                         }
@@ -1913,14 +1913,14 @@ namespace PrinoVex.VHDXStorage
 
                     }
 
-                    dataRunStartOffsetInMFTFileRecord += lowNibbleValLow;
+                    dataRunStartOffsetInMFTFileRecord += lengthFieldSize;
 
-                    if (lowNibbleValHigh > 0)
+                    if (offsetFieldSize > 0)
                     {
                         eightByteBuffer = new byte[8];
                         try
                         {
-                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lowNibbleValHigh);
+                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, offsetFieldSize);
                             dataRunAttribute.LogicalVCNOffsetInCluster = BitConverter.ToInt64(eightByteBuffer, 0);
                             dataRunAttribute.VCNOffset = dataRunAttribute.LogicalVCNOffsetInCluster * _currentPartitionInfo.BytesPerCluster + _currentPartitionInfo.Offset;
 
@@ -1935,7 +1935,7 @@ namespace PrinoVex.VHDXStorage
                             LoggerInstance.Error( ex.StackTrace);
                         }
 
-                        if (dataBuffer[dataRunStartOffsetInMFTFileRecord + lowNibbleValHigh - 0x01] > 0x7F)
+                        if (dataBuffer[dataRunStartOffsetInMFTFileRecord + offsetFieldSize - 0x01] > 0x7F)
                         {
                             // Data Run will have previous operation.
                             dataRunAttribute.OffsetRealtiveToPreviousOperation = DataRunAttribute.Operation.TwosComplement;
@@ -1970,11 +1970,11 @@ namespace PrinoVex.VHDXStorage
                         }
                     }
 
-                    dataRunStartOffsetInMFTFileRecord += lowNibbleValHigh;
+                    dataRunStartOffsetInMFTFileRecord += offsetFieldSize;
                     if (null == dataRuns)
                         dataRuns = new List<DataRunAttribute>();
 
-                    if (lowNibbleValHigh > 0)
+                    if (offsetFieldSize > 0)
                     {
                         ReadDataRun(ref dataRunAttribute);
                         dataRuns.Add(dataRunAttribute);
@@ -2234,22 +2234,22 @@ namespace PrinoVex.VHDXStorage
                 {
                     SysFile file = mftNode as SysFile;
 
-                    SysFolder onlyPArentFolderOnly = _allFolders[-1][-1] as SysFolder;
+                    SysFolder parentFolder = _allFolders[-1][-1] as SysFolder;
                     if (_allFolders.ContainsKey(file.FileID.ParentFolderID.FolderNodeNumber))
                     {
-                        onlyPArentFolderOnly = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
+                        parentFolder = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
                     }
 
 
-                    if (onlyPArentFolderOnly.ParentFolderID == 5)
+                    if (parentFolder.ParentFolderID == 5)
                     {
-                        if (onlyPArentFolderOnly.FolderID.FolderNodeNumber == 5)
+                        if (parentFolder.FolderID.FolderNodeNumber == 5)
                         {
                             file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + file.Name;
                         }
                         else
                         {
-                            file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + onlyPArentFolderOnly.Name + @"\" + file.Name;
+                            file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + parentFolder.Name + @"\" + file.Name;
                         }
                     }
                     else
@@ -2257,8 +2257,8 @@ namespace PrinoVex.VHDXStorage
                         status = true;
                         string otherFolderName = "";
                         SysFolder otherFolder = _allFolders[-1][-1] as SysFolder;
-                        if (_allFolders.ContainsKey(onlyPArentFolderOnly.ParentFolderID))
-                            otherFolder = _allFolders[onlyPArentFolderOnly.ParentFolderID][onlyPArentFolderOnly.ParentFolderID] as SysFolder;
+                        if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                            otherFolder = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
                         while (status)
                         {
                             if (_isStopScan)
@@ -2267,7 +2267,7 @@ namespace PrinoVex.VHDXStorage
                             }
                             if (otherFolder.FolderID.FolderNodeNumber == 5)
                             {
-                                file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)" + otherFolderName + @"\" + onlyPArentFolderOnly.Name + @"\" + file.Name;
+                                file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)" + otherFolderName + @"\" + parentFolder.Name + @"\" + file.Name;
                                 break;
                             }
                             otherFolderName = @"\" + otherFolder.Name + otherFolderName;
@@ -2362,9 +2362,9 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RaiseFolderFoundEvent(SysFolder folder)
         {
-            bool AttributeParent = false;
-            bool AttributeParentPending = false;
-            bool AbstributeDuplicate = false;
+            bool isAdded = false;
+            bool isParentPending = false;
+            bool isDuplicate = false;
             try
             {
                 if (null != folder)
@@ -2391,21 +2391,21 @@ namespace PrinoVex.VHDXStorage
                             Logging(folder);
                         }
 
-                        AttributeParent = true;
+                        isAdded = true;
                     }
                     else
                     {
                         if (null == _allPendingFolders)
                             _allPendingFolders = new Dictionary<long, SysFolder>();
 
-                        AttributeParentPending = true;
+                        isParentPending = true;
 
                         if (!_allPendingFolders.ContainsKey(folder.FolderID.FolderNodeNumber))
                         {
                             _allPendingFolders.Add(folder.FolderID.FolderNodeNumber, folder);
                         }
                         else
-                            AttributeParentPending = true;
+                            isParentPending = true;
 
                         if (_allFolders.ContainsKey(folder.FolderID.FolderNodeNumber))
                         {
@@ -2413,12 +2413,12 @@ namespace PrinoVex.VHDXStorage
                                 _allDuplicateFolders = new Dictionary<long, SysFolder>();
 
                             _allDuplicateFolders.Add(folder.FolderID.FolderNodeNumber, folder);
-                            AbstributeDuplicate = true;
+                            isDuplicate = true;
                         }
                     }
                     if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
                     {
-                        if (AttributeParent)
+                        if (isAdded)
                         {
                             _csvWriter[2].AddRow(folder);
                         }                        
