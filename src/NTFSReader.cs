@@ -210,7 +210,7 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool CreateExtensionFolder(int f_intFileTypeID, string p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, string p_strFileName)
         {
             bool status = false;
             try
@@ -220,8 +220,8 @@ namespace PrinoVex.VHDXStorage
                 folder.Name = p_strFileName.Substring(p_strFileName.LastIndexOf(".") + 1).ToUpper();
                 folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
                 folder.FolderType = SysFolderType.Actual;
-                FolderID folderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(f_intFileTypeID).ToString()));
-                folderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
+                FolderID folderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(p_intFileTypeID).ToString()));
+                folderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
                 folder.FolderID = folderID;
                 folder.ParentFolderID = LostPartitionNodeNumberInNTFS;
                 RaiseFolderFoundEvent(folder);
@@ -235,21 +235,21 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AssignParentFolderToFile(int p_intFileTypeID,SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID,SysFile p_objFileFromRaw)
         {
             long intParentFolderID = -1;
             intParentFolderID = RawDataReader.InverseID(p_intFileTypeID);
-            f_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.Deleted = true;
 
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID,
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID,
                 _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
                 (intParentFolderID).ToString());
             _nodeIterator++;
 
-            if (IsMFTEntryShown(f_objFileFromRaw))
-                RaiseFileFoundEvent(f_objFileFromRaw);
+            if (IsMFTEntryShown(p_objFileFromRaw))
+                RaiseFileFoundEvent(p_objFileFromRaw);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
