@@ -506,7 +506,7 @@ namespace PrinoVex.VHDXStorage
         private bool ReadFormattedData()
         {
             bool status = false;
-            long PartitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - 512;
+            long PartitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - Common.DiskSectorSize;
             long DynamicOffset = _currentPartitionInfo.Offset;
             long lastValue = -1;
             int percent = 0;
@@ -671,7 +671,7 @@ namespace PrinoVex.VHDXStorage
                     actualSize = BitConverter.ToInt32(p_byteDataBuffer, index);
                 }
 
-                actualSize *= 512;
+                actualSize *= Common.DiskSectorSize;
             }
             return actualSize;
         }
@@ -685,7 +685,7 @@ namespace PrinoVex.VHDXStorage
             int partitionTypeIndex = 0;
             partitionTypeIndex += 450;
             long lngStart = p_longStartOffset;
-            while (partitionTypeIndex < 512) // Max. 4 Partitions can exist. 
+            while (partitionTypeIndex < Common.BootSectorSize) // Max. 4 Partitions can exist. 
             {
                 if (p_byteBootSector[partitionTypeIndex] == 0x00)
                 {
@@ -698,10 +698,10 @@ namespace PrinoVex.VHDXStorage
                     int index1 = partitionTypeIndex;
                     index1 += 4;
                     long partitionRelativeOffset = BitConverter.ToInt32(p_byteBootSector, index1);
-                    p_longStartOffset += (partitionRelativeOffset * 512);
+                    p_longStartOffset += (partitionRelativeOffset * Common.DiskSectorSize);
                     index1 += 4;
                     long actualSize = BitConverter.ToInt32(p_byteBootSector, index1);
-                    p_longEndOffset = (p_longStartOffset + (actualSize * 512));
+                    p_longEndOffset = (p_longStartOffset + (actualSize * Common.DiskSectorSize));
                     if (null == PartitionBounds)
                         PartitionBounds = new Dictionary<long, long>();
 
@@ -712,7 +712,7 @@ namespace PrinoVex.VHDXStorage
                     p_longStartOffset = 0;
                     p_longEndOffset = 0;
                 }
-                partitionTypeIndex += 16;
+                partitionTypeIndex += Common.PartitionEntrySizeInBootRecord;
             }
             return status;
         }
@@ -769,7 +769,7 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
 
-            if (null != dataBuffer && dataBuffer.Length >= 512)
+            if (null != dataBuffer && dataBuffer.Length >= Common.BootSectorSize)
             {
                 if ((dataBuffer[0x1FF] == 0xAA) && (dataBuffer[0x1FE] == 0x55))
                     status = true;
@@ -1461,11 +1461,10 @@ namespace PrinoVex.VHDXStorage
 
             if ((index + 0x08) < dataBuffer.Length)
             {
-                int clusterBuffer = 1024;
                 long mftRecordStartOffset = BitConverter.ToInt64(dataBuffer, index) * currentPartitionInfo.BytesPerCluster;
                 MFTStartOffset = mftRecordStartOffset + currentPartitionInfo.Offset;
-                mftRecordStartOffset = (mftRecordStartOffset + currentPartitionInfo.Offset + (3 * 1024));
-                status = _storageReaderInstance.GetDataBufferFromDiskOffset(mftRecordStartOffset, out dataBuffer, clusterBuffer);
+                mftRecordStartOffset = (mftRecordStartOffset + currentPartitionInfo.Offset + (3 * Common.MFTRecordSize));
+                status = _storageReaderInstance.GetDataBufferFromDiskOffset(mftRecordStartOffset, out dataBuffer, Common.MFTRecordSize);
 
                 return GetPartitionLabelFromMFTRecord(dataBuffer);
             }
