@@ -365,7 +365,6 @@ namespace PrinoVex.VHDXStorage
                     if (IsMFTEntryShown(mftNode))
                         RaiseFileFoundEvent(mftNode as SysFile);
 
-                    long mftFileSize = (mftNode as SysFile).ActualSize;
                     int loopCount = 1024;
                     long totalMFTRead = 0;
 
@@ -515,8 +514,6 @@ namespace PrinoVex.VHDXStorage
             SysFile f_objFileFromRaw = null;
             int f_intFileTypeID = 0;
 
-            int startValue = 0;
-            int endValue = -1;
             byte[] dataBuffer = null;
             try
             {
@@ -551,7 +548,6 @@ namespace PrinoVex.VHDXStorage
                         i = 0;
                         while ((i + 1024) <= dataBuffer.Length)
                         {
-                            startValue = i;
                             if (null != m_VHDInternalData && m_VHDInternalData.Count > 0)
                             {
                                 if (m_VHDInternalData.Contains(DynamicOffset + i))
@@ -684,7 +680,6 @@ namespace PrinoVex.VHDXStorage
             p_longEndOffset = 0;
             int partitionTypeIndex = 0;
             partitionTypeIndex += 450;
-            long lngStart = p_longStartOffset;
             while (partitionTypeIndex < Common.BootSectorSize) // Max. 4 Partitions can exist. 
             {
                 if (p_byteBootSector[partitionTypeIndex] == 0x00)
@@ -1010,7 +1005,6 @@ namespace PrinoVex.VHDXStorage
             int mFTRecordStartIndex = startIndex;
             int totalOffset = 0;
             int dataAttributeCounter = 0;
-            long bufferStartOffset = BufferStartOffset;
             mftNode = null;
             List<long> parentMFTRecordNumbers = null;
 
@@ -1151,7 +1145,7 @@ namespace PrinoVex.VHDXStorage
             int per = 0;
             int pendingFolderCount = 0;
             if (_allPendingFolders != null)
-                pendingFolderCount = (int)_allPendingFolders.Count;
+                pendingFolderCount = _allPendingFolders.Count;
             if (_allPendingFolders != null && _allPendingFolders.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(50);
             while (((null != _allPendingFolders) && (_allPendingFolders.Count > 0)))
@@ -1224,7 +1218,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFolderFoundEvent)
                         {
-                            eFolderFoundEvent(currentFolder as SysFolder);
+                            eFolderFoundEvent(currentFolder);
                             Logging(currentFolder);
                         }
 
@@ -1263,7 +1257,7 @@ namespace PrinoVex.VHDXStorage
             int sum = 0;
             int pendingFileCount = 0;
             if (_allPendingFiles != null)
-                pendingFileCount = (int)_allPendingFiles.Count;
+                pendingFileCount = _allPendingFiles.Count;
             if (_allPendingFiles != null && _allPendingFiles.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(75);
             while (((null != _allPendingFiles) && (_allPendingFiles.Count > 0)))
@@ -1303,7 +1297,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFileFoundEvent)
                         {
-                            eFileFoundEvent(currentFile as SysFile);
+                            eFileFoundEvent(currentFile);
                             Logging(currentFile);
                         }
                         isParentPending = true;
@@ -1330,7 +1324,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFileFoundEvent)
                         {
-                            eFileFoundEvent(currentFile as SysFile);
+                            eFileFoundEvent(currentFile);
                             Logging(currentFile);
                         }
                     }
@@ -1406,7 +1400,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsMFTEntryShown(object mftNode)
         {
             bool status = false;
-            bool mftSetting = true;
 
             if (mftNode is SysFile)
             {
@@ -1631,7 +1624,6 @@ namespace PrinoVex.VHDXStorage
         private bool ReadAttributeData(long currentMFTRecordDiskOffset, int attributeOffsetInRecord, int startIndex, ref byte[] dataBuffer, int attributeStartIndex, bool isDirectory, ref object mftNode, int dataAttributeCounter,int mftRecordStartIndex)
         {
             bool status = true;
-            long index1 = startIndex;
 
             bool isDataAttributeResident = false;
             if (dataBuffer[startIndex] == 0)
@@ -2321,7 +2313,7 @@ namespace PrinoVex.VHDXStorage
 
                     if (null != eFileFoundEvent)
                     {
-                        eFileFoundEvent(file as SysFile);
+                        eFileFoundEvent(file);
                         Logging(file);
                     }
                 }
@@ -2386,7 +2378,7 @@ namespace PrinoVex.VHDXStorage
                             return;
                         if (null != eFolderFoundEvent)
                         {
-                            eFolderFoundEvent(folder as SysFolder);
+                            eFolderFoundEvent(folder);
                             Logging(folder);
                         }
 
