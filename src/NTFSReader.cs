@@ -29,7 +29,7 @@ namespace PrinoVex.VHDXStorage
 
         HashSet<long> _allFiles = null;
         public List<Int32> f_objRecordNo = new List<Int32>();
-        HashSet<long> m_VHDInternalData = null;
+        HashSet<long> m_FileDataStartOffsets = null;
         /// <summary>
         /// Contains all the parsed valid MFT entries i.e. Folder Inode Numbers only
         /// </summary>
@@ -548,9 +548,9 @@ namespace PrinoVex.VHDXStorage
                         i = 0;
                         while ((i + 1024) <= dataBuffer.Length)
                         {
-                            if (null != m_VHDInternalData && m_VHDInternalData.Count > 0)
+                            if (null != m_FileDataStartOffsets && m_FileDataStartOffsets.Count > 0)
                             {
-                                if (m_VHDInternalData.Contains(DynamicOffset + i))
+                                if (m_FileDataStartOffsets.Contains(DynamicOffset + i))
                                 {
                                     i += 1024;
                                     continue;
@@ -599,7 +599,7 @@ namespace PrinoVex.VHDXStorage
                                         DynamicOffset + i,
                                         out f_objFileFromRaw,
                                         ref f_intFileTypeID,
-                                        ref m_VHDInternalData);
+                                        ref m_FileDataStartOffsets);
 
                                     if (f_intFileTypeID == 21)
                                     {
@@ -1668,10 +1668,10 @@ namespace PrinoVex.VHDXStorage
                             {
                                 foreach (var o in dataRuns)
                                 {
-                                    if (null == m_VHDInternalData)
-                                        m_VHDInternalData = new HashSet<long>();
-                                    if (!m_VHDInternalData.Contains(o.VCNOffset))
-                                        m_VHDInternalData.Add(o.VCNOffset);
+                                    if (null == m_FileDataStartOffsets)
+                                        m_FileDataStartOffsets = new HashSet<long>();
+                                    if (!m_FileDataStartOffsets.Contains(o.VCNOffset))
+                                        m_FileDataStartOffsets.Add(o.VCNOffset);
                                 }
                             }
                             (mftNode as SysFile).VMReaderStream = dataRuns;
