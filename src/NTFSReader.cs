@@ -352,7 +352,7 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
             byte[] dataBuffer = null;
-            status = _storageReaderInstance.GetDataBufferFromDiskOffset(MFTStartOffset, out dataBuffer, 1024);
+            status = _storageReaderInstance.GetDataBufferFromDiskOffset(MFTStartOffset, out dataBuffer, Common.MFTRecordSize);
             _currentBytesRead += dataBuffer.Length;
             _storageReaderInstance.RaisePercentageEvent(0);
             if (status)
@@ -365,15 +365,15 @@ namespace PrinoVex.VHDXStorage
                     if (IsMFTEntryShown(mftNode))
                         RaiseFileFoundEvent(mftNode as SysFile);
 
-                    int loopCount = 1024;
+                    int loopCount = Common.MFTRecordSize;
                     long totalMFTRead = 0;
 
                     if (!mftFile.IsDataResident)
                     {
                         List<DataRunAttribute> dataRun = mftFile.VMReaderStream as List<DataRunAttribute>;
-                        loopCount = 1024;
+                        loopCount = Common.MFTRecordSize;
                         long RelativeOffset = 0;
-                        totalMFTRead = 1024;
+                        totalMFTRead = Common.MFTRecordSize;
 
                         int percent = 0;
                         long lngLastVal = MFTStartOffset;
@@ -421,8 +421,8 @@ namespace PrinoVex.VHDXStorage
                                     else
                                         RaiseMFTEntry(status, mftNode);
 
-                                    loopCount += 1024;
-                                    totalMFTRead += 1024;
+                                    loopCount += Common.MFTRecordSize;
+                                    totalMFTRead += Common.MFTRecordSize;
                                 }
                                 loopCount = 0;
                             }
@@ -546,13 +546,13 @@ namespace PrinoVex.VHDXStorage
                     if (status)
                     {
                         i = 0;
-                        while ((i + 1024) <= dataBuffer.Length)
+                        while ((i + Common.MFTRecordSize) <= dataBuffer.Length)
                         {
                             if (null != m_FileDataStartOffsets && m_FileDataStartOffsets.Count > 0)
                             {
                                 if (m_FileDataStartOffsets.Contains(DynamicOffset + i))
                                 {
-                                    i += 1024;
+                                    i += Common.MFTRecordSize;
                                     continue;
                                 }
                             }
@@ -614,7 +614,7 @@ namespace PrinoVex.VHDXStorage
                                 }
                                 #endregion 
                             }
-                            i += 1024;
+                            i += Common.MFTRecordSize;
                         }
                     }
                     else
@@ -811,7 +811,7 @@ namespace PrinoVex.VHDXStorage
             byte[] dataBuffer = null;
             try
             {
-                status = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longFileOffset, out dataBuffer, 0x400);
+                status = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longFileOffset, out dataBuffer, Common.MFTRecordSize);
                 if (status)
                 {
 
@@ -1034,7 +1034,7 @@ namespace PrinoVex.VHDXStorage
                     status = InitializeMFTObject(ref mftNode, mFTRecordFlag, ref isDirectory, recordNumber);
                     long fileNameParentRecordNumber = -1;
 
-                    while (status && ((startIndex <= (mFTRecordStartIndex + 1024)) && !_isStopScan))
+                    while (status && ((startIndex <= (mFTRecordStartIndex + Common.MFTRecordSize)) && !_isStopScan))
                     {
                         startOfAttributeIndex = startIndex;
                         identifier = BitConverter.ToUInt32(dataBuffer, startIndex);
@@ -1689,7 +1689,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     (mftNode as SysFile).IsDataResident = isDataAttributeResident;
                     (mftNode as SysFile).ActualSize = (long)BitConverter.ToUInt32(dataBuffer, attributeStartIndex + 0x10);
-                    (mftNode as SysFile).SizeOnDisk = 1024;
+                    (mftNode as SysFile).SizeOnDisk = Common.MFTRecordSize;
                     (mftNode as SysFile).ReaderStream = currentMFTRecordDiskOffset + mftRecordStartIndex;
                     (mftNode as SysFile).VMReaderStream = attributeOffsetInRecord + 0x18;
                 }
