@@ -372,7 +372,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         List<DataRunAttribute> dataRun = mftFile.VMReaderStream as List<DataRunAttribute>;
                         loopCount = Common.MFTRecordSize;
-                        long RelativeOffset = 0;
+                        long runDiskOffset = 0;
                         totalMFTRead = Common.MFTRecordSize;
 
                         int percent = 0;
@@ -385,9 +385,9 @@ namespace PrinoVex.VHDXStorage
                             {
                                 break;
                             }
-                            RelativeOffset = item.VCNOffset;
-                            status = _storageReaderInstance.GetDataBufferFromDiskOffset(RelativeOffset, out dataBuffer, (int)item.ClusterLength);
-                            lngLastVal = RelativeOffset;
+                            runDiskOffset = item.VCNOffset;
+                            status = _storageReaderInstance.GetDataBufferFromDiskOffset(runDiskOffset, out dataBuffer, (int)item.ClusterLength);
+                            lngLastVal = runDiskOffset;
                             if (status && null != dataBuffer && dataBuffer.Length > 0)
                             {
                                 while (loopCount < dataBuffer.Length)
@@ -405,7 +405,7 @@ namespace PrinoVex.VHDXStorage
                                         _storageReaderInstance.RaisePercentageEvent(percent / 2);
 
 
-                                    status = GetMFTFile(lngLastVal, loopCount, ref dataBuffer, out mftNode, RelativeOffset);
+                                    status = GetMFTFile(lngLastVal, loopCount, ref dataBuffer, out mftNode, runDiskOffset);
 
                                     if (mftNode is System.Collections.ArrayList)
                                     {
@@ -1254,7 +1254,7 @@ namespace PrinoVex.VHDXStorage
             bool status = true;
             bool isParentPending = false;
             int index = 0;
-            int sum = 0;
+            int lastPercent = 0;
             int pendingFileCount = 0;
             if (_allPendingFiles != null)
                 pendingFileCount = _allPendingFiles.Count;
@@ -1270,10 +1270,10 @@ namespace PrinoVex.VHDXStorage
                 if (index <= pendingFileCount)
                 {
                     int percent = 75 + (int)((index * 100 / (pendingFileCount)) / 4.0f);
-                    if (percent > sum)
+                    if (percent > lastPercent)
                     {
-                        sum = percent;
-                        _storageReaderInstance.RaisePercentageEvent(sum);
+                        lastPercent = percent;
+                        _storageReaderInstance.RaisePercentageEvent(lastPercent);
                     }
                 }
 
@@ -1863,7 +1863,7 @@ namespace PrinoVex.VHDXStorage
             dataRuns = null;
             DataRunAttribute dataRunAttribute = null;
 
-            byte tempValue = 0;
+            byte runHeader = 0;
             byte lengthFieldSize = 0;
             byte offsetFieldSize = 0;
 
@@ -1878,14 +1878,14 @@ namespace PrinoVex.VHDXStorage
                     }
 
                     dataRunAttribute = new DataRunAttribute();
-                    tempValue = dataBuffer[dataRunStartOffsetInMFTFileRecord];
+                    runHeader = dataBuffer[dataRunStartOffsetInMFTFileRecord];
                     dataRunStartOffsetInMFTFileRecord++;
 
-                    if (tempValue == 0x00)
+                    if (runHeader == 0x00)
                         break;
 
-                    lengthFieldSize = (byte)(tempValue & 0x0F);
-                    offsetFieldSize = (byte)((tempValue & 0xF0) >> 4);
+                    lengthFieldSize = (byte)(runHeader & 0x0F);
+                    offsetFieldSize = (byte)((runHeader & 0xF0) >> 4);
 
                     if (lengthFieldSize > 0)
                     {
@@ -2292,7 +2292,7 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RaiseFileFoundEvent(SysFile file)
         {
-            bool isNewParentCreated = false;
+            bool isAdded = false;
             bool isParentPending = false;
             bool isDuplicate = false;
             if (null != file)
@@ -2309,7 +2309,7 @@ namespace PrinoVex.VHDXStorage
                     if (!AddFile(file, ref _allFiles))
                         return;
 
-                    isNewParentCreated = true;
+                    isAdded = true;
 
                     if (null != eFileFoundEvent)
                     {
@@ -2341,7 +2341,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
                 {
-                    if (isNewParentCreated)
+                    if (isAdded)
                     {
                         _csvWriter[1].AddRow(file);
                     }                    
