@@ -29,7 +29,7 @@ namespace PrinoVex.VHDXStorage
 
         HashSet<long> _allFiles = null;
         public List<Int32> f_objRecordNo = new List<Int32>();
-        HashSet<long> m_VHDInternalData = null;
+        HashSet<long> m_FileDataStartOffsets = null;
         /// <summary>
         /// Contains all the parsed valid MFT entries i.e. Folder Inode Numbers only
         /// </summary>
@@ -210,7 +210,7 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool CreateExtensionFolder(int f_intFileTypeID, string p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, string p_strFileName)
         {
             bool status = false;
             try
@@ -220,8 +220,8 @@ namespace PrinoVex.VHDXStorage
                 folder.Name = p_strFileName.Substring(p_strFileName.LastIndexOf(".") + 1).ToUpper();
                 folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
                 folder.FolderType = SysFolderType.Actual;
-                FolderID folderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(f_intFileTypeID).ToString()));
-                folderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
+                FolderID folderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(p_intFileTypeID).ToString()));
+                folderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
                 folder.FolderID = folderID;
                 folder.ParentFolderID = LostPartitionNodeNumberInNTFS;
                 RaiseFolderFoundEvent(folder);
@@ -235,21 +235,21 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AssignParentFolderToFile(int p_intFileTypeID,SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID,SysFile p_objFileFromRaw)
         {
             long intParentFolderID = -1;
             intParentFolderID = RawDataReader.InverseID(p_intFileTypeID);
-            f_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.Deleted = true;
 
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID,
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID,
                 _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
                 (intParentFolderID).ToString());
             _nodeIterator++;
 
-            if (IsMFTEntryShown(f_objFileFromRaw))
-                RaiseFileFoundEvent(f_objFileFromRaw);
+            if (IsMFTEntryShown(p_objFileFromRaw))
+                RaiseFileFoundEvent(p_objFileFromRaw);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -352,7 +352,7 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
             byte[] dataBuffer = null;
-            status = _storageReaderInstance.GetDataBufferFromDiskOffset(MFTStartOffset, out dataBuffer, 1024);
+            status = _storageReaderInstance.GetDataBufferFromDiskOffset(MFTStartOffset, out dataBuffer, Common.MFTRecordSize);
             _currentBytesRead += dataBuffer.Length;
             _storageReaderInstance.RaisePercentageEvent(0);
             if (status)
@@ -365,18 +365,17 @@ namespace PrinoVex.VHDXStorage
                     if (IsMFTEntryShown(mftNode))
                         RaiseFileFoundEvent(mftNode as SysFile);
 
-                    long mftFileSize = (mftNode as SysFile).ActualSize;
-                    int loopCount = 1024;
-                    long totalMFTRead = 0; int percent = 0;
+                    int loopCount = Common.MFTRecordSize;
+                    long totalMFTRead = 0;
 
                     if (!mftFile.IsDataResident)
                     {
                         List<DataRunAttribute> dataRun = mftFile.VMReaderStream as List<DataRunAttribute>;
-                        loopCount = 1024;
-                        long RelativeOffset = 0;
-                        totalMFTRead = 1024;
+                        loopCount = Common.MFTRecordSize;
+                        long runDiskOffset = 0;
+                        totalMFTRead = Common.MFTRecordSize;
 
-                        int ct = 0;
+                        int percent = 0;
                         long lngLastVal = MFTStartOffset;
 
                         foreach (DataRunAttribute item in dataRun)
@@ -386,9 +385,9 @@ namespace PrinoVex.VHDXStorage
                             {
                                 break;
                             }
-                            RelativeOffset = item.VCNOffset;
-                            status = _storageReaderInstance.GetDataBufferFromDiskOffset(RelativeOffset, out dataBuffer, (int)item.ClusterLength);
-                            lngLastVal = RelativeOffset;
+                            runDiskOffset = item.VCNOffset;
+                            status = _storageReaderInstance.GetDataBufferFromDiskOffset(runDiskOffset, out dataBuffer, (int)item.ClusterLength);
+                            lngLastVal = runDiskOffset;
                             if (status && null != dataBuffer && dataBuffer.Length > 0)
                             {
                                 while (loopCount < dataBuffer.Length)
@@ -401,12 +400,12 @@ namespace PrinoVex.VHDXStorage
                                     if (totalMFTRead >= mftFile.ActualSize)
                                         return true;
 
-                                    ct = (int)(totalMFTRead * 100 / mftFile.ActualSize);
-                                    if (ct > 0 && ct <= 100)
-                                        _storageReaderInstance.RaisePercentageEvent(ct / 2);
+                                    percent = (int)(totalMFTRead * 100 / mftFile.ActualSize);
+                                    if (percent > 0 && percent <= 100)
+                                        _storageReaderInstance.RaisePercentageEvent(percent / 2);
 
 
-                                    status = GetMFTFile(lngLastVal, loopCount, ref dataBuffer, out mftNode, RelativeOffset);
+                                    status = GetMFTFile(lngLastVal, loopCount, ref dataBuffer, out mftNode, runDiskOffset);
 
                                     if (mftNode is System.Collections.ArrayList)
                                     {
@@ -422,8 +421,8 @@ namespace PrinoVex.VHDXStorage
                                     else
                                         RaiseMFTEntry(status, mftNode);
 
-                                    loopCount += 1024;
-                                    totalMFTRead += 1024;
+                                    loopCount += Common.MFTRecordSize;
+                                    totalMFTRead += Common.MFTRecordSize;
                                 }
                                 loopCount = 0;
                             }
@@ -506,7 +505,7 @@ namespace PrinoVex.VHDXStorage
         private bool ReadFormattedData()
         {
             bool status = false;
-            long PartitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - 512;
+            long PartitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - Common.DiskSectorSize;
             long DynamicOffset = _currentPartitionInfo.Offset;
             long lastValue = -1;
             int percent = 0;
@@ -515,8 +514,6 @@ namespace PrinoVex.VHDXStorage
             SysFile f_objFileFromRaw = null;
             int f_intFileTypeID = 0;
 
-            int startValue = 0;
-            int endValue = -1;
             byte[] dataBuffer = null;
             try
             {
@@ -549,14 +546,13 @@ namespace PrinoVex.VHDXStorage
                     if (status)
                     {
                         i = 0;
-                        while ((i + 1024) <= dataBuffer.Length)
+                        while ((i + Common.MFTRecordSize) <= dataBuffer.Length)
                         {
-                            startValue = i;
-                            if (null != m_VHDInternalData && m_VHDInternalData.Count > 0)
+                            if (null != m_FileDataStartOffsets && m_FileDataStartOffsets.Count > 0)
                             {
-                                if (m_VHDInternalData.Contains(DynamicOffset + i))
+                                if (m_FileDataStartOffsets.Contains(DynamicOffset + i))
                                 {
-                                    i += 1024;
+                                    i += Common.MFTRecordSize;
                                     continue;
                                 }
                             }
@@ -603,7 +599,7 @@ namespace PrinoVex.VHDXStorage
                                         DynamicOffset + i,
                                         out f_objFileFromRaw,
                                         ref f_intFileTypeID,
-                                        ref m_VHDInternalData);
+                                        ref m_FileDataStartOffsets);
 
                                     if (f_intFileTypeID == 21)
                                     {
@@ -618,7 +614,7 @@ namespace PrinoVex.VHDXStorage
                                 }
                                 #endregion 
                             }
-                            i += 1024;
+                            i += Common.MFTRecordSize;
                         }
                     }
                     else
@@ -671,7 +667,7 @@ namespace PrinoVex.VHDXStorage
                     actualSize = BitConverter.ToInt32(p_byteDataBuffer, index);
                 }
 
-                actualSize *= 512;
+                actualSize *= Common.DiskSectorSize;
             }
             return actualSize;
         }
@@ -682,26 +678,25 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
             p_longEndOffset = 0;
-            int CreatedIndex = 0;
-            CreatedIndex += 450;
-            long lngStart = p_longStartOffset;
-            while (CreatedIndex < 512) // Max. 4 Partitions can exist. 
+            int partitionTypeIndex = 0;
+            partitionTypeIndex += 450;
+            while (partitionTypeIndex < Common.BootSectorSize) // Max. 4 Partitions can exist. 
             {
-                if (p_byteBootSector[CreatedIndex] == 0x00)
+                if (p_byteBootSector[partitionTypeIndex] == 0x00)
                 {
                     break;
                 }
-                else if (((p_byteBootSector[CreatedIndex] == 0x07)) &&
+                else if (((p_byteBootSector[partitionTypeIndex] == 0x07)) &&
                     (p_byteBootSector[0x1FF] == 0xAA) &&
                     (p_byteBootSector[0x1FE] == 0x55))
                 {
-                    int index1 = CreatedIndex;
+                    int index1 = partitionTypeIndex;
                     index1 += 4;
                     long partitionRelativeOffset = BitConverter.ToInt32(p_byteBootSector, index1);
-                    p_longStartOffset += (partitionRelativeOffset * 512);
+                    p_longStartOffset += (partitionRelativeOffset * Common.DiskSectorSize);
                     index1 += 4;
                     long actualSize = BitConverter.ToInt32(p_byteBootSector, index1);
-                    p_longEndOffset = (p_longStartOffset + (actualSize * 512));
+                    p_longEndOffset = (p_longStartOffset + (actualSize * Common.DiskSectorSize));
                     if (null == PartitionBounds)
                         PartitionBounds = new Dictionary<long, long>();
 
@@ -712,7 +707,7 @@ namespace PrinoVex.VHDXStorage
                     p_longStartOffset = 0;
                     p_longEndOffset = 0;
                 }
-                CreatedIndex += 16;
+                partitionTypeIndex += Common.PartitionEntrySizeInBootRecord;
             }
             return status;
         }
@@ -769,7 +764,7 @@ namespace PrinoVex.VHDXStorage
         {
             bool status = false;
 
-            if (null != dataBuffer && dataBuffer.Length >= 512)
+            if (null != dataBuffer && dataBuffer.Length >= Common.BootSectorSize)
             {
                 if ((dataBuffer[0x1FF] == 0xAA) && (dataBuffer[0x1FE] == 0x55))
                     status = true;
@@ -816,7 +811,7 @@ namespace PrinoVex.VHDXStorage
             byte[] dataBuffer = null;
             try
             {
-                status = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longFileOffset, out dataBuffer, 0x400);
+                status = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longFileOffset, out dataBuffer, Common.MFTRecordSize);
                 if (status)
                 {
 
@@ -1010,7 +1005,6 @@ namespace PrinoVex.VHDXStorage
             int mFTRecordStartIndex = startIndex;
             int totalOffset = 0;
             int dataAttributeCounter = 0;
-            long bufferStartOffset = BufferStartOffset;
             mftNode = null;
             List<long> parentMFTRecordNumbers = null;
 
@@ -1040,7 +1034,7 @@ namespace PrinoVex.VHDXStorage
                     status = InitializeMFTObject(ref mftNode, mFTRecordFlag, ref isDirectory, recordNumber);
                     long fileNameParentRecordNumber = -1;
 
-                    while (status && ((startIndex <= (mFTRecordStartIndex + 1024)) && !_isStopScan))
+                    while (status && ((startIndex <= (mFTRecordStartIndex + Common.MFTRecordSize)) && !_isStopScan))
                     {
                         startOfAttributeIndex = startIndex;
                         identifier = BitConverter.ToUInt32(dataBuffer, startIndex);
@@ -1149,9 +1143,9 @@ namespace PrinoVex.VHDXStorage
             bool isNewParentCreated = false;
             int index = 0;
             int per = 0;
-            int iter = 0;
+            int pendingFolderCount = 0;
             if (_allPendingFolders != null)
-                iter = (int)_allPendingFolders.Count;
+                pendingFolderCount = _allPendingFolders.Count;
             if (_allPendingFolders != null && _allPendingFolders.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(50);
             while (((null != _allPendingFolders) && (_allPendingFolders.Count > 0)))
@@ -1161,9 +1155,9 @@ namespace PrinoVex.VHDXStorage
                     break;
                 }
                 index++;
-                if (index <= iter)
+                if (index <= pendingFolderCount)
                 {
-                    per = 50 + (int)((index * 100 / (iter)) / 4.0f);
+                    per = 50 + (int)((index * 100 / (pendingFolderCount)) / 4.0f);
 
                     _storageReaderInstance.RaisePercentageEvent(per);
                 }
@@ -1224,7 +1218,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFolderFoundEvent)
                         {
-                            eFolderFoundEvent(currentFolder as SysFolder);
+                            eFolderFoundEvent(currentFolder);
                             Logging(currentFolder);
                         }
 
@@ -1260,10 +1254,10 @@ namespace PrinoVex.VHDXStorage
             bool status = true;
             bool isParentPending = false;
             int index = 0;
-            int sum = 0;
-            int lppp = 0;
+            int lastPercent = 0;
+            int pendingFileCount = 0;
             if (_allPendingFiles != null)
-                lppp = (int)_allPendingFiles.Count;
+                pendingFileCount = _allPendingFiles.Count;
             if (_allPendingFiles != null && _allPendingFiles.Count > 0)
                 _storageReaderInstance.RaisePercentageEvent(75);
             while (((null != _allPendingFiles) && (_allPendingFiles.Count > 0)))
@@ -1273,13 +1267,13 @@ namespace PrinoVex.VHDXStorage
                     break;
                 }
                 index++;
-                if (index <= lppp)
+                if (index <= pendingFileCount)
                 {
-                    int percent = 75 + (int)((index * 100 / (lppp)) / 4.0f);
-                    if (percent > sum)
+                    int percent = 75 + (int)((index * 100 / (pendingFileCount)) / 4.0f);
+                    if (percent > lastPercent)
                     {
-                        sum = percent;
-                        _storageReaderInstance.RaisePercentageEvent(sum);
+                        lastPercent = percent;
+                        _storageReaderInstance.RaisePercentageEvent(lastPercent);
                     }
                 }
 
@@ -1303,7 +1297,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFileFoundEvent)
                         {
-                            eFileFoundEvent(currentFile as SysFile);
+                            eFileFoundEvent(currentFile);
                             Logging(currentFile);
                         }
                         isParentPending = true;
@@ -1330,7 +1324,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (null != eFileFoundEvent)
                         {
-                            eFileFoundEvent(currentFile as SysFile);
+                            eFileFoundEvent(currentFile);
                             Logging(currentFile);
                         }
                     }
@@ -1406,7 +1400,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsMFTEntryShown(object mftNode)
         {
             bool status = false;
-            bool mftSetting = true;
 
             if (mftNode is SysFile)
             {
@@ -1461,11 +1454,10 @@ namespace PrinoVex.VHDXStorage
 
             if ((index + 0x08) < dataBuffer.Length)
             {
-                int clusterBuffer = 1024;
                 long mftRecordStartOffset = BitConverter.ToInt64(dataBuffer, index) * currentPartitionInfo.BytesPerCluster;
                 MFTStartOffset = mftRecordStartOffset + currentPartitionInfo.Offset;
-                mftRecordStartOffset = (mftRecordStartOffset + currentPartitionInfo.Offset + (3 * 1024));
-                status = _storageReaderInstance.GetDataBufferFromDiskOffset(mftRecordStartOffset, out dataBuffer, clusterBuffer);
+                mftRecordStartOffset = (mftRecordStartOffset + currentPartitionInfo.Offset + (3 * Common.MFTRecordSize));
+                status = _storageReaderInstance.GetDataBufferFromDiskOffset(mftRecordStartOffset, out dataBuffer, Common.MFTRecordSize);
 
                 return GetPartitionLabelFromMFTRecord(dataBuffer);
             }
@@ -1504,12 +1496,12 @@ namespace PrinoVex.VHDXStorage
                     {
                         int currentPositionOfIndex = index - 0x08;
                         index += 0x08;
-                        uint lengrhOfVolumeData = BitConverter.ToUInt32(mftFileEntry, index);
+                        uint lengthOfVolumeData = BitConverter.ToUInt32(mftFileEntry, index);
                         index += 0x04;
                         uint attributeOffset = BitConverter.ToUInt32(mftFileEntry, index);
                         index += 0x04;
 
-                        partitionLabel = Encoding.Unicode.GetString(mftFileEntry, currentPositionOfIndex + (int)attributeOffset, (int)lengrhOfVolumeData);
+                        partitionLabel = Encoding.Unicode.GetString(mftFileEntry, currentPositionOfIndex + (int)attributeOffset, (int)lengthOfVolumeData);
 
                         if (string.IsNullOrEmpty(partitionLabel))
                             partitionLabel = Common.DefaultPartitionLabel;
@@ -1551,11 +1543,11 @@ namespace PrinoVex.VHDXStorage
 
                 startIndex += 0x02;
 
-                bool c8d3 = false;
+                bool isDosName = false;
                 if (dataBuffer[attributeStartIndex + contentOffset + 0x41] == 0x02)
-                    c8d3 = true;
+                    isDosName = true;
                 else
-                    c8d3 = false;
+                    isDosName = false;
 
                 string strFileName = Encoding.Unicode.GetString(dataBuffer, startIndex, nameLength * 2);
 
@@ -1566,7 +1558,7 @@ namespace PrinoVex.VHDXStorage
                 if (isDirectory)
                 {
                     (mftNode as SysFolder).ParentFolderID = parentMFTRecordNumber;
-                    if (c8d3)
+                    if (isDosName)
                         (mftNode as SysFolder).ShortName = strFileName;
                     else
                         (mftNode as SysFolder).Name = strFileName;
@@ -1574,7 +1566,7 @@ namespace PrinoVex.VHDXStorage
                 else if (!isDirectory)
                 {
                     (mftNode as SysFile).FileID.ParentFolderID.FolderNodeNumber = parentMFTRecordNumber;
-                    if (c8d3)
+                    if (isDosName)
                         (mftNode as SysFile).ShortName = strFileName;
                     else
                         (mftNode as SysFile).Name = strFileName;
@@ -1595,30 +1587,30 @@ namespace PrinoVex.VHDXStorage
             {
                 startIndex = attributeStartIndex + 0x18;
 
-                long ctime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long creationTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
-                long atime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long modificationTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 startIndex += 0x08;
-                long vtime = BitConverter.ToInt64(dataBuffer, startIndex);
+                long accessTime = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 integerFileAttributes = BitConverter.ToInt32(dataBuffer, startIndex);
 
-                DateTime ct = DateTime.FromFileTime(ctime);
-                DateTime at = DateTime.FromFileTime(atime);
-                DateTime vt = DateTime.FromFileTime(vtime);
+                DateTime created = DateTime.FromFileTime(creationTime);
+                DateTime modified = DateTime.FromFileTime(modificationTime);
+                DateTime lastAccess = DateTime.FromFileTime(accessTime);
                 if (!isDirectory)
                 {
-                    (mftNode as SysFile).Modified = at;
-                    (mftNode as SysFile).LastAccess = vt;
-                    (mftNode as SysFile).Created = ct;
+                    (mftNode as SysFile).Modified = modified;
+                    (mftNode as SysFile).LastAccess = lastAccess;
+                    (mftNode as SysFile).Created = created;
                     (mftNode as SysFile).Attributes = integerFileAttributes;
                 }
                 else if (isDirectory)
                 {
-                    (mftNode as SysFolder).Modified = at;
-                    (mftNode as SysFolder).LastAccess = vt;
-                    (mftNode as SysFolder).Created = ct;
+                    (mftNode as SysFolder).Modified = modified;
+                    (mftNode as SysFolder).LastAccess = lastAccess;
+                    (mftNode as SysFolder).Created = created;
                     (mftNode as SysFolder).Attributes = integerFileAttributes;
                 }
 
@@ -1629,10 +1621,9 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ReadAttributeData(long currentMFTRecordDiskOffset, int currentMFTIndex, int startIndex, ref byte[] dataBuffer, int attributeStartIndex, bool isDirectory, ref object mftNode, int dataAttributeCounter,int mftIndex)
+        private bool ReadAttributeData(long currentMFTRecordDiskOffset, int attributeOffsetInRecord, int startIndex, ref byte[] dataBuffer, int attributeStartIndex, bool isDirectory, ref object mftNode, int dataAttributeCounter,int mftRecordStartIndex)
         {
             bool status = true;
-            long index1 = startIndex;
 
             bool isDataAttributeResident = false;
             if (dataBuffer[startIndex] == 0)
@@ -1648,7 +1639,7 @@ namespace PrinoVex.VHDXStorage
             if (!isDataAttributeResident && !isDirectory)
             {
                 startIndex = attributeStartIndex + 0x28;
-                long actualSize = BitConverter.ToInt64(dataBuffer, startIndex);
+                long allocatedSize = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
                 long currentFileSize = BitConverter.ToInt64(dataBuffer, startIndex);
                 startIndex += 0x08;
@@ -1657,40 +1648,40 @@ namespace PrinoVex.VHDXStorage
 
 
                 startIndex = attributeStartIndex + 0x04;
-                int oFfSetToDatarunList = BitConverter.ToInt16(dataBuffer, startIndex);
+                int attributeLength = BitConverter.ToInt16(dataBuffer, startIndex);
 
                 startIndex = attributeStartIndex + 0x20;
                 Int16 dataRunsOffSet = BitConverter.ToInt16(dataBuffer, startIndex);
-                int end = attributeStartIndex + dataRunsOffSet;
+                int dataRunStartIndex = attributeStartIndex + dataRunsOffSet;
 
 
-                List<DataRunAttribute> finalAttri = null;
-                if (ReadDataRun(dataBuffer, attributeStartIndex + oFfSetToDatarunList, end, out finalAttri))
+                List<DataRunAttribute> dataRuns = null;
+                if (ReadDataRun(dataBuffer, attributeStartIndex + attributeLength, dataRunStartIndex, out dataRuns))
                 {
-                    if (null != finalAttri && finalAttri.Count > 0)
+                    if (null != dataRuns && dataRuns.Count > 0)
                     {
                         if (!isDirectory)
                         {
-                            DoDataRunSlices(currentFileSize, ref finalAttri);
+                            DoDataRunSlices(currentFileSize, ref dataRuns);
 
-                            if (null != finalAttri && finalAttri.Count > 0)
+                            if (null != dataRuns && dataRuns.Count > 0)
                             {
-                                foreach (var o in finalAttri)
+                                foreach (var o in dataRuns)
                                 {
-                                    if (null == m_VHDInternalData)
-                                        m_VHDInternalData = new HashSet<long>();
-                                    if (!m_VHDInternalData.Contains(o.VCNOffset))
-                                        m_VHDInternalData.Add(o.VCNOffset);
+                                    if (null == m_FileDataStartOffsets)
+                                        m_FileDataStartOffsets = new HashSet<long>();
+                                    if (!m_FileDataStartOffsets.Contains(o.VCNOffset))
+                                        m_FileDataStartOffsets.Add(o.VCNOffset);
                                 }
                             }
-                            (mftNode as SysFile).VMReaderStream = finalAttri;
+                            (mftNode as SysFile).VMReaderStream = dataRuns;
                         }
                     }
                 }
 
                 (mftNode as SysFile).IsDataResident = isDataAttributeResident;
                 (mftNode as SysFile).ActualSize = currentFileSize;
-                (mftNode as SysFile).SizeOnDisk = actualSize;
+                (mftNode as SysFile).SizeOnDisk = allocatedSize;
             }
             else
             {
@@ -1698,9 +1689,9 @@ namespace PrinoVex.VHDXStorage
                 {
                     (mftNode as SysFile).IsDataResident = isDataAttributeResident;
                     (mftNode as SysFile).ActualSize = (long)BitConverter.ToUInt32(dataBuffer, attributeStartIndex + 0x10);
-                    (mftNode as SysFile).SizeOnDisk = 1024;
-                    (mftNode as SysFile).ReaderStream = currentMFTRecordDiskOffset + mftIndex;
-                    (mftNode as SysFile).VMReaderStream = currentMFTIndex + 0x18;
+                    (mftNode as SysFile).SizeOnDisk = Common.MFTRecordSize;
+                    (mftNode as SysFile).ReaderStream = currentMFTRecordDiskOffset + mftRecordStartIndex;
+                    (mftNode as SysFile).VMReaderStream = attributeOffsetInRecord + 0x18;
                 }
 
             }
@@ -1866,20 +1857,20 @@ namespace PrinoVex.VHDXStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ReadDataRun(byte[] dataBuffer, int attributeLength, int dataRunStartOffsetInMFTFileRecord, out List<DataRunAttribute> dataRuns)
+        private bool ReadDataRun(byte[] dataBuffer, int attributeEndIndex, int dataRunStartOffsetInMFTFileRecord, out List<DataRunAttribute> dataRuns)
         {
             bool status = false;
             dataRuns = null;
             DataRunAttribute dataRunAttribute = null;
 
-            byte tempValue = 0;
-            byte lowNibbleValLow = 0;
-            byte lowNibbleValHigh = 0;
+            byte runHeader = 0;
+            byte lengthFieldSize = 0;
+            byte offsetFieldSize = 0;
 
             byte[] eightByteBuffer = null;
             try
             {
-                while (dataRunStartOffsetInMFTFileRecord < attributeLength)
+                while (dataRunStartOffsetInMFTFileRecord < attributeEndIndex)
                 {
                     if (_isStopScan)
                     {
@@ -1887,21 +1878,21 @@ namespace PrinoVex.VHDXStorage
                     }
 
                     dataRunAttribute = new DataRunAttribute();
-                    tempValue = dataBuffer[dataRunStartOffsetInMFTFileRecord];
+                    runHeader = dataBuffer[dataRunStartOffsetInMFTFileRecord];
                     dataRunStartOffsetInMFTFileRecord++;
 
-                    if (tempValue == 0x00)
+                    if (runHeader == 0x00)
                         break;
 
-                    lowNibbleValLow = (byte)(tempValue & 0x0F);
-                    lowNibbleValHigh = (byte)((tempValue & 0xF0) >> 4);
+                    lengthFieldSize = (byte)(runHeader & 0x0F);
+                    offsetFieldSize = (byte)((runHeader & 0xF0) >> 4);
 
-                    if (lowNibbleValLow > 0)
+                    if (lengthFieldSize > 0)
                     {
                         eightByteBuffer = new byte[8];
                         try
                         {
-                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lowNibbleValLow);
+                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lengthFieldSize);
                             dataRunAttribute.LogicalClusterLength = BitConverter.ToInt64(eightByteBuffer, 0);
                             dataRunAttribute.ClusterLength = dataRunAttribute.LogicalClusterLength * _currentPartitionInfo.BytesPerCluster;
                         }
@@ -1913,14 +1904,14 @@ namespace PrinoVex.VHDXStorage
 
                     }
 
-                    dataRunStartOffsetInMFTFileRecord += lowNibbleValLow;
+                    dataRunStartOffsetInMFTFileRecord += lengthFieldSize;
 
-                    if (lowNibbleValHigh > 0)
+                    if (offsetFieldSize > 0)
                     {
                         eightByteBuffer = new byte[8];
                         try
                         {
-                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, lowNibbleValHigh);
+                            Array.Copy(dataBuffer, dataRunStartOffsetInMFTFileRecord, eightByteBuffer, 0, offsetFieldSize);
                             dataRunAttribute.LogicalVCNOffsetInCluster = BitConverter.ToInt64(eightByteBuffer, 0);
                             dataRunAttribute.VCNOffset = dataRunAttribute.LogicalVCNOffsetInCluster * _currentPartitionInfo.BytesPerCluster + _currentPartitionInfo.Offset;
 
@@ -1935,7 +1926,7 @@ namespace PrinoVex.VHDXStorage
                             LoggerInstance.Error( ex.StackTrace);
                         }
 
-                        if (dataBuffer[dataRunStartOffsetInMFTFileRecord + lowNibbleValHigh - 0x01] > 0x7F)
+                        if (dataBuffer[dataRunStartOffsetInMFTFileRecord + offsetFieldSize - 0x01] > 0x7F)
                         {
                             // Data Run will have previous operation.
                             dataRunAttribute.OffsetRealtiveToPreviousOperation = DataRunAttribute.Operation.TwosComplement;
@@ -1970,11 +1961,11 @@ namespace PrinoVex.VHDXStorage
                         }
                     }
 
-                    dataRunStartOffsetInMFTFileRecord += lowNibbleValHigh;
+                    dataRunStartOffsetInMFTFileRecord += offsetFieldSize;
                     if (null == dataRuns)
                         dataRuns = new List<DataRunAttribute>();
 
-                    if (lowNibbleValHigh > 0)
+                    if (offsetFieldSize > 0)
                     {
                         ReadDataRun(ref dataRunAttribute);
                         dataRuns.Add(dataRunAttribute);
@@ -2234,22 +2225,22 @@ namespace PrinoVex.VHDXStorage
                 {
                     SysFile file = mftNode as SysFile;
 
-                    SysFolder onlyPArentFolderOnly = _allFolders[-1][-1] as SysFolder;
+                    SysFolder parentFolder = _allFolders[-1][-1] as SysFolder;
                     if (_allFolders.ContainsKey(file.FileID.ParentFolderID.FolderNodeNumber))
                     {
-                        onlyPArentFolderOnly = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
+                        parentFolder = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
                     }
 
 
-                    if (onlyPArentFolderOnly.ParentFolderID == 5)
+                    if (parentFolder.ParentFolderID == 5)
                     {
-                        if (onlyPArentFolderOnly.FolderID.FolderNodeNumber == 5)
+                        if (parentFolder.FolderID.FolderNodeNumber == 5)
                         {
                             file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + file.Name;
                         }
                         else
                         {
-                            file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + onlyPArentFolderOnly.Name + @"\" + file.Name;
+                            file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)\" + parentFolder.Name + @"\" + file.Name;
                         }
                     }
                     else
@@ -2257,8 +2248,8 @@ namespace PrinoVex.VHDXStorage
                         status = true;
                         string otherFolderName = "";
                         SysFolder otherFolder = _allFolders[-1][-1] as SysFolder;
-                        if (_allFolders.ContainsKey(onlyPArentFolderOnly.ParentFolderID))
-                            otherFolder = _allFolders[onlyPArentFolderOnly.ParentFolderID][onlyPArentFolderOnly.ParentFolderID] as SysFolder;
+                        if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                            otherFolder = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
                         while (status)
                         {
                             if (_isStopScan)
@@ -2267,7 +2258,7 @@ namespace PrinoVex.VHDXStorage
                             }
                             if (otherFolder.FolderID.FolderNodeNumber == 5)
                             {
-                                file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)" + otherFolderName + @"\" + onlyPArentFolderOnly.Name + @"\" + file.Name;
+                                file.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\Partition(NTFS)" + otherFolderName + @"\" + parentFolder.Name + @"\" + file.Name;
                                 break;
                             }
                             otherFolderName = @"\" + otherFolder.Name + otherFolderName;
@@ -2301,7 +2292,7 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RaiseFileFoundEvent(SysFile file)
         {
-            bool isNewParentCreated = false;
+            bool isAdded = false;
             bool isParentPending = false;
             bool isDuplicate = false;
             if (null != file)
@@ -2318,11 +2309,11 @@ namespace PrinoVex.VHDXStorage
                     if (!AddFile(file, ref _allFiles))
                         return;
 
-                    isNewParentCreated = true;
+                    isAdded = true;
 
                     if (null != eFileFoundEvent)
                     {
-                        eFileFoundEvent(file as SysFile);
+                        eFileFoundEvent(file);
                         Logging(file);
                     }
                 }
@@ -2350,7 +2341,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
                 {
-                    if (isNewParentCreated)
+                    if (isAdded)
                     {
                         _csvWriter[1].AddRow(file);
                     }                    
@@ -2362,9 +2353,9 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RaiseFolderFoundEvent(SysFolder folder)
         {
-            bool AttributeParent = false;
-            bool AttributeParentPending = false;
-            bool AbstributeDuplicate = false;
+            bool isAdded = false;
+            bool isParentPending = false;
+            bool isDuplicate = false;
             try
             {
                 if (null != folder)
@@ -2387,25 +2378,25 @@ namespace PrinoVex.VHDXStorage
                             return;
                         if (null != eFolderFoundEvent)
                         {
-                            eFolderFoundEvent(folder as SysFolder);
+                            eFolderFoundEvent(folder);
                             Logging(folder);
                         }
 
-                        AttributeParent = true;
+                        isAdded = true;
                     }
                     else
                     {
                         if (null == _allPendingFolders)
                             _allPendingFolders = new Dictionary<long, SysFolder>();
 
-                        AttributeParentPending = true;
+                        isParentPending = true;
 
                         if (!_allPendingFolders.ContainsKey(folder.FolderID.FolderNodeNumber))
                         {
                             _allPendingFolders.Add(folder.FolderID.FolderNodeNumber, folder);
                         }
                         else
-                            AttributeParentPending = true;
+                            isParentPending = true;
 
                         if (_allFolders.ContainsKey(folder.FolderID.FolderNodeNumber))
                         {
@@ -2413,12 +2404,12 @@ namespace PrinoVex.VHDXStorage
                                 _allDuplicateFolders = new Dictionary<long, SysFolder>();
 
                             _allDuplicateFolders.Add(folder.FolderID.FolderNodeNumber, folder);
-                            AbstributeDuplicate = true;
+                            isDuplicate = true;
                         }
                     }
                     if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
                     {
-                        if (AttributeParent)
+                        if (isAdded)
                         {
                             _csvWriter[2].AddRow(folder);
                         }                        
