@@ -2016,9 +2016,9 @@ namespace PrinoVex.VHDXStorage
                 index += 2;
                 volRc.VolumeFlags = BitConverter.ToUInt16(buffer, index);
                 index += 2;
-                volRc.BytesPerSector = buffer[index];
+                volRc.BytesPerSectorShift = buffer[index];
                 index += 1;
-                volRc.SectorsPerCluster = buffer[index];
+                volRc.SectorsPerClusterShift = buffer[index];
                 index += 1;
                 volRc.NumberOfFATS = buffer[index];
                 index += 1;
@@ -2043,7 +2043,7 @@ namespace PrinoVex.VHDXStorage
             bytesPerSector = -1;
             try
             {
-                bytesPerSector = (long)Math.Pow(2, volumeBootRecord.BytesPerSector);
+                bytesPerSector = (long)Math.Pow(2, volumeBootRecord.BytesPerSectorShift);
                 boolResult = true;
             }
             catch (Exception)
@@ -2064,7 +2064,7 @@ namespace PrinoVex.VHDXStorage
             sectorPerCluster = -1;
             try
             {
-                sectorPerCluster = (long)Math.Pow(2, volumeBootRecord.SectorsPerCluster);
+                sectorPerCluster = (long)Math.Pow(2, volumeBootRecord.SectorsPerClusterShift);
                 boolResult = true;
             }
             catch (Exception)

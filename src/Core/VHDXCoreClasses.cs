@@ -270,7 +270,7 @@ namespace PrinoVex.VHDXStorage.Core
             public UInt16 LastAccessDate;
 
             [FieldOffset(20)]
-            public UInt16 HighBit;
+            public UInt16 FirstClusterHigh;
 
             [FieldOffset(22)]
             public UInt16 ModifyTime;
@@ -319,11 +319,11 @@ namespace PrinoVex.VHDXStorage.Core
             AltosMSDOS2_11_3 = 0xF8,
             AltosMSDOS2_11_4 = 0xF9,
             TandyMSDOS = 0xFA,
-            MediaDescripter1 = 0xFB,
-            MediaDescripter2 = 0xFC,
-            MediaDescripter3 = 0xFD,
-            MediaDescripter4 = 0xFE,
-            MediaDescripter5 = 0xFF
+            MediaDescriptor1 = 0xFB,
+            MediaDescriptor2 = 0xFC,
+            MediaDescriptor3 = 0xFD,
+            MediaDescriptor4 = 0xFE,
+            MediaDescriptor5 = 0xFF
         }
 
     }//End of namespace FAT32Structure
@@ -357,7 +357,7 @@ namespace PrinoVex.VHDXStorage.Core
             public Int64 Signature;//Should contain value equal to 'EFI PART'
             public Int32 Revision;
             public Int32 HeaderSize;
-            public Int32 CRC32OrzlibHeader;
+            public Int32 CRC32zlibOfHeader;
             public Int32 Reserved1;
             public Int64 CurrentLBA;
             public Int64 BackupLBA;
@@ -589,7 +589,7 @@ namespace PrinoVex.VHDXStorage.Core
             public UInt32 MagicNumber;
             /*Offset 4*/
             [FieldOffset(4)]
-            public UInt16 OffsetToSeqenceNumber;
+            public UInt16 OffsetToUpdateSequenceNumber;
             /*Offset 6*/
             [FieldOffset(6)]
             public UInt16 SizeInWordsOfUpdateSequenceNumber;
@@ -610,7 +610,7 @@ namespace PrinoVex.VHDXStorage.Core
             public UInt16 Flags;//InUse=1
             /*Offset 24*/
             [FieldOffset(24)]
-            public UInt32 ReadSizeOfFILERecord;
+            public UInt32 RealSizeOfFILERecord;
             /*Offset 28*/
             [FieldOffset(28)]
             public UInt32 AllocatedSizeOfFILERecord;
@@ -642,7 +642,7 @@ namespace PrinoVex.VHDXStorage.Core
             System = 0x4,
             Value0x08 = 0x8,
             Value0x0010 = 0x10,
-            Archieve = 0x20,
+            Archive = 0x20,
             Device = 0x40,
             Normal = 0x80,
             Temporary = 0x0100,
@@ -898,10 +898,10 @@ namespace PrinoVex.VHDXStorage.Core
             /*
              * 9-512,10-1024,11-2048,12-4096 But in our case it is going to have 10
              * */
-            public byte BytesPerSector;
+            public byte BytesPerSectorShift;
 
             //3 = 8 SectorsPerCluster
-            public byte SectorsPerCluster;
+            public byte SectorsPerClusterShift;
             //0 = 1,all other values reserved
             public byte NumberOfFATS;
 
@@ -1099,7 +1099,7 @@ namespace PrinoVex.VHDXStorage.Core
             public UInt64 DataLength;
         }
 
-        public struct UpCaseTableTableDirectoryEntryStructure
+        public struct UpCaseTableDirectoryEntryStructure
         {
             public byte EntryType;
         }
