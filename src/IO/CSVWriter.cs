@@ -36,17 +36,17 @@ namespace PrinoVex.VHDXStorage.IO
                 if (File.Exists(file))
                 {
                     int version = 0;
-                    string fileNameOnly = Path.GetExtension(file);
-                    string extension = Path.GetFileNameWithoutExtension(file);
+                    string extension = Path.GetExtension(file);
+                    string fileNameOnly = Path.GetFileNameWithoutExtension(file);
                     string path = Path.GetDirectoryName(file);
 
                     string tempFullPath = string.Empty;
                     do
                     {
                         version++;
-                        tempFullPath = path + Path.DirectorySeparatorChar + extension + "(" + version.ToString() + ")" + fileNameOnly;
+                        tempFullPath = path + Path.DirectorySeparatorChar + fileNameOnly + "(" + version.ToString() + ")" + extension;
                     } while (File.Exists(tempFullPath));
-                    file = path + Path.DirectorySeparatorChar + extension + "(" + version.ToString() + ")" + fileNameOnly;
+                    file = path + Path.DirectorySeparatorChar + fileNameOnly + "(" + version.ToString() + ")" + extension;
                 }
 
                 using (FileStream fs = File.Create(file))
