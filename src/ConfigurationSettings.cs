@@ -17,7 +17,7 @@ namespace PrinoVex.VHDXStorage
         public static int RegionStartLBAOffset = 10;
         public static int RegionSizeLBAOffset = 18;
         public static int SizeOfVBLKOffset = 8;
-        public static int HeaderLenghtOffset = 12;
+        public static int HeaderLengthOffset = 12;
 
         public static bool ToolIsHDDRecovery = false;
         public static bool ToolIsSSDRecovery = false;
@@ -201,7 +201,7 @@ namespace PrinoVex.VHDXStorage
                 IsGPTSupported = true;
             }
 
-            #region CVSSettings
+            #region CSVSettings
             try
             {
                 IsCSVReportGeneratedForNTFS = bool.Parse(GetSettingValue("IsCSVReportGeneratedForNTFS"));

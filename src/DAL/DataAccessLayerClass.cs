@@ -187,8 +187,7 @@ namespace PrinoVex.VHDXStorage.DAL
                 SQLiteQuery = GetQueryForInsertDataRunAttributeTable(instance as DataRunAttribute, SQLiteCommandInstance, null);
                 SQLiteCommandInstance.CommandText = SQLiteQuery;
             }
-            int iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
-            bReturnValue = iRowAffects > 0;
+            bReturnValue = SQLiteCommandInstance.ExecuteNonQuery() > 0;
             return bReturnValue;
         }
         #endregion SQLite Methods
@@ -225,13 +224,13 @@ namespace PrinoVex.VHDXStorage.DAL
             {
                 _sqliteConnectionInstance.Open();
                 SQLiteCommand SQLiteCommandInstance = new SQLiteCommand(SQLiteQuery, _sqliteConnectionInstance);
-                int iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
+                SQLiteCommandInstance.ExecuteNonQuery();
                 SQLiteCommandInstance = new SQLiteCommand(CreateSysFileTable, _sqliteConnectionInstance);
-                iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
+                SQLiteCommandInstance.ExecuteNonQuery();
                 SQLiteCommandInstance = new SQLiteCommand(CreateSysFolderTable, _sqliteConnectionInstance);
-                iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
+                SQLiteCommandInstance.ExecuteNonQuery();
                 SQLiteCommandInstance = new SQLiteCommand(CreateDataRunAttributeTable, _sqliteConnectionInstance);
-                iRowAffects = SQLiteCommandInstance.ExecuteNonQuery();
+                SQLiteCommandInstance.ExecuteNonQuery();
             }
             return bReturnValue;
         }
