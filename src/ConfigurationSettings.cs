@@ -96,7 +96,7 @@ namespace PrinoVex.VHDXStorage
 
         public static long DefaultChunckSizeToWrite = (1024 * 1024 * 30);      
 
-        #region AppconfiguationSettingsReceivers
+        #region AppConfigurationSettingsReceivers
         public static string SetupReaderForProduct()
         {
             if (ProductName.Contains("Hard Drive"))
