@@ -81,7 +81,7 @@ namespace PrinoVex.VHDXStorage
         private static readonly ILog LoggerInstance = log4net.LogManager.GetLogger(typeof(FAT16Reader));
 
         private string
-            PartialName = null,
+            _partialNameNormalScan = null,
             _partialName = null;
         #endregion
 
@@ -817,9 +817,9 @@ namespace PrinoVex.VHDXStorage
                 String name = String.Empty;
 
                 if (isLongName)
-                    name = PartialName;
+                    name = _partialNameNormalScan;
                 else
-                    PartialName = String.Empty;
+                    _partialNameNormalScan = String.Empty;
 
                 while (((startIndex + 32) <= buffer.Length))
                 {
@@ -883,7 +883,7 @@ namespace PrinoVex.VHDXStorage
 
                         name = tempName + name;
 
-                        PartialName = name;
+                        _partialNameNormalScan = name;
 
                         startIndex = startIndex + 32;
 
@@ -1172,7 +1172,7 @@ namespace PrinoVex.VHDXStorage
                     _allPendingFolderClusters.Clear();
 
 
-                isSucceeded = TraverseRemainingBlock_Improved();
+                isSucceeded = TraverseRemainingBlockInChunks();
                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
             }
             return isSucceeded;
@@ -1232,10 +1232,10 @@ namespace PrinoVex.VHDXStorage
         /// Create Generic Directory For Raw Data
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool CreateGenericDirectory(out long f_longDirectroyNodeNumber)
+        private bool CreateGenericDirectory(out long p_longDirectoryNodeNumber)
         {
 
-            f_longDirectroyNodeNumber = 0;
+            p_longDirectoryNodeNumber = 0;
             bool isSucceeded = true;
             SysFolder folder = new SysFolder();
             folder.Deleted = true;
@@ -1246,7 +1246,7 @@ namespace PrinoVex.VHDXStorage
             folder.FolderID.FolderNodeNumber = GenericDirectoryIterator;
             folder.ParentFolderID = RootFolderNodeNumberInFAT16FormattedScan;
             RaiseFolderFoundEventFormattedScan(folder);
-            f_longDirectroyNodeNumber = GenericDirectoryIterator++;
+            p_longDirectoryNodeNumber = GenericDirectoryIterator++;
             return isSucceeded;
         }
         /// <summary>
@@ -1272,7 +1272,7 @@ namespace PrinoVex.VHDXStorage
         /// create folder for extension type
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool CreateExtensionFolder(int f_intFileTypeID, String p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, String p_strFileName)
         {
 
             bool isSucceeded = false;
@@ -1284,8 +1284,8 @@ namespace PrinoVex.VHDXStorage
                 folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
                 folder.FolderType = SysFolderType.Normal;
                 folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
-                    RawDataReader.InverseID(f_intFileTypeID).ToString());
-                folder.FolderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
+                    RawDataReader.InverseID(p_intFileTypeID).ToString());
+                folder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
                 folder.ParentFolderID = -2L;//Raw File folder
                 RaiseFolderFoundEventFormattedScan(folder);
                 isSucceeded = true;
@@ -1300,17 +1300,17 @@ namespace PrinoVex.VHDXStorage
         /// assign parent folder to file
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile p_objFileFromRaw)
         {
-            long l_intTempFileID = -1;
-            l_intTempFileID = RawDataReader.InverseID(p_intFileTypeID);
-            f_objFileFromRaw.Deleted = true;
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), l_intTempFileID.ToString());
+            long f_longParentFolderID = -1;
+            f_longParentFolderID = RawDataReader.InverseID(p_intFileTypeID);
+            p_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), f_longParentFolderID.ToString());
             _nodeIterator++;
-            if (IsShown(f_objFileFromRaw))
-                RaiseFileFoundEventFormattedScan(f_objFileFromRaw);
+            if (IsShown(p_objFileFromRaw))
+                RaiseFileFoundEventFormattedScan(p_objFileFromRaw);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -2179,17 +2179,17 @@ namespace PrinoVex.VHDXStorage
             return isSucceeded;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool TraverseRemainingBlock_Improved()
+        private bool TraverseRemainingBlockInChunks()
         {
-            long lngMedStart;
+            long rootDirectoryOffset;
             int iBytePosition = 0;
             int file_Type = 0;
             bool isSucceeded = false;
             long directoryNodeNo = 0;
-            isSucceeded = GetRootDirectoryDiskOffset(out lngMedStart);
+            isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
             GetDiskOffsetFrom(2, out dataRegionOffset);
-            long currentOffset = lngMedStart;
+            long currentOffset = rootDirectoryOffset;
             long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
@@ -2443,10 +2443,10 @@ namespace PrinoVex.VHDXStorage
                 fileAllocationTable = _fileAllocationTable;
             else
             {
-                long rootDirectoryOffset = _currentPartitionInfo.Offset +
+                long fileAllocationTableOffset = _currentPartitionInfo.Offset +
                                 _bootSector.Value.CountOfReservedLogicalSectors * _currentPartitionInfo.BytesPerSectors;
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out _fileAllocationTable, _bootSector.Value.SectorsPerFAT * _bootSector.Value.BytesPerLogicalSector);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(fileAllocationTableOffset, out _fileAllocationTable, _bootSector.Value.SectorsPerFAT * _bootSector.Value.BytesPerLogicalSector);
 
                 if (isSucceeded)
                     fileAllocationTable = _fileAllocationTable;
@@ -2936,9 +2936,9 @@ namespace PrinoVex.VHDXStorage
         private bool TraverseRemainingBlock()
         {
             bool isSucceeded = false;
-            long lngMedStart;
-            isSucceeded = GetRootDirectoryDiskOffset(out lngMedStart);
-            long currentOffset = lngMedStart;
+            long rootDirectoryOffset;
+            isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
+            long currentOffset = rootDirectoryOffset;
             long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
