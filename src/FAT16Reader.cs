@@ -210,15 +210,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = _bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                ushort reservedSectorCount = _bootSector.Value.CountOfReservedLogicalSectors;
-
-                uint sectorsPerFAT = _bootSector.Value.SectorsPerFAT;
-
-                uint numberOfFAT = _bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 GetRootDirectoryDiskOffset(out rootDirectoryDiskOffset);
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, 512);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, Common.DiskSectorSize);
 
                 currentPartitionInfo.PartitionLabel = String.Empty;
                 byte att = bootSector[11];
@@ -266,15 +260,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = _bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                ushort reservedSectorCount = _bootSector.Value.CountOfReservedLogicalSectors;
-
-                uint sectorsPerFAT = _bootSector.Value.SectorsPerFAT;
-
-                uint numberOfFAT = _bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 GetRootDirectoryDiskOffset(out rootDirectoryDiskOffset);
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, 512);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, Common.DiskSectorSize);
 
                 currentPartitionInfo.PartitionLabel = String.Empty;
                 byte att = bootSector[11];
@@ -794,7 +782,7 @@ namespace PrinoVex.VHDXStorage
             {
                 byte[] buffer = null;
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)((512 * 32)));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, 512 * 32);
 
                 if (isSucceeded)
                 {
@@ -1739,7 +1727,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
 
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)((512 * 32)));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, 512 * 32);
 
                 if (_allProcessedDiskOffsets == null)
                     _allProcessedDiskOffsets = new HashSet<long>();
@@ -2484,7 +2472,7 @@ namespace PrinoVex.VHDXStorage
 
             if ((nextClusterNumber != EndOfClusterChain1) &&
                 (nextClusterNumber != EndOfClusterChain2) &&
-                (nextClusterNumber >= 0x2 && nextClusterNumber <= 0xFFEF))
+                (nextClusterNumber >= 0x2 && nextClusterNumber <= EndOfClusterChain3))
                 result = false;
             else
                 result = true;
@@ -2556,8 +2544,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsShown(Object fileSystemItem)
         {
             bool isSucceeded = false;
-
-            bool isHidden = false;
 
             isSucceeded = true;
 
@@ -2755,7 +2741,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (lowerStartIndex >= 0 && fileAllocationTable.Length >= lowerStartIndex + 2)
                 {
-                    nextClusterNumber = BitConverter.ToUInt16(fileAllocationTable, (int)lowerStartIndex);
+                    nextClusterNumber = BitConverter.ToUInt16(fileAllocationTable, lowerStartIndex);
 
                     isSucceeded = true;
                 }
