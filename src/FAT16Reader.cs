@@ -816,7 +816,7 @@ namespace PrinoVex.VHDXStorage
                         break;
                     }
 
-                    if (!isOtherCluster && startIndex == 0 && parentNodeNumber != 0 && buffer[startIndex] != 0x2E && buffer[startIndex + 32] != 0x2E && buffer[(startIndex + 32) + 1] != 0x2E)
+                    if (!isOtherCluster && startIndex == 0 && parentNodeNumber != RootFolderNodeNumberInFAT16 && buffer[startIndex] != 0x2E && buffer[startIndex + 32] != 0x2E && buffer[(startIndex + 32) + 1] != 0x2E)
                     {
                         return false;
                     }
@@ -1249,8 +1249,8 @@ namespace PrinoVex.VHDXStorage
             folder.Name = "Raw Files";
             folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
             folder.FolderType = SysFolderType.Normal;
-            folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
-            folder.FolderID.FolderNodeNumber = -2L;
+            folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), Common.RawFilesParentFolderID.ToString());
+            folder.FolderID.FolderNodeNumber = Common.RawFilesParentFolderID;
             folder.ParentFolderID = RootFolderNodeNumberInFAT16FormattedScan;// root folder                                     
             RaiseFolderFoundEventFormattedScan(folder);
             m_boolIsRawFilesNodeCreated = true;
@@ -1274,7 +1274,7 @@ namespace PrinoVex.VHDXStorage
                 folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
                     RawDataReader.InverseID(p_intFileTypeID).ToString());
                 folder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
-                folder.ParentFolderID = -2L;//Raw File folder
+                folder.ParentFolderID = Common.RawFilesParentFolderID;//Raw File folder
                 RaiseFolderFoundEventFormattedScan(folder);
                 isSucceeded = true;
             }
