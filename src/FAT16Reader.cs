@@ -913,13 +913,13 @@ namespace PrinoVex.VHDXStorage
 
                     if (!IsClusterChainEnd(nextClusterNumber))
                     {
-                        long diskOffsetToBefollowed = -1;
+                        long nextClusterDiskOffset = -1;
 
-                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out diskOffsetToBefollowed);
+                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out nextClusterDiskOffset);
 
                         if (isSucceeded)
                         {
-                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(diskOffsetToBefollowed, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
+                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
 
                             if (isSucceeded)
                                 ReadAllEntries(ref buffer, parentNodeNumber, nextClusterNumber, isDeleted, true, isLongName);
@@ -1974,20 +1974,20 @@ namespace PrinoVex.VHDXStorage
 
                     if (!IsClusterChainEnd(nextClusterNumber))
                     {
-                        long diskOffsetToBefollowed = -1;
+                        long nextClusterDiskOffset = -1;
 
-                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out diskOffsetToBefollowed);
+                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out nextClusterDiskOffset);
 
                         if (isSucceeded)
                         {
-                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(diskOffsetToBefollowed, out buffer,
+                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer,
                                                                                             (int)(_currentPartitionInfo.BytesPerCluster));
 
                             if (_allProcessedDiskOffsets == null)
                                 _allProcessedDiskOffsets = new HashSet<long>();
 
-                            if (!_allProcessedDiskOffsets.Contains(diskOffsetToBefollowed))
-                                _allProcessedDiskOffsets.Add(diskOffsetToBefollowed);
+                            if (!_allProcessedDiskOffsets.Contains(nextClusterDiskOffset))
+                                _allProcessedDiskOffsets.Add(nextClusterDiskOffset);
 
                             if (isSucceeded)
                                 ReadAllEntriesFormattedScan(ref buffer, parentNodeNumber, nextClusterNumber, isDeleted, true, isLongName);
@@ -2171,20 +2171,20 @@ namespace PrinoVex.VHDXStorage
         {
             long rootDirectoryOffset;
             int iBytePosition = 0;
-            int file_Type = 0;
+            int fileTypeID = 0;
             bool isSucceeded = false;
             long directoryNodeNo = 0;
             isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
             GetDiskOffsetFrom(2, out dataRegionOffset);
             long currentOffset = rootDirectoryOffset;
-            long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
+            long partitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while ((currentOffset + (512 * 65536)) <= (totalSpace))
+            while ((currentOffset + (512 * 65536)) <= (partitionEndOffset))
             {
                 if (_isStopScan)
                 {
@@ -2220,9 +2220,9 @@ namespace PrinoVex.VHDXStorage
                             continue;
                         }
                     }
-                    file_Type = -1;
-                    byte[] temp_Buffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
-                    Array.Copy(buffer, iBytePosition, temp_Buffer, 0, _currentPartitionInfo.BytesPerCluster);
+                    fileTypeID = -1;
+                    byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
+                    Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
 
                     if (!_allProcessedDiskOffsets.Contains(currentOffset + iBytePosition))
                     {
@@ -2237,32 +2237,32 @@ namespace PrinoVex.VHDXStorage
                         }
 
                         //NTFS Files checking here
-                        isSucceeded = ExamineClusterForNTFSFiles(ref temp_Buffer, currentOffset + iBytePosition);
+                        isSucceeded = ExamineClusterForNTFSFiles(ref clusterBuffer, currentOffset + iBytePosition);
 
-                        if (IsDirectoryClusterFound(ref temp_Buffer))
+                        if (IsDirectoryClusterFound(ref clusterBuffer))
                         {
                             //look for file till next cluster
                             isSucceeded = CreateGenericDirectory(out directoryNodeNo);
 
                             if (isSucceeded)
-                                isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((currentOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                                isSucceeded = ReadAllEntriesFormattedScan(ref clusterBuffer, directoryNodeNo, (uint)((currentOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                         }
-                        else if (FileTypeSignatures.IsRawDataFound(ref temp_Buffer, out file_Type) && RawDataReader.CheckDuplication((currentOffset + iBytePosition)))
+                        else if (FileTypeSignatures.IsRawDataFound(ref clusterBuffer, out fileTypeID) && RawDataReader.CheckDuplication((currentOffset + iBytePosition)))
                         {
-                            SysFile file_From_Raw = null;
-                            isSucceeded = RawDataReader.GenerateFileFromRawData(_storageReaderInstance, CurrentPartitionInfo.BytesPerCluster, currentOffset + iBytePosition, out file_From_Raw, ref file_Type, ref _allProcessedDiskOffsets);
+                            SysFile fileFromRaw = null;
+                            isSucceeded = RawDataReader.GenerateFileFromRawData(_storageReaderInstance, CurrentPartitionInfo.BytesPerCluster, currentOffset + iBytePosition, out fileFromRaw, ref fileTypeID, ref _allProcessedDiskOffsets);
                             if (isSucceeded)
                                 if (!m_boolIsRawFilesNodeCreated)
                                     isSucceeded = CreateRawFilesDirectory();
                             if (isSucceeded)
                             {
-                                if (!RawDataReader.CheckIfFolderForExtensionIsCreated(file_Type, ref _allFolders))
+                                if (!RawDataReader.CheckIfFolderForExtensionIsCreated(fileTypeID, ref _allFolders))
                                 {
-                                    if (CreateExtensionFolder(file_Type, file_From_Raw.Name))
-                                        AssignParentFolderToFile(file_Type, file_From_Raw);
+                                    if (CreateExtensionFolder(fileTypeID, fileFromRaw.Name))
+                                        AssignParentFolderToFile(fileTypeID, fileFromRaw);
                                 }
                                 else
-                                    AssignParentFolderToFile(file_Type, file_From_Raw);
+                                    AssignParentFolderToFile(fileTypeID, fileFromRaw);
 
                             }
                         }
@@ -2273,7 +2273,7 @@ namespace PrinoVex.VHDXStorage
                 //total percent of Partition to be processed.
                 if (eUpdatePercent != null)
                 {
-                    percent = (int)((currentOffset * 100) / (double)totalSpace);
+                    percent = (int)((currentOffset * 100) / (double)partitionEndOffset);
                     if (percent >= 0 && percent <= 100)
                     {
                         eUpdatePercent(percent);
@@ -2285,7 +2285,7 @@ namespace PrinoVex.VHDXStorage
 
 
 
-            ReadLastChunk(totalSpace, currentOffset);
+            ReadLastChunk(partitionEndOffset, currentOffset);
             isSucceeded = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
             if (_allPendingFolders != null)
                 _allPendingFolders.Clear();
@@ -2294,7 +2294,7 @@ namespace PrinoVex.VHDXStorage
             return isSucceeded;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool ReadLastChunk(long p_longTotalPartitionSpace, long p_longStartOffset)
+        private bool ReadLastChunk(long p_longPartitionEndOffset, long p_longStartOffset)
         {
             bool isSucceeded = false;
             byte[] buffer = null;
@@ -2307,7 +2307,7 @@ namespace PrinoVex.VHDXStorage
 
             try
             {
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset, out buffer, (int)(p_longTotalPartitionSpace - p_longStartOffset));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset, out buffer, (int)(p_longPartitionEndOffset - p_longStartOffset));
             }
             catch (Exception)
             {
@@ -2316,8 +2316,8 @@ namespace PrinoVex.VHDXStorage
 
             while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
             {
-                byte[] temp_Buffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
-                Array.Copy(buffer, iBytePosition, temp_Buffer, 0, _currentPartitionInfo.BytesPerCluster);
+                byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
+                Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
 
                 if (!_allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
                 {
@@ -2332,14 +2332,14 @@ namespace PrinoVex.VHDXStorage
                     }
 
                     //NTFS Files checking here
-                    isSucceeded = ExamineClusterForNTFSFiles(ref temp_Buffer, p_longStartOffset + iBytePosition);
+                    isSucceeded = ExamineClusterForNTFSFiles(ref clusterBuffer, p_longStartOffset + iBytePosition);
 
-                    isSucceeded = IsDirectoryClusterFound(ref temp_Buffer);
+                    isSucceeded = IsDirectoryClusterFound(ref clusterBuffer);
                     if (isSucceeded)
                         isSucceeded = CreateGenericDirectory(out directoryNodeNo);
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((p_longStartOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                        isSucceeded = ReadAllEntriesFormattedScan(ref clusterBuffer, directoryNodeNo, (uint)((p_longStartOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                     }
                 }
                 iBytePosition += (int)_currentPartitionInfo.BytesPerCluster;
@@ -2348,7 +2348,7 @@ namespace PrinoVex.VHDXStorage
             //total percent of Partition to be processed.
             if (eUpdatePercent != null)
             {
-                percent = (int)((p_longStartOffset * 100) / (double)p_longTotalPartitionSpace);
+                percent = (int)((p_longStartOffset * 100) / (double)p_longPartitionEndOffset);
                 if (percent >= 0 && percent <= 100)
                 {
                     eUpdatePercent(percent);
@@ -2925,13 +2925,13 @@ namespace PrinoVex.VHDXStorage
             long rootDirectoryOffset;
             isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long currentOffset = rootDirectoryOffset;
-            long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
+            long partitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while (currentOffset < totalSpace)
+            while (currentOffset < partitionEndOffset)
             {
                 if (_isStopScan)
                 {
@@ -2992,7 +2992,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (eUpdatePercent != null)
                 {
-                    percent = (int)((currentOffset * 100) / (double)totalSpace);
+                    percent = (int)((currentOffset * 100) / (double)partitionEndOffset);
                     if (percent >= 0 && percent <= 100)
                     {
                         eUpdatePercent(percent);
