@@ -81,7 +81,7 @@ namespace PrinoVex.VHDXStorage
         private static readonly ILog LoggerInstance = log4net.LogManager.GetLogger(typeof(FAT16Reader));
 
         private string
-            PartialName = null,
+            _partialNameNormalScan = null,
             _partialName = null;
         #endregion
 
@@ -210,15 +210,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = _bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                ushort reservedSectorCount = _bootSector.Value.CountOfReservedLogicalSectors;
-
-                uint sectorsPerFAT = _bootSector.Value.SectorsPerFAT;
-
-                uint numberOfFAT = _bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 GetRootDirectoryDiskOffset(out rootDirectoryDiskOffset);
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, 512);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, Common.DiskSectorSize);
 
                 currentPartitionInfo.PartitionLabel = String.Empty;
                 byte att = bootSector[11];
@@ -266,15 +260,9 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = _bootSector.Value.LogicalSectorsPerCluster;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
 
-                ushort reservedSectorCount = _bootSector.Value.CountOfReservedLogicalSectors;
-
-                uint sectorsPerFAT = _bootSector.Value.SectorsPerFAT;
-
-                uint numberOfFAT = _bootSector.Value.NumberOfCopiesOfFileAllocationTables;
-
                 GetRootDirectoryDiskOffset(out rootDirectoryDiskOffset);
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, 512);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryDiskOffset, out bootSector, Common.DiskSectorSize);
 
                 currentPartitionInfo.PartitionLabel = String.Empty;
                 byte att = bootSector[11];
@@ -794,7 +782,7 @@ namespace PrinoVex.VHDXStorage
             {
                 byte[] buffer = null;
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)((512 * 32)));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, 512 * 32);
 
                 if (isSucceeded)
                 {
@@ -817,9 +805,9 @@ namespace PrinoVex.VHDXStorage
                 String name = String.Empty;
 
                 if (isLongName)
-                    name = PartialName;
+                    name = _partialNameNormalScan;
                 else
-                    PartialName = String.Empty;
+                    _partialNameNormalScan = String.Empty;
 
                 while (((startIndex + 32) <= buffer.Length))
                 {
@@ -828,7 +816,7 @@ namespace PrinoVex.VHDXStorage
                         break;
                     }
 
-                    if (!isOtherCluster && startIndex == 0 && parentNodeNumber != 0 && buffer[startIndex] != 0x2E && buffer[startIndex + 32] != 0x2E && buffer[(startIndex + 32) + 1] != 0x2E)
+                    if (!isOtherCluster && startIndex == 0 && parentNodeNumber != RootFolderNodeNumberInFAT16 && buffer[startIndex] != 0x2E && buffer[startIndex + 32] != 0x2E && buffer[(startIndex + 32) + 1] != 0x2E)
                     {
                         return false;
                     }
@@ -883,7 +871,7 @@ namespace PrinoVex.VHDXStorage
 
                         name = tempName + name;
 
-                        PartialName = name;
+                        _partialNameNormalScan = name;
 
                         startIndex = startIndex + 32;
 
@@ -925,13 +913,13 @@ namespace PrinoVex.VHDXStorage
 
                     if (!IsClusterChainEnd(nextClusterNumber))
                     {
-                        long diskOffsetToBefollowed = -1;
+                        long nextClusterDiskOffset = -1;
 
-                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out diskOffsetToBefollowed);
+                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out nextClusterDiskOffset);
 
                         if (isSucceeded)
                         {
-                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(diskOffsetToBefollowed, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
+                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer, (int)_currentPartitionInfo.BytesPerCluster);
 
                             if (isSucceeded)
                                 ReadAllEntries(ref buffer, parentNodeNumber, nextClusterNumber, isDeleted, true, isLongName);
@@ -1172,7 +1160,7 @@ namespace PrinoVex.VHDXStorage
                     _allPendingFolderClusters.Clear();
 
 
-                isSucceeded = TraverseRemainingBlock_Improved();
+                isSucceeded = TraverseRemainingBlockInChunks();
                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
             }
             return isSucceeded;
@@ -1232,10 +1220,10 @@ namespace PrinoVex.VHDXStorage
         /// Create Generic Directory For Raw Data
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool CreateGenericDirectory(out long f_longDirectroyNodeNumber)
+        private bool CreateGenericDirectory(out long p_longDirectoryNodeNumber)
         {
 
-            f_longDirectroyNodeNumber = 0;
+            p_longDirectoryNodeNumber = 0;
             bool isSucceeded = true;
             SysFolder folder = new SysFolder();
             folder.Deleted = true;
@@ -1246,7 +1234,7 @@ namespace PrinoVex.VHDXStorage
             folder.FolderID.FolderNodeNumber = GenericDirectoryIterator;
             folder.ParentFolderID = RootFolderNodeNumberInFAT16FormattedScan;
             RaiseFolderFoundEventFormattedScan(folder);
-            f_longDirectroyNodeNumber = GenericDirectoryIterator++;
+            p_longDirectoryNodeNumber = GenericDirectoryIterator++;
             return isSucceeded;
         }
         /// <summary>
@@ -1261,8 +1249,8 @@ namespace PrinoVex.VHDXStorage
             folder.Name = "Raw Files";
             folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
             folder.FolderType = SysFolderType.Normal;
-            folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
-            folder.FolderID.FolderNodeNumber = -2L;
+            folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), Common.RawFilesParentFolderID.ToString());
+            folder.FolderID.FolderNodeNumber = Common.RawFilesParentFolderID;
             folder.ParentFolderID = RootFolderNodeNumberInFAT16FormattedScan;// root folder                                     
             RaiseFolderFoundEventFormattedScan(folder);
             m_boolIsRawFilesNodeCreated = true;
@@ -1272,7 +1260,7 @@ namespace PrinoVex.VHDXStorage
         /// create folder for extension type
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool CreateExtensionFolder(int f_intFileTypeID, String p_strFileName)
+        private bool CreateExtensionFolder(int p_intFileTypeID, String p_strFileName)
         {
 
             bool isSucceeded = false;
@@ -1284,9 +1272,9 @@ namespace PrinoVex.VHDXStorage
                 folder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + folder.Name;
                 folder.FolderType = SysFolderType.Normal;
                 folder.FolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(),
-                    RawDataReader.InverseID(f_intFileTypeID).ToString());
-                folder.FolderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
-                folder.ParentFolderID = -2L;//Raw File folder
+                    RawDataReader.InverseID(p_intFileTypeID).ToString());
+                folder.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
+                folder.ParentFolderID = Common.RawFilesParentFolderID;//Raw File folder
                 RaiseFolderFoundEventFormattedScan(folder);
                 isSucceeded = true;
             }
@@ -1300,17 +1288,17 @@ namespace PrinoVex.VHDXStorage
         /// assign parent folder to file
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile f_objFileFromRaw)
+        private void AssignParentFolderToFile(int p_intFileTypeID, SysFile p_objFileFromRaw)
         {
-            long l_intTempFileID = -1;
-            l_intTempFileID = RawDataReader.InverseID(p_intFileTypeID);
-            f_objFileFromRaw.Deleted = true;
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), l_intTempFileID.ToString());
+            long f_longParentFolderID = -1;
+            f_longParentFolderID = RawDataReader.InverseID(p_intFileTypeID);
+            p_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(this.ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), f_longParentFolderID.ToString());
             _nodeIterator++;
-            if (IsShown(f_objFileFromRaw))
-                RaiseFileFoundEventFormattedScan(f_objFileFromRaw);
+            if (IsShown(p_objFileFromRaw))
+                RaiseFileFoundEventFormattedScan(p_objFileFromRaw);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -1739,7 +1727,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
 
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (int)((512 * 32)));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, 512 * 32);
 
                 if (_allProcessedDiskOffsets == null)
                     _allProcessedDiskOffsets = new HashSet<long>();
@@ -1986,20 +1974,20 @@ namespace PrinoVex.VHDXStorage
 
                     if (!IsClusterChainEnd(nextClusterNumber))
                     {
-                        long diskOffsetToBefollowed = -1;
+                        long nextClusterDiskOffset = -1;
 
-                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out diskOffsetToBefollowed);
+                        isSucceeded = GetDiskOffsetFrom(nextClusterNumber, out nextClusterDiskOffset);
 
                         if (isSucceeded)
                         {
-                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(diskOffsetToBefollowed, out buffer,
+                            isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer,
                                                                                             (int)(_currentPartitionInfo.BytesPerCluster));
 
                             if (_allProcessedDiskOffsets == null)
                                 _allProcessedDiskOffsets = new HashSet<long>();
 
-                            if (!_allProcessedDiskOffsets.Contains(diskOffsetToBefollowed))
-                                _allProcessedDiskOffsets.Add(diskOffsetToBefollowed);
+                            if (!_allProcessedDiskOffsets.Contains(nextClusterDiskOffset))
+                                _allProcessedDiskOffsets.Add(nextClusterDiskOffset);
 
                             if (isSucceeded)
                                 ReadAllEntriesFormattedScan(ref buffer, parentNodeNumber, nextClusterNumber, isDeleted, true, isLongName);
@@ -2179,24 +2167,24 @@ namespace PrinoVex.VHDXStorage
             return isSucceeded;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool TraverseRemainingBlock_Improved()
+        private bool TraverseRemainingBlockInChunks()
         {
-            long lngMedStart;
+            long rootDirectoryOffset;
             int iBytePosition = 0;
-            int file_Type = 0;
+            int fileTypeID = 0;
             bool isSucceeded = false;
             long directoryNodeNo = 0;
-            isSucceeded = GetRootDirectoryDiskOffset(out lngMedStart);
+            isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
             GetDiskOffsetFrom(2, out dataRegionOffset);
-            long currentOffset = lngMedStart;
-            long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
+            long currentOffset = rootDirectoryOffset;
+            long partitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while ((currentOffset + (512 * 65536)) <= (totalSpace))
+            while ((currentOffset + (512 * 65536)) <= (partitionEndOffset))
             {
                 if (_isStopScan)
                 {
@@ -2232,9 +2220,9 @@ namespace PrinoVex.VHDXStorage
                             continue;
                         }
                     }
-                    file_Type = -1;
-                    byte[] temp_Buffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
-                    Array.Copy(buffer, iBytePosition, temp_Buffer, 0, _currentPartitionInfo.BytesPerCluster);
+                    fileTypeID = -1;
+                    byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
+                    Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
 
                     if (!_allProcessedDiskOffsets.Contains(currentOffset + iBytePosition))
                     {
@@ -2249,32 +2237,32 @@ namespace PrinoVex.VHDXStorage
                         }
 
                         //NTFS Files checking here
-                        isSucceeded = ExamineClusterForNTFSFiles(ref temp_Buffer, currentOffset + iBytePosition);
+                        isSucceeded = ExamineClusterForNTFSFiles(ref clusterBuffer, currentOffset + iBytePosition);
 
-                        if (IsDirectoryClusterFound(ref temp_Buffer))
+                        if (IsDirectoryClusterFound(ref clusterBuffer))
                         {
                             //look for file till next cluster
                             isSucceeded = CreateGenericDirectory(out directoryNodeNo);
 
                             if (isSucceeded)
-                                isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((currentOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                                isSucceeded = ReadAllEntriesFormattedScan(ref clusterBuffer, directoryNodeNo, (uint)((currentOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                         }
-                        else if (FileTypeSignatures.IsRawDataFound(ref temp_Buffer, out file_Type) && RawDataReader.CheckDuplication((currentOffset + iBytePosition)))
+                        else if (FileTypeSignatures.IsRawDataFound(ref clusterBuffer, out fileTypeID) && RawDataReader.CheckDuplication((currentOffset + iBytePosition)))
                         {
-                            SysFile file_From_Raw = null;
-                            isSucceeded = RawDataReader.GenerateFileFromRawData(_storageReaderInstance, CurrentPartitionInfo.BytesPerCluster, currentOffset + iBytePosition, out file_From_Raw, ref file_Type, ref _allProcessedDiskOffsets);
+                            SysFile fileFromRaw = null;
+                            isSucceeded = RawDataReader.GenerateFileFromRawData(_storageReaderInstance, CurrentPartitionInfo.BytesPerCluster, currentOffset + iBytePosition, out fileFromRaw, ref fileTypeID, ref _allProcessedDiskOffsets);
                             if (isSucceeded)
                                 if (!m_boolIsRawFilesNodeCreated)
                                     isSucceeded = CreateRawFilesDirectory();
                             if (isSucceeded)
                             {
-                                if (!RawDataReader.CheckIfFolderForExtensionIsCreated(file_Type, ref _allFolders))
+                                if (!RawDataReader.CheckIfFolderForExtensionIsCreated(fileTypeID, ref _allFolders))
                                 {
-                                    if (CreateExtensionFolder(file_Type, file_From_Raw.Name))
-                                        AssignParentFolderToFile(file_Type, file_From_Raw);
+                                    if (CreateExtensionFolder(fileTypeID, fileFromRaw.Name))
+                                        AssignParentFolderToFile(fileTypeID, fileFromRaw);
                                 }
                                 else
-                                    AssignParentFolderToFile(file_Type, file_From_Raw);
+                                    AssignParentFolderToFile(fileTypeID, fileFromRaw);
 
                             }
                         }
@@ -2285,7 +2273,7 @@ namespace PrinoVex.VHDXStorage
                 //total percent of Partition to be processed.
                 if (eUpdatePercent != null)
                 {
-                    percent = (int)((currentOffset * 100) / (double)totalSpace);
+                    percent = (int)((currentOffset * 100) / (double)partitionEndOffset);
                     if (percent >= 0 && percent <= 100)
                     {
                         eUpdatePercent(percent);
@@ -2297,7 +2285,7 @@ namespace PrinoVex.VHDXStorage
 
 
 
-            ReadLastChunk(totalSpace, currentOffset);
+            ReadLastChunk(partitionEndOffset, currentOffset);
             isSucceeded = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
             if (_allPendingFolders != null)
                 _allPendingFolders.Clear();
@@ -2306,7 +2294,7 @@ namespace PrinoVex.VHDXStorage
             return isSucceeded;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool ReadLastChunk(long p_longTotalPartitionSpace, long p_longStartOffset)
+        private bool ReadLastChunk(long p_longPartitionEndOffset, long p_longStartOffset)
         {
             bool isSucceeded = false;
             byte[] buffer = null;
@@ -2319,7 +2307,7 @@ namespace PrinoVex.VHDXStorage
 
             try
             {
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset, out buffer, (int)(p_longTotalPartitionSpace - p_longStartOffset));
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset, out buffer, (int)(p_longPartitionEndOffset - p_longStartOffset));
             }
             catch (Exception)
             {
@@ -2328,8 +2316,8 @@ namespace PrinoVex.VHDXStorage
 
             while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
             {
-                byte[] temp_Buffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
-                Array.Copy(buffer, iBytePosition, temp_Buffer, 0, _currentPartitionInfo.BytesPerCluster);
+                byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
+                Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
 
                 if (!_allProcessedDiskOffsets.Contains(p_longStartOffset + iBytePosition))
                 {
@@ -2344,14 +2332,14 @@ namespace PrinoVex.VHDXStorage
                     }
 
                     //NTFS Files checking here
-                    isSucceeded = ExamineClusterForNTFSFiles(ref temp_Buffer, p_longStartOffset + iBytePosition);
+                    isSucceeded = ExamineClusterForNTFSFiles(ref clusterBuffer, p_longStartOffset + iBytePosition);
 
-                    isSucceeded = IsDirectoryClusterFound(ref temp_Buffer);
+                    isSucceeded = IsDirectoryClusterFound(ref clusterBuffer);
                     if (isSucceeded)
                         isSucceeded = CreateGenericDirectory(out directoryNodeNo);
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref temp_Buffer, directoryNodeNo, (uint)((p_longStartOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                        isSucceeded = ReadAllEntriesFormattedScan(ref clusterBuffer, directoryNodeNo, (uint)((p_longStartOffset + iBytePosition - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                     }
                 }
                 iBytePosition += (int)_currentPartitionInfo.BytesPerCluster;
@@ -2360,7 +2348,7 @@ namespace PrinoVex.VHDXStorage
             //total percent of Partition to be processed.
             if (eUpdatePercent != null)
             {
-                percent = (int)((p_longStartOffset * 100) / (double)p_longTotalPartitionSpace);
+                percent = (int)((p_longStartOffset * 100) / (double)p_longPartitionEndOffset);
                 if (percent >= 0 && percent <= 100)
                 {
                     eUpdatePercent(percent);
@@ -2443,10 +2431,10 @@ namespace PrinoVex.VHDXStorage
                 fileAllocationTable = _fileAllocationTable;
             else
             {
-                long rootDirectoryOffset = _currentPartitionInfo.Offset +
+                long fileAllocationTableOffset = _currentPartitionInfo.Offset +
                                 _bootSector.Value.CountOfReservedLogicalSectors * _currentPartitionInfo.BytesPerSectors;
 
-                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out _fileAllocationTable, _bootSector.Value.SectorsPerFAT * _bootSector.Value.BytesPerLogicalSector);
+                isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(fileAllocationTableOffset, out _fileAllocationTable, _bootSector.Value.SectorsPerFAT * _bootSector.Value.BytesPerLogicalSector);
 
                 if (isSucceeded)
                     fileAllocationTable = _fileAllocationTable;
@@ -2484,7 +2472,7 @@ namespace PrinoVex.VHDXStorage
 
             if ((nextClusterNumber != EndOfClusterChain1) &&
                 (nextClusterNumber != EndOfClusterChain2) &&
-                (nextClusterNumber >= 0x2 && nextClusterNumber <= 0xFFEF))
+                (nextClusterNumber >= 0x2 && nextClusterNumber <= EndOfClusterChain3))
                 result = false;
             else
                 result = true;
@@ -2556,8 +2544,6 @@ namespace PrinoVex.VHDXStorage
         private bool IsShown(Object fileSystemItem)
         {
             bool isSucceeded = false;
-
-            bool isHidden = false;
 
             isSucceeded = true;
 
@@ -2755,7 +2741,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (lowerStartIndex >= 0 && fileAllocationTable.Length >= lowerStartIndex + 2)
                 {
-                    nextClusterNumber = BitConverter.ToUInt16(fileAllocationTable, (int)lowerStartIndex);
+                    nextClusterNumber = BitConverter.ToUInt16(fileAllocationTable, lowerStartIndex);
 
                     isSucceeded = true;
                 }
@@ -2936,16 +2922,16 @@ namespace PrinoVex.VHDXStorage
         private bool TraverseRemainingBlock()
         {
             bool isSucceeded = false;
-            long lngMedStart;
-            isSucceeded = GetRootDirectoryDiskOffset(out lngMedStart);
-            long currentOffset = lngMedStart;
-            long totalSpace = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
+            long rootDirectoryOffset;
+            isSucceeded = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
+            long currentOffset = rootDirectoryOffset;
+            long partitionEndOffset = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
             int percent = 0;
 
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while (currentOffset < totalSpace)
+            while (currentOffset < partitionEndOffset)
             {
                 if (_isStopScan)
                 {
@@ -3006,7 +2992,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (eUpdatePercent != null)
                 {
-                    percent = (int)((currentOffset * 100) / (double)totalSpace);
+                    percent = (int)((currentOffset * 100) / (double)partitionEndOffset);
                     if (percent >= 0 && percent <= 100)
                     {
                         eUpdatePercent(percent);
