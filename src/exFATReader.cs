@@ -943,7 +943,7 @@ namespace PrinoVex.VHDXStorage
                     _allPendingFolders.Clear();
                 if (_allPendingFolderClusters != null)
                     _allPendingFolderClusters.Clear();
-                boolReturnType = TraverseRemainingBlock_Improved();
+                boolReturnType = TraverseRemainingBlockInChunks();
                 RawDataReader.m_IsFirstSweepThroughVolumeComplete = true;
             }
             return boolReturnType;
@@ -1000,7 +1000,7 @@ namespace PrinoVex.VHDXStorage
             m_boolIsRawFilesNodeCreated = true;
             return boolReturnType;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]private bool CreateExtensionFolder(int f_intFileTypeID, string p_strFileName)
+        [MethodImpl(MethodImplOptions.NoInlining)]private bool CreateExtensionFolder(int p_intFileTypeID, string p_strFileName)
         {
             bool boolReturnType = false;
             try
@@ -1010,8 +1010,8 @@ namespace PrinoVex.VHDXStorage
                 rawFilesSub.Name = p_strFileName.Substring(p_strFileName.LastIndexOf(".") + 1).ToUpper();
                 rawFilesSub.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + rawFilesSub.Name;
                 rawFilesSub.FolderType = SysFolderType.Normal;
-                rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(f_intFileTypeID)).ToString());
-                rawFilesSub.FolderID.FolderNodeNumber = RawDataReader.InverseID(f_intFileTypeID);
+                rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(p_intFileTypeID)).ToString());
+                rawFilesSub.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
                 rawFilesSub.ParentFolderID = -2;
                 RaiseFolderFoundEventFormattedScan(rawFilesSub);
                 boolReturnType = true;
@@ -1023,16 +1023,16 @@ namespace PrinoVex.VHDXStorage
             return boolReturnType;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]private void AssignParentFolderToFile(int p_intFileTypeID, SysFile f_objFileFromRaw)
+        [MethodImpl(MethodImplOptions.NoInlining)]private void AssignParentFolderToFile(int p_intFileTypeID, SysFile p_objFileFromRaw)
         {
-            long lngParentFolderNodeNumberToFindation = -1;
-            lngParentFolderNodeNumberToFindation = RawDataReader.InverseID(p_intFileTypeID);
-            f_objFileFromRaw.Deleted = true;
-            f_objFileFromRaw.FileID = new FileID();
-            f_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
-            f_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngParentFolderNodeNumberToFindation.ToString());
+            long lngParentFolderNodeNumber = -1;
+            lngParentFolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
+            p_objFileFromRaw.Deleted = true;
+            p_objFileFromRaw.FileID = new FileID();
+            p_objFileFromRaw.FileID.FileNodeNumber = _nodeIterator;
+            p_objFileFromRaw.FileID.ParentFolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), lngParentFolderNodeNumber.ToString());
             _nodeIterator++;
-            RaiseFileFoundEventFormattedScan(f_objFileFromRaw);
+            RaiseFileFoundEventFormattedScan(p_objFileFromRaw);
         }
 
         /// <summary>
@@ -1608,7 +1608,7 @@ namespace PrinoVex.VHDXStorage
         /// This function traverses through the whole volume and reads all the remaining cluster in a 32 MB block size. It checks for the occurance of Directory cluster in each cluster. If a directory cluster is found and it contains valid pattern then it will be added to the virtual media node otherwise it will be added to the raw files node.
         /// </summary>
         /// <returns>Returns false if any error occurs</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]private bool TraverseRemainingBlock_Improved()
+        [MethodImpl(MethodImplOptions.NoInlining)]private bool TraverseRemainingBlockInChunks()
         {
             bool boolReturnType = false;
             int intFileTypeID = 0;
