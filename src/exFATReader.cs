@@ -221,8 +221,8 @@ namespace PrinoVex.VHDXStorage
                 var ID = BitConverter.ToUInt32(bootSectorBuffer, 100).ToString("X");
                 if (ID.Length != 8)
                 {
-                    var tempID = 8 - ID.Length;
-                    for (int index = 0; index < tempID; index++)
+                    var paddingLength = 8 - ID.Length;
+                    for (int index = 0; index < paddingLength; index++)
                     {
                         ID = "0" + ID;
                     }
@@ -253,17 +253,17 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetPartitionInformation(ref PartitionInfo currentPartitionInfo, Dictionary<string, Dictionary<string, string>> partitionDetails)
         {
-            bool boolErrorStatus = false;
+            bool boolReturnType = false;
             string strID = string.Empty;
             byte[] bootSectorBuffer = currentPartitionInfo.BootSector;
-            boolErrorStatus = ReadBootSector(ref bootSectorBuffer, out _volumeBootRecord);
-            if (boolErrorStatus == true)
+            boolReturnType = ReadBootSector(ref bootSectorBuffer, out _volumeBootRecord);
+            if (boolReturnType == true)
             {
                 strID = BitConverter.ToUInt32(bootSectorBuffer, 100).ToString("X");
                 if (strID.Length != 8)
                 {
-                    var tempId = 8 - strID.Length;
-                    for (var index = 0; index < tempId; index++)
+                    var paddingLength = 8 - strID.Length;
+                    for (var index = 0; index < paddingLength; index++)
                     {
                         strID = "0" + strID;
                     }
@@ -277,20 +277,20 @@ namespace PrinoVex.VHDXStorage
                 currentPartitionInfo.SectorsPerCluster = bytesPerSector;
                 currentPartitionInfo.BytesPerCluster = currentPartitionInfo.BytesPerSectors * currentPartitionInfo.SectorsPerCluster;
                 long rootDirectoryOffset = -1;
-                boolErrorStatus = GetRootDirectoryDiskOffset(_volumeBootRecord, out rootDirectoryOffset);
-                if (boolErrorStatus == true)
+                boolReturnType = GetRootDirectoryDiskOffset(_volumeBootRecord, out rootDirectoryOffset);
+                if (boolReturnType == true)
                 {
-                    boolErrorStatus = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out bootSectorBuffer, (int)_currentPartitionInfo.BytesPerCluster);
+                    boolReturnType = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out bootSectorBuffer, (int)_currentPartitionInfo.BytesPerCluster);
                     var volumeLabel = string.Empty;
-                    boolErrorStatus = GetVolumeLabel(bootSectorBuffer, out volumeLabel);
-                    if (boolErrorStatus == true)
+                    boolReturnType = GetVolumeLabel(bootSectorBuffer, out volumeLabel);
+                    if (boolReturnType == true)
                     {
                         currentPartitionInfo.PartitionLabel = volumeLabel;
                     }
                 }
             }
             _currentPartitionInfo = currentPartitionInfo;
-            return boolErrorStatus;
+            return boolReturnType;
         }
         /// <summary>
         /// Gets the actual file object
@@ -957,14 +957,14 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]private bool CreateRootFolder(long folderNodeNumber)
         {
             bool boolReturnType = true;
-            SysFolder _rootFolderInfo = new SysFolder();
-            _rootFolderInfo.Name = "Partition";
-            _rootFolderInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + _rootFolderInfo.Name + "(exFAT)";
-            _rootFolderInfo.FolderType = SysFolderType.Normal;
-            _rootFolderInfo.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), folderNodeNumber.ToString());
-            _rootFolderInfo.FolderID.FolderNodeNumber = folderNodeNumber;
-            _rootFolderInfo.ParentFolderID = folderNodeNumber;
-            RaiseFolderFoundEventFormattedScan(_rootFolderInfo);
+            SysFolder rootFolderInfo = new SysFolder();
+            rootFolderInfo.Name = "Partition";
+            rootFolderInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + rootFolderInfo.Name + "(exFAT)";
+            rootFolderInfo.FolderType = SysFolderType.Normal;
+            rootFolderInfo.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), folderNodeNumber.ToString());
+            rootFolderInfo.FolderID.FolderNodeNumber = folderNodeNumber;
+            rootFolderInfo.ParentFolderID = folderNodeNumber;
+            RaiseFolderFoundEventFormattedScan(rootFolderInfo);
             return boolReturnType;
         }
         /// <summary>
@@ -975,14 +975,14 @@ namespace PrinoVex.VHDXStorage
         [MethodImpl(MethodImplOptions.NoInlining)]private bool CreateOrphanFolder(long parentFolderNodeNumber)
         {
             bool boolReturnType = true;
-            SysFolder _orphanFolderInfo = new SysFolder();
-            _orphanFolderInfo.Name = "Orphan-Folder";
-            _orphanFolderInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + _orphanFolderInfo.Name;
-            _orphanFolderInfo.FolderType = SysFolderType.Normal;
-            _orphanFolderInfo.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), OrphanFolderNodeNumber.ToString());
-            _orphanFolderInfo.FolderID.FolderNodeNumber = OrphanFolderNodeNumber;
-            _orphanFolderInfo.ParentFolderID = parentFolderNodeNumber;
-            RaiseFolderFoundEventFormattedScan(_orphanFolderInfo);
+            SysFolder orphanFolderInfo = new SysFolder();
+            orphanFolderInfo.Name = "Orphan-Folder";
+            orphanFolderInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + orphanFolderInfo.Name;
+            orphanFolderInfo.FolderType = SysFolderType.Normal;
+            orphanFolderInfo.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), OrphanFolderNodeNumber.ToString());
+            orphanFolderInfo.FolderID.FolderNodeNumber = OrphanFolderNodeNumber;
+            orphanFolderInfo.ParentFolderID = parentFolderNodeNumber;
+            RaiseFolderFoundEventFormattedScan(orphanFolderInfo);
             return boolReturnType;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]private bool CreateRawFilesDirectory()
@@ -1179,9 +1179,9 @@ namespace PrinoVex.VHDXStorage
                 ReadPathFormattedScan(folder);
                 if (RegisteredPath != null && RegisteredPath.Count > 0)
                 {
-                    foreach (var regisedPath in RegisteredPath)
+                    foreach (var path in RegisteredPath)
                     {
-                        if (string.Equals(regisedPath, folder.FolderPath))
+                        if (string.Equals(path, folder.FolderPath))
                             return false;
                     }
                 }
@@ -1275,9 +1275,9 @@ namespace PrinoVex.VHDXStorage
                 ReadPathFormattedScan(file);
                 if (RegisteredPath != null && RegisteredPath.Count > 0)
                 {
-                    foreach (var regisedPath in RegisteredPath)
+                    foreach (var path in RegisteredPath)
                     {
-                        if (string.Equals(regisedPath, file.FolderPath))
+                        if (string.Equals(path, file.FolderPath))
                             return false;
                     }
                 }
@@ -1488,12 +1488,12 @@ namespace PrinoVex.VHDXStorage
                                 boolReturnType = ConvertexFATFileClustersChainToDataRuns(currentFile, out dataRuns);
                                 if (dataRuns != null && dataRuns.Count > 0)
                                 {
-                                    foreach (var out_dataRuns in dataRuns)
+                                    foreach (var dataRun in dataRuns)
                                     {
                                         if (m_VHDInternalData == null)
                                             m_VHDInternalData = new List<long>();
-                                        if (!m_VHDInternalData.Contains(out_dataRuns.VCNOffset))
-                                            m_VHDInternalData.Add(out_dataRuns.VCNOffset);
+                                        if (!m_VHDInternalData.Contains(dataRun.VCNOffset))
+                                            m_VHDInternalData.Add(dataRun.VCNOffset);
                                     }
                                 }
                                 currentFile.VMReaderStream = dataRuns;
@@ -1656,9 +1656,9 @@ namespace PrinoVex.VHDXStorage
                             continue;
                         }
                     }
-                    byte[] buffer1 = new byte[_currentPartitionInfo.BytesPerCluster];
+                    byte[] clusterBuffer = new byte[_currentPartitionInfo.BytesPerCluster];
                     /*copy and examine for a valid folder items*/
-                    Array.Copy(buffer, startIndex, buffer1, 0, _currentPartitionInfo.BytesPerCluster);
+                    Array.Copy(buffer, startIndex, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
                     if (_allProcessedDiskOffsets.Contains(diskWalkThroughOffset + startIndex) == false)
                     {
                         if (_allProcessedDiskOffsets == null)
@@ -1669,11 +1669,11 @@ namespace PrinoVex.VHDXStorage
                         {
                             break;
                         }
-                        boolReturnType = ExamineClusterForNTFSFiles(ref buffer1, (diskWalkThroughOffset + startIndex));
-                        boolReturnType = IsDirectoryClusterFound(ref buffer1);
+                        boolReturnType = ExamineClusterForNTFSFiles(ref clusterBuffer, (diskWalkThroughOffset + startIndex));
+                        boolReturnType = IsDirectoryClusterFound(ref clusterBuffer);
                         if (boolReturnType == true)
                         {
-                            boolReturnType = ReadAllEntriesFormattedScan(ref buffer1, -1, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                            boolReturnType = ReadAllEntriesFormattedScan(ref clusterBuffer, -1, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                             if (boolReturnType)
                                 boolReturnType = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
                             if (_allPendingFolders != null)
@@ -1682,7 +1682,7 @@ namespace PrinoVex.VHDXStorage
                                 _allPendingFolderClusters.Clear();
 
                         }
-                        else if (FileTypeSignatures.IsRawDataFound(ref buffer1,out intFileTypeID) && RawDataReader.CheckDuplication(diskWalkThroughOffset + startIndex))
+                        else if (FileTypeSignatures.IsRawDataFound(ref clusterBuffer,out intFileTypeID) && RawDataReader.CheckDuplication(diskWalkThroughOffset + startIndex))
                         {
                             SysFile objFileFromRaw = null;
                             boolReturnType = RawDataReader.GenerateFileFromRawData(_storageReaderInstance, CurrentPartitionInfo.BytesPerCluster, diskWalkThroughOffset + startIndex, out objFileFromRaw, ref intFileTypeID, ref _allProcessedDiskOffsets);
@@ -1803,14 +1803,14 @@ namespace PrinoVex.VHDXStorage
             bool boolResult = false;
             if (buffer != null && buffer.Length > 0 && (startIndex + 32) <= buffer.Length)
             {
-                /*node count*/
-                var nodeCount = _nodeIterator++;
+                /*node number*/
+                var nodeNumber = _nodeIterator++;
                 var fileAttributes = BitConverter.ToInt16(buffer, startIndex + 4);
                 var dateCreated = BitConverter.ToUInt32(buffer, startIndex + 8);
                 var dateModified = BitConverter.ToUInt32(buffer, startIndex + 12);
                 var dateLastAccessed = BitConverter.ToUInt32(buffer, startIndex + 16);
-                var elapseInMilliSecs = (((buffer[startIndex + 20]) * 10) / 1000);
-                var elapseInMilliSecsModification = (((buffer[startIndex + 21]) * 10) / 1000);
+                var elapseInSecs = (((buffer[startIndex + 20]) * 10) / 1000);
+                var elapseInSecsModification = (((buffer[startIndex + 21]) * 10) / 1000);
 
                 if ((fileAttributes & 0x0010) == 0x0010)
                 {
@@ -1818,15 +1818,15 @@ namespace PrinoVex.VHDXStorage
                     currentNode = new SysFolder();
                     (currentNode as SysFolder).Deleted = isDeleted;
                     (currentNode as SysFolder).FolderID = new FolderID();
-                    (currentNode as SysFolder).FolderID.FolderNodeNumber = nodeCount;
+                    (currentNode as SysFolder).FolderID.FolderNodeNumber = nodeNumber;
                     (currentNode as SysFolder).FolderID.PartitionID = new PartitionId();
                     (currentNode as SysFolder).FolderID.PartitionID.PartitionIdOrOffset = _currentPartitionInfo.PartitionID.PartitionIdOrOffset;
                     (currentNode as SysFolder).FolderID.PartitionID.ReaderId = _currentPartitionInfo.PartitionID.ReaderId;
                     (currentNode as SysFolder).ParentFolderID = parentNodeNumber;
                     try
                     {
-                        (currentNode as SysFolder).Created = new DateTime((((int)dateCreated) >> 25 & 0x7f) + 1980, ((int)dateCreated >> 21 & 0x0F), ((int)dateCreated >> 16 & 0x1F), ((int)dateCreated >> 11 & 0x1F), ((int)dateCreated >> 5 & 0x3F), (((int)dateCreated & 0x1f) * 2) + elapseInMilliSecs);
-                        (currentNode as SysFolder).Modified = new DateTime((((int)dateModified) >> 25 & 0x7f) + 1980, ((int)dateModified >> 21 & 0x0F), ((int)dateModified >> 16 & 0x1F), ((int)dateModified >> 11 & 0x1F), ((int)dateModified >> 5 & 0x3F), (((int)dateModified & 0x1f) * 2) + elapseInMilliSecsModification);
+                        (currentNode as SysFolder).Created = new DateTime((((int)dateCreated) >> 25 & 0x7f) + 1980, ((int)dateCreated >> 21 & 0x0F), ((int)dateCreated >> 16 & 0x1F), ((int)dateCreated >> 11 & 0x1F), ((int)dateCreated >> 5 & 0x3F), (((int)dateCreated & 0x1f) * 2) + elapseInSecs);
+                        (currentNode as SysFolder).Modified = new DateTime((((int)dateModified) >> 25 & 0x7f) + 1980, ((int)dateModified >> 21 & 0x0F), ((int)dateModified >> 16 & 0x1F), ((int)dateModified >> 11 & 0x1F), ((int)dateModified >> 5 & 0x3F), (((int)dateModified & 0x1f) * 2) + elapseInSecsModification);
                         (currentNode as SysFolder).LastAccess = new DateTime((((int)dateLastAccessed) >> 25 & 0x7f) + 1980, ((int)dateLastAccessed >> 21 & 0x0F), ((int)dateLastAccessed >> 16 & 0x1F), ((int)dateLastAccessed >> 11 & 0x1F), ((int)dateLastAccessed >> 5 & 0x3F), (((int)dateLastAccessed & 0x1f) * 2));
 
                     }
@@ -1848,14 +1848,14 @@ namespace PrinoVex.VHDXStorage
                     currentNode = new SysFile();
                     (currentNode as SysFile).Deleted = isDeleted;
                     (currentNode as SysFile).FileID = new FileID();
-                    (currentNode as SysFile).FileID.FileNodeNumber = nodeCount;
+                    (currentNode as SysFile).FileID.FileNodeNumber = nodeNumber;
                     (currentNode as SysFile).FileID.ParentFolderID = new FolderID();
                     (currentNode as SysFile).FileID.ParentFolderID.PartitionID = _currentPartitionInfo.PartitionID;
                     (currentNode as SysFile).FileID.ParentFolderID.FolderNodeNumber = parentNodeNumber;
                     try
                     {
-                        (currentNode as SysFile).Created = new DateTime((((int)dateCreated) >> 25 & 0x7f) + 1980, ((int)dateCreated >> 21 & 0x0F), ((int)dateCreated >> 16 & 0x1F), ((int)dateCreated >> 11 & 0x1F), ((int)dateCreated >> 5 & 0x3F), (((int)dateCreated & 0x1f) * 2) + elapseInMilliSecs);
-                        (currentNode as SysFile).Modified = new DateTime((((int)dateModified) >> 25 & 0x7f) + 1980, ((int)dateModified >> 21 & 0x0F), ((int)dateModified >> 16 & 0x1F), ((int)dateModified >> 11 & 0x1F), ((int)dateModified >> 5 & 0x3F), (((int)dateModified & 0x1f) * 2) + elapseInMilliSecsModification);
+                        (currentNode as SysFile).Created = new DateTime((((int)dateCreated) >> 25 & 0x7f) + 1980, ((int)dateCreated >> 21 & 0x0F), ((int)dateCreated >> 16 & 0x1F), ((int)dateCreated >> 11 & 0x1F), ((int)dateCreated >> 5 & 0x3F), (((int)dateCreated & 0x1f) * 2) + elapseInSecs);
+                        (currentNode as SysFile).Modified = new DateTime((((int)dateModified) >> 25 & 0x7f) + 1980, ((int)dateModified >> 21 & 0x0F), ((int)dateModified >> 16 & 0x1F), ((int)dateModified >> 11 & 0x1F), ((int)dateModified >> 5 & 0x3F), (((int)dateModified & 0x1f) * 2) + elapseInSecsModification);
                         (currentNode as SysFile).LastAccess = new DateTime((((int)dateLastAccessed) >> 25 & 0x7f) + 1980, ((int)dateLastAccessed >> 21 & 0x0F), ((int)dateLastAccessed >> 16 & 0x1F), ((int)dateLastAccessed >> 11 & 0x1F), ((int)dateLastAccessed >> 5 & 0x3F), (((int)dateLastAccessed & 0x1f) * 2));
                     }
                     catch (Exception ex)
@@ -1886,7 +1886,7 @@ namespace PrinoVex.VHDXStorage
         /// <returns>Returns true if the file or folder item's stream extension directory is initialized properly</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]private bool InitializeStreamExtensionDirectory(byte[] buffer, int startIndex, out byte nameLength, out uint clusterAddressOfFirstDataBlock, out long dataLength, bool isDeleted = false)
         {
-            bool boolErrorState = false;
+            bool boolResult = false;
             nameLength = 0;
             clusterAddressOfFirstDataBlock = 0;
             dataLength = -1;
@@ -1900,9 +1900,9 @@ namespace PrinoVex.VHDXStorage
                 dataLength = BitConverter.ToInt64(buffer, startIndex + 24);
                 /*NoFatChain flag: the clusters are contiguous and have no chain in the FAT*/
                 _isNoFatChain = (buffer[startIndex + 1] & 0x2) == 0x2;
-                boolErrorState = true;
+                boolResult = true;
             }
-            return boolErrorState;
+            return boolResult;
         }
         /// <summary>
         /// Get volume label from the file buffer
@@ -2142,7 +2142,7 @@ namespace PrinoVex.VHDXStorage
         /// <returns>Returns true if operation is successful else false</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]private bool ConvertexFATFileClustersChainToDataRuns(SysFile currentFile, out List<DataRunAttribute> dataRuns)
         {
-            bool boolErrorState = true;
+            bool boolResult = true;
             dataRuns = null;
             long counter = 0;
             var currentCluster = (uint)currentFile.ReaderStream;
@@ -2160,10 +2160,10 @@ namespace PrinoVex.VHDXStorage
                 dataRun.ClusterLength = _currentPartitionInfo.BytesPerCluster;
                 if (counter > currentFile.ActualSize)
                 {
-                    var actualLength = counter - currentFile.ActualSize;
-                    if (actualLength > 0)
+                    var excessLength = counter - currentFile.ActualSize;
+                    if (excessLength > 0)
                     {
-                        dataRun.ClusterLength -= actualLength;
+                        dataRun.ClusterLength -= excessLength;
                     }
                 }
                 if (dataRuns == null)
@@ -2172,12 +2172,12 @@ namespace PrinoVex.VHDXStorage
                 if (_isNoFatChain || currentFile.Deleted)
                     currentCluster += 1;
                 else
-                    boolErrorState = ReadNextClusterFromFAT(currentCluster, out currentCluster);
-                if (boolErrorState == false)
+                    boolResult = ReadNextClusterFromFAT(currentCluster, out currentCluster);
+                if (boolResult == false)
                     /*Error while moving to next cluster from FAT*/
                     break;
             }
-            return boolErrorState;
+            return boolResult;
         }
         /// <summary>
         /// Verify if the given cluster number is the last cluster number in the chain
