@@ -511,7 +511,7 @@ namespace PrinoVex.VHDXStorage
                 if (folderInfo.PathSequence == null)
                     folderInfo.PathSequence = new Dictionary<long, string>();
 
-                if (folderInfo.ParentFolderID == 0)
+                if (folderInfo.ParentFolderID == RootFolderNodeNumberInexFAT)
                 {
                     if (folderInfo.FolderID.FolderNodeNumber == RootFolderNodeNumberInexFAT)
                     {
@@ -532,7 +532,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     boolReturnType = true;
                     var strParentFolderName = "";
-                    var parentFolder = _allFolders[-1][-1] as SysFolder;
+                    var parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                     if (_allFolders.ContainsKey(folderInfo.ParentFolderID))
                         parentFolder = _allFolders[folderInfo.ParentFolderID][folderInfo.ParentFolderID] as SysFolder;
                     folderInfo.PathSequence.Add(folderInfo.FolderID.FolderNodeNumber, folderInfo.Name);
@@ -569,14 +569,14 @@ namespace PrinoVex.VHDXStorage
             {
                 /*Parent folder will be root folder and file will be on root folder*/
                 var fileInfo = node as SysFile;
-                var folderInfo = _allFolders[-1][-1] as SysFolder;
+                var folderInfo = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                 if (_allFolders.ContainsKey(fileInfo.FileID.ParentFolderID.FolderNodeNumber))
                 {
                     folderInfo = _allFolders[fileInfo.FileID.ParentFolderID.FolderNodeNumber][fileInfo.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
                 }
                 if (folderInfo.ParentFolderID == RootFolderNodeNumberInexFAT)
                 {
-                    if (folderInfo.FolderID.FolderNodeNumber == 0)
+                    if (folderInfo.FolderID.FolderNodeNumber == RootFolderNodeNumberInexFAT)
                     {
                         fileInfo.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + "Partition(exFAT)" + @"\" + fileInfo.Name;
                     }
@@ -589,7 +589,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     boolReturnType = true;
                     var strParentFolderName = "";
-                    var parentFolder = _allFolders[-1][-1] as SysFolder;
+                    var parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                     if (_allFolders.ContainsKey(folderInfo.ParentFolderID))
                         parentFolder = _allFolders[folderInfo.ParentFolderID][folderInfo.ParentFolderID] as SysFolder;
                     while (boolReturnType == true)
@@ -993,8 +993,8 @@ namespace PrinoVex.VHDXStorage
             rawFilesSub.Name = "Raw Files";
             rawFilesSub.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + rawFilesSub.Name;
             rawFilesSub.FolderType = SysFolderType.Normal;
-            rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
-            rawFilesSub.FolderID.FolderNodeNumber = -2;
+            rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), Common.RawFilesParentFolderID.ToString());
+            rawFilesSub.FolderID.FolderNodeNumber = Common.RawFilesParentFolderID;
             rawFilesSub.ParentFolderID = _rootDirectoryOffsetFormattedScan;
             RaiseFolderFoundEventFormattedScan(rawFilesSub);
             m_boolIsRawFilesNodeCreated = true;
@@ -1012,7 +1012,7 @@ namespace PrinoVex.VHDXStorage
                 rawFilesSub.FolderType = SysFolderType.Normal;
                 rawFilesSub.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (RawDataReader.InverseID(p_intFileTypeID)).ToString());
                 rawFilesSub.FolderID.FolderNodeNumber = RawDataReader.InverseID(p_intFileTypeID);
-                rawFilesSub.ParentFolderID = -2;
+                rawFilesSub.ParentFolderID = Common.RawFilesParentFolderID;
                 RaiseFolderFoundEventFormattedScan(rawFilesSub);
                 boolReturnType = true;
             }
@@ -1070,7 +1070,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     boolReturnType = true;
                     var strParentFolderName = "";
-                    var parentFolder = _allFolders[-1][-1] as SysFolder;
+                    var parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                     if (_allFolders.ContainsKey(folderInfo.ParentFolderID))
                         parentFolder = _allFolders[folderInfo.ParentFolderID][folderInfo.ParentFolderID] as SysFolder;
                     folderInfo.PathSequence.Add(folderInfo.FolderID.FolderNodeNumber, folderInfo.Name);
@@ -1107,7 +1107,7 @@ namespace PrinoVex.VHDXStorage
             {
                 /*Parent folder will be root folder and file will be on root folder*/
                 var fileInfo = node as SysFile;
-                var folderInfo = _allFolders[-1][-1] as SysFolder;
+                var folderInfo = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                 if (_allFolders.ContainsKey(fileInfo.FileID.ParentFolderID.FolderNodeNumber))
                 {
                     folderInfo = _allFolders[fileInfo.FileID.ParentFolderID.FolderNodeNumber][fileInfo.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
@@ -1127,7 +1127,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     boolReturnType = true;
                     var strParentFolderName = "";
-                    var parentFolder = _allFolders[-1][-1] as SysFolder;
+                    var parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
                     if (_allFolders.ContainsKey(folderInfo.ParentFolderID))
                         parentFolder = _allFolders[folderInfo.ParentFolderID][folderInfo.ParentFolderID] as SysFolder;
                     while (boolReturnType == true)
@@ -1673,7 +1673,7 @@ namespace PrinoVex.VHDXStorage
                         boolReturnType = IsDirectoryClusterFound(ref clusterBuffer);
                         if (boolReturnType == true)
                         {
-                            boolReturnType = ReadAllEntriesFormattedScan(ref clusterBuffer, -1, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
+                            boolReturnType = ReadAllEntriesFormattedScan(ref clusterBuffer, OrphanFolderNodeNumber, (uint)((diskWalkThroughOffset + startIndex - _currentPartitionInfo.Offset - clusterHeapOffset) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
                             if (boolReturnType)
                                 boolReturnType = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
                             if (_allPendingFolders != null)
