@@ -81,9 +81,9 @@ namespace PrinoVex.VHDXStorage
         List<long> m_lstStrayNTFSFiles;
         List<string> RegisteredPath;
         /// <summary>
-        /// List contains VHD internal data Cluster Offset, Scan engine shall not read this cluster offset as valid file or folder
+        /// Disk offsets of the data clusters of files found through directory entries, the sweep shall not read these clusters as a file or folder
         /// </summary>
-        List<long> m_VHDInternalData;
+        List<long> m_FileDataStartOffsets;
         /// <summary>
         /// Holds CSV Reports
         /// </summary>
@@ -177,7 +177,7 @@ namespace PrinoVex.VHDXStorage
             _allProcessedFolderNodeNumbers = null;
             m_lstStrayNTFSFiles = null;
             RegisteredPath = null;
-            m_VHDInternalData = null;
+            m_FileDataStartOffsets = null;
             _csvWriter = new CSVWriter[Enum.GetNames(typeof(ConfigurationSettings.ReportIndex)).Length];
             _fileAllocationTable = null;
             _count = 1;
@@ -1490,10 +1490,10 @@ namespace PrinoVex.VHDXStorage
                                 {
                                     foreach (var dataRun in dataRuns)
                                     {
-                                        if (m_VHDInternalData == null)
-                                            m_VHDInternalData = new List<long>();
-                                        if (!m_VHDInternalData.Contains(dataRun.VCNOffset))
-                                            m_VHDInternalData.Add(dataRun.VCNOffset);
+                                        if (m_FileDataStartOffsets == null)
+                                            m_FileDataStartOffsets = new List<long>();
+                                        if (!m_FileDataStartOffsets.Contains(dataRun.VCNOffset))
+                                            m_FileDataStartOffsets.Add(dataRun.VCNOffset);
                                     }
                                 }
                                 currentFile.VMReaderStream = dataRuns;
@@ -1648,9 +1648,9 @@ namespace PrinoVex.VHDXStorage
                 int startIndex = 0;
                 while ((startIndex + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
                 {
-                    if (m_VHDInternalData != null && m_VHDInternalData.Count > 0)
+                    if (m_FileDataStartOffsets != null && m_FileDataStartOffsets.Count > 0)
                     {
-                        if (m_VHDInternalData.Contains(diskWalkThroughOffset + startIndex))
+                        if (m_FileDataStartOffsets.Contains(diskWalkThroughOffset + startIndex))
                         {
                             startIndex += (int)_currentPartitionInfo.BytesPerCluster;
                             continue;
