@@ -16,17 +16,17 @@ namespace PrinoVex.VHDXStorage
         public const UInt64 MetaDataRegionHeaderSignature = 0x617461646174656D;
 
         /// <summary>
-        /// Path Seperator in NTFS
+        /// Path Separator in NTFS
         /// </summary>
-        public const char PathSeperatorCharacter = '\\';
+        public const char PathSeparatorCharacter = '\\';
         /// <summary>
         ///  Null terminating character
         /// </summary>
         public const char NullTerminatedCharacter = '\0';
         /// <summary>
-        /// Path Seperator in NTFS
+        /// Path Separator in NTFS
         /// </summary>
-        public const string PathSeperator = "\\";
+        public const string PathSeparator = "\\";
         public const string TempStorageFolderName = "Temp";
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace PrinoVex.VHDXStorage
         public static long ExFATRootDirectoryStartCluster = 2;
         #endregion
 
-        public static long DefaultChunckSizeToWrite = (1024 * 1024 * 30);      
+        public static long DefaultChunkSizeToWrite = (1024 * 1024 * 30);      
 
         #region AppConfigurationSettingsReceivers
         public static string SetupReaderForProduct()

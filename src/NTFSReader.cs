@@ -1476,18 +1476,18 @@ namespace PrinoVex.VHDXStorage
             UInt32 lengthOfCurrentAttribute = 0;
 
             index = BitConverter.ToUInt16(mftFileEntry, index);
-            UInt32 atributeHeaderType = BitConverter.ToUInt32(mftFileEntry, index);
+            UInt32 attributeHeaderType = BitConverter.ToUInt32(mftFileEntry, index);
             index += 0x04;
-            for (; ((index) < mftFileEntry.Length); lengthOfCurrentAttribute = BitConverter.ToUInt32(mftFileEntry, index), index = index - 0x04, index += (int)lengthOfCurrentAttribute, atributeHeaderType = BitConverter.ToUInt32(mftFileEntry, index), index += 0x04)
+            for (; ((index) < mftFileEntry.Length); lengthOfCurrentAttribute = BitConverter.ToUInt32(mftFileEntry, index), index = index - 0x04, index += (int)lengthOfCurrentAttribute, attributeHeaderType = BitConverter.ToUInt32(mftFileEntry, index), index += 0x04)
             {
                 if (_isStopScan)
                 {
                     break;
                 }
-                if (0x00 == atributeHeaderType)  //End of Attribute List
+                if (0x00 == attributeHeaderType)  //End of Attribute List
                     break;
 
-                if (0x60 == atributeHeaderType)   // Volume LAbel Data
+                if (0x60 == attributeHeaderType)   // Volume LAbel Data
                 {
                     lengthOfCurrentAttribute = BitConverter.ToUInt32(mftFileEntry, index);
                     index += 0x04;
@@ -1814,7 +1814,7 @@ namespace PrinoVex.VHDXStorage
 
                 long relativeStartValue = item.VCNOffset;
 
-                if (item.ClusterLength > ConfigurationSettings.DefaultChunckSizeToWrite)
+                if (item.ClusterLength > ConfigurationSettings.DefaultChunkSizeToWrite)
                 {
                     long currentSlicedCount = 0;
                     for (currentSlicedCount = 0; currentSlicedCount < item.ClusterLength; )
@@ -1823,23 +1823,23 @@ namespace PrinoVex.VHDXStorage
                         {
                             break;
                         }
-                        currentSlicedCount += ConfigurationSettings.DefaultChunckSizeToWrite;
+                        currentSlicedCount += ConfigurationSettings.DefaultChunkSizeToWrite;
 
                         DataRunAttribute attri = new DataRunAttribute();
                         attri.VCNOffset = relativeStartValue;
-                        attri.ClusterLength = ConfigurationSettings.DefaultChunckSizeToWrite;
+                        attri.ClusterLength = ConfigurationSettings.DefaultChunkSizeToWrite;
                         if (null == finalValues)
                             finalValues = new List<DataRunAttribute>();
 
                         finalValues.Add(attri);
-                        relativeStartValue += ConfigurationSettings.DefaultChunckSizeToWrite;
+                        relativeStartValue += ConfigurationSettings.DefaultChunkSizeToWrite;
                     }
 
                     if (currentSlicedCount > item.ClusterLength)
                     {
                         if (null != finalValues && finalValues.Count > 0)
                         {
-                            finalValues[finalValues.Count - 1].ClusterLength = item.ClusterLength - (currentSlicedCount - ConfigurationSettings.DefaultChunckSizeToWrite);
+                            finalValues[finalValues.Count - 1].ClusterLength = item.ClusterLength - (currentSlicedCount - ConfigurationSettings.DefaultChunkSizeToWrite);
                         }
                     }
                 }

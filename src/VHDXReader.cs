@@ -1672,13 +1672,13 @@ namespace PrinoVex.VHDXStorage
         public bool IsBootSignatureFound(ref byte[] dataBuffer)
         {
             // Output
-            bool foundBootSignture = false;
+            bool foundBootSignature = false;
             if (dataBuffer != null && dataBuffer.Length >= 512)
             {
                 if (dataBuffer[511] == 0xAA && dataBuffer[510] == 0x55)
-                    foundBootSignture = true;
+                    foundBootSignature = true;
             }
-            return foundBootSignture;
+            return foundBootSignature;
         }
 
         private bool RaisePartitionFoundEvents(PartitionInfo[] partitionTable)
@@ -2729,7 +2729,7 @@ namespace PrinoVex.VHDXStorage
         /// </summary>
         /// <param name="currentIFile">The $I file of a recycle bin entry.</param>
         /// <returns>Returns true if the original path was read.</returns>
-        private bool GetOrignalFileNameFromIFileEntryFromDeletedFile(SysFile currentIFile)
+        private bool GetOriginalFileNameFromIFileEntryFromDeletedFile(SysFile currentIFile)
         {
             //Output
             bool isSuccess = false;
@@ -2942,7 +2942,7 @@ namespace PrinoVex.VHDXStorage
             //Output
             bool isOutPut = false;
             //Local
-            Dictionary<long, long> listOfMapppingINodeToRNodeNames = null;
+            Dictionary<long, long> listOfMappingINodeToRNodeNames = null;
             try
             {
                 if (null != _allIFilesNodeNumbers)
@@ -2963,17 +2963,17 @@ namespace PrinoVex.VHDXStorage
                                 }
                                 if (null != _allRecycleBinFolders && _allRecycleBinFolders.ContainsKey(rFileItemNodeNumber) && _allRecycleBinFiles.ContainsKey(iFileItemNodeNumber) && this.IsEqual(_allRecycleBinFolders[rFileItemNodeNumber].Name, _allRecycleBinFiles[iFileItemNodeNumber].Name))
                                 {
-                                    if (listOfMapppingINodeToRNodeNames == null)
-                                        listOfMapppingINodeToRNodeNames = new Dictionary<long, long>();
-                                    listOfMapppingINodeToRNodeNames.Add(iFileItemNodeNumber, rFileItemNodeNumber);
+                                    if (listOfMappingINodeToRNodeNames == null)
+                                        listOfMappingINodeToRNodeNames = new Dictionary<long, long>();
+                                    listOfMappingINodeToRNodeNames.Add(iFileItemNodeNumber, rFileItemNodeNumber);
                                     isOutPut = true;
                                     break;
                                 }
                                 else if (null != _allRecycleBinFiles && _allRecycleBinFiles.ContainsKey(rFileItemNodeNumber) && _allRecycleBinFiles.ContainsKey(iFileItemNodeNumber) && this.IsEqual(_allRecycleBinFiles[rFileItemNodeNumber].Name, _allRecycleBinFiles[iFileItemNodeNumber].Name))
                                 {
-                                    if (listOfMapppingINodeToRNodeNames == null)
-                                        listOfMapppingINodeToRNodeNames = new Dictionary<long, long>();
-                                    listOfMapppingINodeToRNodeNames.Add(iFileItemNodeNumber, rFileItemNodeNumber);
+                                    if (listOfMappingINodeToRNodeNames == null)
+                                        listOfMappingINodeToRNodeNames = new Dictionary<long, long>();
+                                    listOfMappingINodeToRNodeNames.Add(iFileItemNodeNumber, rFileItemNodeNumber);
                                     isOutPut = true;
                                     break;
                                 }
@@ -2982,7 +2982,7 @@ namespace PrinoVex.VHDXStorage
                     }
                 }
 
-                isOutPut = this.ChangeINameWithRName(listOfMapppingINodeToRNodeNames);
+                isOutPut = this.ChangeINameWithRName(listOfMappingINodeToRNodeNames);
             }
             catch (Exception ex)
             {
@@ -3059,7 +3059,7 @@ namespace PrinoVex.VHDXStorage
                             break;
                         }
                         SysFile iFile = _allRecycleBinFiles[key];
-                        isOutPut = this.GetOrignalFileNameFromIFileEntryFromDeletedFile(iFile);
+                        isOutPut = this.GetOriginalFileNameFromIFileEntryFromDeletedFile(iFile);
                         if (isOutPut && !string.IsNullOrEmpty(iFile.SavedFilePath))
                         {
                             // Get the NAme
