@@ -442,15 +442,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bIsAddedCorrectly)
                     {
-                        _csvWriter[2].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
                     if (bIsDuplicate)
                     {
-                        _csvWriter[4].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
                     if (bIsPending)
                     {
-                        _csvWriter[6].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
 
                     }
                 }
@@ -506,17 +506,17 @@ namespace PrinoVex.VHDXStorage
                     if (bIsAddedCorrectly)
                     {
 
-                        _csvWriter[1].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
                     if (bIsDuplicate)
                     {
 
-                        _csvWriter[3].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
                     if (bIsPending)
                     {
 
-                        _csvWriter[5].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
 
                 }
@@ -1350,17 +1350,17 @@ namespace PrinoVex.VHDXStorage
                     if (bIsAddedCorrectly)
                     {
 
-                        _csvWriter[1].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
                     if (bIsDuplicate)
                     {
 
-                        _csvWriter[3].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
                     if (bIsPending)
                     {
 
-                        _csvWriter[5].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
 
                 }
@@ -1419,15 +1419,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bIsAddedCorrectly)
                     {
-                        _csvWriter[2].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
                     if (bIsDuplicate)
                     {
-                        _csvWriter[4].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
                     if (bIsPending)
                     {
-                        _csvWriter[6].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
 
                     }
 
@@ -2051,7 +2051,7 @@ namespace PrinoVex.VHDXStorage
 
                     if (isAdded)
                     {
-                        _csvWriter[0].AddRow(file, e.Message);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(file, e.Message);
                     }
                 }
             }
@@ -2140,7 +2140,7 @@ namespace PrinoVex.VHDXStorage
 
                     if (isAdded)
                     {
-                        _csvWriter[0].AddRow(folder, e.Message);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(folder, e.Message);
                     }
                 }
             }
@@ -2454,7 +2454,7 @@ namespace PrinoVex.VHDXStorage
 
             if (ConfigurationSettings.IsErrorReportsGenerated)
             {
-                _csvWriter[0] = new CSVWriter(AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails] = new CSVWriter(AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
                 _count++;
                 isSucceeded = true;
             }

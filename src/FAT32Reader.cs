@@ -392,17 +392,17 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bFoundFolder)
                     {
-                        this._csvWriter[2].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
 
                     if (bDuplicateFolder)
                     {
-                        this._csvWriter[4].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
 
                     if (bPendingFolder)
                     {
-                        this._csvWriter[6].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
                     }
                 }
                 #endregion
@@ -458,17 +458,17 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bFoundFile)
                     {
-                        this._csvWriter[1].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
 
                     if (bDuplicateFile)
                     {
-                        this._csvWriter[3].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
 
                     if (bPendingFile)
                     {
-                        this._csvWriter[5].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
                 }
                 #endregion
@@ -1219,17 +1219,17 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bFoundFolder)
                     {
-                        this._csvWriter[2].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
 
                     if (bDuplicateFolder)
                     {
-                        this._csvWriter[4].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
 
                     if (bPendingFolder)
                     {
-                        this._csvWriter[6].AddRow(folder);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
                     }
                 }
                 #endregion
@@ -1286,17 +1286,17 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (bFoundFile)
                     {
-                        this._csvWriter[1].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
 
                     if (bDuplicateFile)
                     {
-                        this._csvWriter[3].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
 
                     if (bPendingFile)
                     {
-                        this._csvWriter[5].AddRow(file);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
                 }
                 #endregion
@@ -1850,7 +1850,7 @@ namespace PrinoVex.VHDXStorage
                     bool isCSVEntry = true;
                     if (isCSVEntry)
                     {
-                        this._csvWriter[0].AddRow(file, ex.Message);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(file, ex.Message);
                     }
                 }
             }
@@ -1932,7 +1932,7 @@ namespace PrinoVex.VHDXStorage
                     bool isCSVEntry = true;
                     if (isCSVEntry)
                     {
-                        this._csvWriter[0].AddRow(folder, ex.Message);
+                        this._csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(folder, ex.Message);
                     }
                 }
             }
@@ -2278,7 +2278,7 @@ namespace PrinoVex.VHDXStorage
             //To create error reports
             if (ConfigurationSettings.IsErrorReportsGenerated)
             {
-                this._csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + this.CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
+                this._csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + this.CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
                 this._count++;
                 bRetVal = true;
             }

@@ -1199,7 +1199,7 @@ namespace PrinoVex.VHDXStorage
                         {
                             if (ConfigurationSettings.IsReportGeneratedForOrphans)
                             {
-                                _csvWriter[7].AddRow(currentFolder);
+                                _csvWriter[(int)ConfigurationSettings.ReportIndex.Orphans].AddRow(currentFolder);
                             }
                             currentFolder.ParentFolderID = -1;
                             isNewParentCreated = true;
@@ -1226,7 +1226,7 @@ namespace PrinoVex.VHDXStorage
                         {
                             if (isParentPending)
                             {
-                                _csvWriter[2].AddRow(currentFolder);
+                                _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(currentFolder);
                             }
                         }
 
@@ -1313,7 +1313,7 @@ namespace PrinoVex.VHDXStorage
                         #endregion
                         if (ConfigurationSettings.IsReportGeneratedForOrphans)
                         {
-                            _csvWriter[7].AddRow(currentFile);
+                            _csvWriter[(int)ConfigurationSettings.ReportIndex.Orphans].AddRow(currentFile);
                         }
                         currentFile.FileID.ParentFolderID.FolderNodeNumber = -1;
                         if (!AddFile(currentFile, ref _allFiles))
@@ -1332,7 +1332,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         if (isParentPending)
                         {
-                            _csvWriter[1].AddRow(currentFile);
+                            _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(currentFile);
                         }
                     }
                 }
@@ -2100,18 +2100,18 @@ namespace PrinoVex.VHDXStorage
             bool status = false;
             if (ConfigurationSettings.IsErrorReportsGenerated)
             {
-                _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
                 _count++;
                 status = true;
             }
             string reportPath = FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(";
             if (ConfigurationSettings.IsCSVReportGeneratedForNTFS)
             {
-                _csvWriter[1] = new CSVWriter(reportPath + "Files).csv");
-                _csvWriter[2] = new CSVWriter(reportPath + "Folders).csv");
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.Files] = new CSVWriter(reportPath + "Files).csv");
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders] = new CSVWriter(reportPath + "Folders).csv");
             }
             if (ConfigurationSettings.IsReportGeneratedForOrphans)
-                _csvWriter[7] = new CSVWriter(reportPath + "Orphans).csv");
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.Orphans] = new CSVWriter(reportPath + "Orphans).csv");
             return status;
         }
 
@@ -2343,7 +2343,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (isAdded)
                     {
-                        _csvWriter[1].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }                    
                 }
             }
@@ -2411,7 +2411,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         if (isAdded)
                         {
-                            _csvWriter[2].AddRow(folder);
+                            _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                         }                        
                     }
                 }

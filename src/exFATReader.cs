@@ -430,15 +430,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (boolIsNormalFolder)
                     {
-                        _csvWriter[2].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
                     if (boolIsDuplicateFolder)
                     {
-                        _csvWriter[4].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
                     if (boolIsPendingFolder)
                     {
-                        _csvWriter[6].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
                     }
                 }
             }
@@ -484,15 +484,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (boolIsNormalFile)
                     {
-                        _csvWriter[1].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
                     if (boolIsDuplicateFile)
                     {
-                        _csvWriter[3].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
                     if (boolIsPendingFile)
                     {
-                        _csvWriter[5].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
                 }
             }
@@ -1244,15 +1244,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (boolIsNormalFolder)
                     {
-                        _csvWriter[2].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Folders].AddRow(folder);
                     }
                     if (boolIsDuplicateFolder)
                     {
-                        _csvWriter[4].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFolders].AddRow(folder);
                     }
                     if (boolIsPendingFolder)
                     {
-                        _csvWriter[6].AddRow(folder);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFolders].AddRow(folder);
                     }
                 }
             }
@@ -1338,15 +1338,15 @@ namespace PrinoVex.VHDXStorage
                 {
                     if (boolIsNormalFile)
                     {
-                        _csvWriter[1].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.Files].AddRow(file);
                     }
                     if (boolIsDuplicateFile)
                     {
-                        _csvWriter[3].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.DuplicateFiles].AddRow(file);
                     }
                     if (boolIsPendingFile)
                     {
-                        _csvWriter[5].AddRow(file);
+                        _csvWriter[(int)ConfigurationSettings.ReportIndex.PendingFiles].AddRow(file);
                     }
                 }
             }
@@ -1837,7 +1837,7 @@ namespace PrinoVex.VHDXStorage
                             var boolIsCsvEvent = true;
                             if (boolIsCsvEvent)
                             {
-                                _csvWriter[0].AddRow(currentNode as SysFolder, ex.Message);
+                                _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(currentNode as SysFolder, ex.Message);
                             }
                         }
                     }
@@ -1865,7 +1865,7 @@ namespace PrinoVex.VHDXStorage
                             var boolIsCsvEvent = true;
                             if (boolIsCsvEvent)
                             {
-                                _csvWriter[0].AddRow(currentNode as SysFile, ex.Message);
+                                _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails].AddRow(currentNode as SysFile, ex.Message);
                             }
                         }
 
@@ -1968,7 +1968,7 @@ namespace PrinoVex.VHDXStorage
             bool boolResult = false;
             if (ConfigurationSettings.IsErrorReportsGenerated)
             {
-                _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv"); _count++;
+                _csvWriter[(int)ConfigurationSettings.ReportIndex.ScanFails] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv"); _count++;
                 boolResult = true;
             }
             if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
