@@ -2807,7 +2807,7 @@ namespace PrinoVex.VHDXStorage
 
         #endregion
 
-        #region Unused Api functions
+        #region Reset and StopScan
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Reset()
