@@ -577,10 +577,10 @@ namespace PrinoVex.VHDXStorage
 
                     String subpath = String.Empty;
 
-                    SysFolder parentOfPathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
+                    SysFolder parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
                     if (_allFolders.ContainsKey(folder.ParentFolderID))
-                        parentOfPathing = _allFolders[folder.ParentFolderID][folder.ParentFolderID] as SysFolder;
+                        parentFolder = _allFolders[folder.ParentFolderID][folder.ParentFolderID] as SysFolder;
 
                     folder.PathSequence.Add(folder.FolderID.FolderNodeNumber, folder.Name);
 
@@ -591,23 +591,23 @@ namespace PrinoVex.VHDXStorage
                             break;
                         }
 
-                        if (parentOfPathing.FolderID.FolderNodeNumber == RootFolderNodeNumberInFAT16)
+                        if (parentFolder.FolderID.FolderNodeNumber == RootFolderNodeNumberInFAT16)
                         {
                             folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + folder.Name;
-                            folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                            folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
                             break;
                         }
                         else
                         {
-                            subpath = "\\" + parentOfPathing.Name + subpath;
-                            folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                            subpath = "\\" + parentFolder.Name + subpath;
+                            folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
 
-                            if (_allFolders.ContainsKey(parentOfPathing.ParentFolderID))
-                                parentOfPathing = _allFolders[parentOfPathing.ParentFolderID][parentOfPathing.ParentFolderID] as SysFolder;
+                            if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                                parentFolder = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
                             else
                             {
-                                folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + parentOfPathing.FolderPath + "\\" + folder.Name;
-                                folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                                folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + parentFolder.FolderPath + "\\" + folder.Name;
+                                folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
                                 break;
                             }
                         }
@@ -620,22 +620,22 @@ namespace PrinoVex.VHDXStorage
             {
                 SysFile file = node as SysFile;
 
-                SysFolder parentOfPathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
+                SysFolder parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
                 if (_allFolders.ContainsKey(file.FileID.ParentFolderID.FolderNodeNumber))
                 {
-                    parentOfPathing = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
+                    parentFolder = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
                 }
 
-                if (parentOfPathing.ParentFolderID == RootFolderNodeNumberInFAT16)
+                if (parentFolder.ParentFolderID == RootFolderNodeNumberInFAT16)
                 {
-                    if (parentOfPathing.FolderID.FolderNodeNumber == RootFolderNodeNumberInFAT16)
+                    if (parentFolder.FolderID.FolderNodeNumber == RootFolderNodeNumberInFAT16)
                     {
                         file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + file.Name;
                     }
                     else
                     {
-                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + parentOfPathing.Name + "\\" + file.Name;
+                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + parentFolder.Name + "\\" + file.Name;
                     }
                 }
                 else
@@ -646,8 +646,8 @@ namespace PrinoVex.VHDXStorage
 
                     SysFolder parentOfFilePathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
-                    if (_allFolders.ContainsKey(parentOfPathing.ParentFolderID))
-                        parentOfFilePathing = _allFolders[parentOfPathing.ParentFolderID][parentOfPathing.ParentFolderID] as SysFolder;
+                    if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                        parentOfFilePathing = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
 
                     while (isSucceeded)
                     {
@@ -658,7 +658,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (parentOfFilePathing.FolderID.FolderNodeNumber == RootFolderNodeNumberInFAT16)
                         {
-                            file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + parentOfPathing.Name + "\\" + file.Name;
+                            file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + parentFolder.Name + "\\" + file.Name;
                             break;
                         }
                         else
@@ -848,26 +848,26 @@ namespace PrinoVex.VHDXStorage
                         if (name == null)
                             name = "";
 
-                        byte[] usefulBuffer = new byte[10];
+                        byte[] nameCharacters = new byte[10];
 
-                        System.Array.Copy(buffer, startIndex + 1, usefulBuffer, 0, 10);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
-                        usefulBuffer = null;
+                        System.Array.Copy(buffer, startIndex + 1, nameCharacters, 0, 10);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        usefulBuffer = new byte[12];
+                        nameCharacters = new byte[12];
 
-                        System.Array.Copy(buffer, startIndex + 14, usefulBuffer, 0, 12);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
-                        usefulBuffer = null;
+                        System.Array.Copy(buffer, startIndex + 14, nameCharacters, 0, 12);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        usefulBuffer = new byte[4];
-                        System.Array.Copy(buffer, startIndex + 28, usefulBuffer, 0, 4);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
+                        nameCharacters = new byte[4];
+                        System.Array.Copy(buffer, startIndex + 28, nameCharacters, 0, 4);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
                         tempName = tempName.Replace("\0", string.Empty);
-                        usefulBuffer = null;
+                        nameCharacters = null;
 
                         name = tempName + name;
 
@@ -1583,10 +1583,10 @@ namespace PrinoVex.VHDXStorage
 
                     String subpath = String.Empty;
 
-                    SysFolder parentOfPathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
+                    SysFolder parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
                     if (_allFolders.ContainsKey(folder.ParentFolderID))
-                        parentOfPathing = _allFolders[folder.ParentFolderID][folder.ParentFolderID] as SysFolder;
+                        parentFolder = _allFolders[folder.ParentFolderID][folder.ParentFolderID] as SysFolder;
 
                     folder.PathSequence.Add(folder.FolderID.FolderNodeNumber, folder.Name);
 
@@ -1597,23 +1597,23 @@ namespace PrinoVex.VHDXStorage
                             break;
                         }
 
-                        if (parentOfPathing.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
+                        if (parentFolder.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
                         {
                             folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + folder.Name;
-                            folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                            folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
                             break;
                         }
                         else
                         {
-                            subpath = "\\" + parentOfPathing.Name + subpath;
-                            folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                            subpath = "\\" + parentFolder.Name + subpath;
+                            folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
 
-                            if (_allFolders.ContainsKey(parentOfPathing.ParentFolderID))
-                                parentOfPathing = _allFolders[parentOfPathing.ParentFolderID][parentOfPathing.ParentFolderID] as SysFolder;
+                            if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                                parentFolder = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
                             else
                             {
-                                folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + parentOfPathing.FolderPath + "\\" + folder.Name;
-                                folder.PathSequence.Add(parentOfPathing.FolderID.FolderNodeNumber, parentOfPathing.Name);
+                                folder.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + parentFolder.FolderPath + "\\" + folder.Name;
+                                folder.PathSequence.Add(parentFolder.FolderID.FolderNodeNumber, parentFolder.Name);
                                 break;
                             }
                         }
@@ -1626,22 +1626,22 @@ namespace PrinoVex.VHDXStorage
             {
                 SysFile file = node as SysFile;
 
-                SysFolder parentOfPathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
+                SysFolder parentFolder = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
                 if (_allFolders.ContainsKey(file.FileID.ParentFolderID.FolderNodeNumber))
                 {
-                    parentOfPathing = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
+                    parentFolder = _allFolders[file.FileID.ParentFolderID.FolderNodeNumber][file.FileID.ParentFolderID.FolderNodeNumber] as SysFolder;
                 }
 
-                if (parentOfPathing.ParentFolderID == _rootDirectoryOffsetFormattedScan)
+                if (parentFolder.ParentFolderID == _rootDirectoryOffsetFormattedScan)
                 {
-                    if (parentOfPathing.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
+                    if (parentFolder.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
                     {
                         file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + file.Name;
                     }
                     else
                     {
-                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + parentOfPathing.Name + "\\" + file.Name;
+                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + "\\" + parentFolder.Name + "\\" + file.Name;
                     }
                 }
                 else
@@ -1652,8 +1652,8 @@ namespace PrinoVex.VHDXStorage
 
                     SysFolder parentOfFilePathing = _allFolders[OrphanFolderNodeNumber][OrphanFolderNodeNumber] as SysFolder;
 
-                    if (_allFolders.ContainsKey(parentOfPathing.ParentFolderID))
-                        parentOfFilePathing = _allFolders[parentOfPathing.ParentFolderID][parentOfPathing.ParentFolderID] as SysFolder;
+                    if (_allFolders.ContainsKey(parentFolder.ParentFolderID))
+                        parentOfFilePathing = _allFolders[parentFolder.ParentFolderID][parentFolder.ParentFolderID] as SysFolder;
 
                     while (isSucceeded)
                     {
@@ -1664,7 +1664,7 @@ namespace PrinoVex.VHDXStorage
 
                         if (parentOfFilePathing.FolderID.FolderNodeNumber == _rootDirectoryOffsetFormattedScan)
                         {
-                            file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + parentOfPathing.Name + "\\" + file.Name;
+                            file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition(FAT16)" + subpath + "\\" + parentFolder.Name + "\\" + file.Name;
                             break;
                         }
                         else
@@ -1894,26 +1894,26 @@ namespace PrinoVex.VHDXStorage
                         if (name == null)
                             name = "";
 
-                        byte[] usefulBuffer = new byte[10];
+                        byte[] nameCharacters = new byte[10];
 
-                        Array.Copy(buffer, startIndex + 1, usefulBuffer, 0, 10);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
-                        usefulBuffer = null;
+                        Array.Copy(buffer, startIndex + 1, nameCharacters, 0, 10);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        usefulBuffer = new byte[12];
+                        nameCharacters = new byte[12];
 
-                        Array.Copy(buffer, startIndex + 14, usefulBuffer, 0, 12);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
-                        usefulBuffer = null;
+                        Array.Copy(buffer, startIndex + 14, nameCharacters, 0, 12);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        usefulBuffer = new byte[4];
-                        Array.Copy(buffer, startIndex + 28, usefulBuffer, 0, 4);
-                        Replace(ref usefulBuffer);
-                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(usefulBuffer);
+                        nameCharacters = new byte[4];
+                        Array.Copy(buffer, startIndex + 28, nameCharacters, 0, 4);
+                        Replace(ref nameCharacters);
+                        tempName = tempName + System.Text.UnicodeEncoding.Unicode.GetString(nameCharacters);
                         tempName = tempName.Replace("\0", string.Empty);
-                        usefulBuffer = null;
+                        nameCharacters = null;
 
 
                         name = tempName + name;

@@ -848,26 +848,26 @@ namespace PrinoVex.VHDXStorage
                         String returnString = "";
                         if (LongName == null)
                             LongName = "";
-                        byte[] tempString = new byte[10];
-                        Array.Copy(buffer, index + 1, tempString, 0, 10);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
-                        tempString = null;
+                        byte[] nameCharacters = new byte[10];
+                        Array.Copy(buffer, index + 1, nameCharacters, 0, 10);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        tempString = new byte[12];
-                        Array.Copy(buffer, index + 14, tempString, 0, 12);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
-                        tempString = null;
+                        nameCharacters = new byte[12];
+                        Array.Copy(buffer, index + 14, nameCharacters, 0, 12);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        tempString = new byte[4];
-                        Array.Copy(buffer, index + 28, tempString, 0, 4);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
+                        nameCharacters = new byte[4];
+                        Array.Copy(buffer, index + 28, nameCharacters, 0, 4);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
 
                         returnString = returnString.Replace("\0", string.Empty);
 
-                        tempString = null;
+                        nameCharacters = null;
 
                         LongName = returnString + LongName;
                         _partialName = LongName;
@@ -1710,26 +1710,26 @@ namespace PrinoVex.VHDXStorage
                         String returnString = "";
                         if (LongName == null)
                             LongName = "";
-                        byte[] tempString = new byte[10];
-                        Array.Copy(buffer, index + 1, tempString, 0, 10);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
-                        tempString = null;
+                        byte[] nameCharacters = new byte[10];
+                        Array.Copy(buffer, index + 1, nameCharacters, 0, 10);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        tempString = new byte[12];
-                        Array.Copy(buffer, index + 14, tempString, 0, 12);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
-                        tempString = null;
+                        nameCharacters = new byte[12];
+                        Array.Copy(buffer, index + 14, nameCharacters, 0, 12);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
+                        nameCharacters = null;
 
-                        tempString = new byte[4];
-                        Array.Copy(buffer, index + 28, tempString, 0, 4);
-                        this.Replace(ref tempString);
-                        returnString += Encoding.Unicode.GetString(tempString);
+                        nameCharacters = new byte[4];
+                        Array.Copy(buffer, index + 28, nameCharacters, 0, 4);
+                        this.Replace(ref nameCharacters);
+                        returnString += Encoding.Unicode.GetString(nameCharacters);
 
                         returnString = returnString.Replace("\0", string.Empty);
 
-                        tempString = null;
+                        nameCharacters = null;
 
                         LongName = returnString + LongName;
                         _partialName = LongName;
