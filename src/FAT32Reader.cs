@@ -966,14 +966,14 @@ namespace PrinoVex.VHDXStorage
             UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
             firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)firstClusterNumber;
+            file.ReaderStream = firstClusterNumber;
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.IsDataResident = false;
 
             List<DataRunAttribute> dataRuns = null;
             bRetVal = this.ConvertFAT32FileClustersChainToDataRuns(file, out dataRuns);
-            file.VMReaderStream = (object)dataRuns;
+            file.VMReaderStream = dataRuns;
 
             if (this.IsShown(file))
                 this.RaiseFileFoundEvent(file);
@@ -1858,7 +1858,7 @@ namespace PrinoVex.VHDXStorage
             UInt32 firstClusterNumber = (UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16;
             firstClusterNumber += BitConverter.ToUInt16(buffer, startIndex + 26);
 
-            file.ReaderStream = (object)firstClusterNumber;
+            file.ReaderStream = firstClusterNumber;
 
             file.ActualSize = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
             file.SizeOnDisk = (long)BitConverter.ToUInt32(buffer, startIndex + 28);
@@ -1876,7 +1876,7 @@ namespace PrinoVex.VHDXStorage
                     break;
                 }
             }
-            file.VMReaderStream = (object)dataRuns;
+            file.VMReaderStream = dataRuns;
 
             FileCount++;
             if (this.IsShown(file))
@@ -2260,7 +2260,7 @@ namespace PrinoVex.VHDXStorage
             }
             else
             {
-                long firstFatOffset = this._currentPartitionInfo.Offset + ((new IntPtr(this._bootSector.Value.CountOfReservedLogicalSectors)).ToInt64() * this._currentPartitionInfo.BytesPerSectors);
+                long firstFatOffset = this._currentPartitionInfo.Offset + ((long)this._bootSector.Value.CountOfReservedLogicalSectors * this._currentPartitionInfo.BytesPerSectors);
 
                 bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(firstFatOffset, out this._fileAllocationTable, (int)(this._bootSector.Value.NumberOfSectorsPerFAT * this._bootSector.Value.BytesPerLogicalSector));
 
@@ -2389,7 +2389,7 @@ namespace PrinoVex.VHDXStorage
             bool bRetVal = true;
             rootDirectoryOffset = -1;
 
-            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT)) * this._bootSector.Value.BytesPerLogicalSector);
+            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT)) * this._bootSector.Value.BytesPerLogicalSector);
 
             return bRetVal;
         }
@@ -2400,7 +2400,7 @@ namespace PrinoVex.VHDXStorage
             diskOffset = -1;
 
             diskOffset = this._currentPartitionInfo.Offset;
-            long offsetInPartition = this._bootSector.Value.CountOfReservedLogicalSectors + ((new IntPtr(this._bootSector.Value.NumberOfCopiesOfFileAllocationTables)).ToInt64() * this._bootSector.Value.NumberOfSectorsPerFAT);
+            long offsetInPartition = this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT);
             offsetInPartition += ((long)(startClusterNumber - 2) * this._bootSector.Value.LogicalSectorsPerCluster);
             offsetInPartition *= this._bootSector.Value.BytesPerLogicalSector;
             diskOffset = diskOffset + offsetInPartition;

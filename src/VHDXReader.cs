@@ -2559,7 +2559,7 @@ namespace PrinoVex.VHDXStorage
                 Logger.Error("Test-1: Success");
                 if (!_DALInstance.m_isDataBaseExists)
                 {
-                    _DALInstance.Insert((object)(p_objScanParams.CurrentPartitionInfoToScan), null);
+                    _DALInstance.Insert(p_objScanParams.CurrentPartitionInfoToScan, null);
                     _DALInstance.commitTransaction();
                 }
                 Logger.Error("FinProc");
@@ -3181,7 +3181,7 @@ namespace PrinoVex.VHDXStorage
                             eFolderFound(recentSysFolder);
                         // FLUSH ENTRIES
                         if (_scanningModeOn && !this._DALInstance.m_isDataBaseExists)
-                            this._DALInstance.Insert((object)(recentSysFolder), null);
+                            this._DALInstance.Insert(recentSysFolder, null);
                         // REMOVE
                         _allRecycleBinPendingFolders.Remove(recentSysFolder.FolderID.FolderNodeNumber);
                     }
@@ -3192,7 +3192,7 @@ namespace PrinoVex.VHDXStorage
                             eFolderFound(recentSysFolder);
                         // FLUSH ENTRIES
                         if (_scanningModeOn && !this._DALInstance.m_isDataBaseExists)
-                            this._DALInstance.Insert((object)(recentSysFolder), null);
+                            this._DALInstance.Insert(recentSysFolder, null);
                         // REMOVE
                         _allRecycleBinPendingFolders.Remove(recentSysFolder.FolderID.FolderNodeNumber);
                     }
@@ -3284,7 +3284,7 @@ namespace PrinoVex.VHDXStorage
                         if (!_lstAllFolderContainsItem.Contains(currentSysFile.FileID.ParentFolderID.FolderNodeNumber))
                             _lstAllFolderContainsItem.Add(currentSysFile.FileID.ParentFolderID.FolderNodeNumber);
 
-                        this._DALInstance.Insert((object)(currentSysFile), null);
+                        this._DALInstance.Insert(currentSysFile, null);
                     }
                     // REMOVE
                     _allRecycleBinFiles.Remove(key);
@@ -3359,7 +3359,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     this.eFolderFound(objFolder);
                     if (_scanningModeOn && !this._DALInstance.m_isDataBaseExists)
-                        this._DALInstance.Insert((object)objFolder, null);
+                        this._DALInstance.Insert(objFolder, null);
                 }
             }
         }
@@ -3376,7 +3376,7 @@ namespace PrinoVex.VHDXStorage
                         {
                             _lstAllFolderContainsItem.Add(objFile.FileID.ParentFolderID.FolderNodeNumber);
                         }
-                        this._DALInstance.Insert((object)objFile, null);
+                        this._DALInstance.Insert(objFile, null);
                     }
                 }
             }
@@ -3415,7 +3415,7 @@ namespace PrinoVex.VHDXStorage
                                 _allIFilesNodeNumbers = new HashSet<long>();
                             if (!_allIFilesNodeNumbers.Contains(file.FileID.FileNodeNumber))
                                 _allIFilesNodeNumbers.Add(file.FileID.FileNodeNumber);
-                            this._DALInstance.Insert((object)(file), null);
+                            this._DALInstance.Insert(file, null);
                         }
                         else if (file.Name.Length > 2 && file.Name[0] == '$' && (file.Name[1] == 'R' || file.Name[1] == 'r'))
                         {
