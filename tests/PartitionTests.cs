@@ -28,6 +28,7 @@ namespace PrinoVex.VHDXStorage.Tests
             Assert.Throws<PossiblyCorruptFileException>(() => TestImages.Open("notvhdx.vhdx"));
             // nor is a file that cannot be opened
             Assert.ThrowsAny<Exception>(() => TestImages.Open("missing.vhdx"));
+            Assert.ThrowsAny<Exception>(() => new PrinoVex.IO.SysReader(TestImages.PathOf("missing.vhdx")));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace PrinoVex.IO
         public SysReader(string fileName)
         {
             _binaryReader = null;
-            if (string.IsNullOrEmpty(fileName) && !File.Exists(fileName))
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
                 throw new NotImplementedException();
             _fileName = fileName;
         }
