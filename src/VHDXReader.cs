@@ -97,12 +97,14 @@ namespace PrinoVex.VHDXStorage
             }
             catch (PossiblyCorruptFileException)
             {
+                this.Dispose();
                 throw;
             }
             catch (System.Exception ex)
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
+                this.Dispose();
                 throw;
             }
           

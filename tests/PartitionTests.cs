@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using CDT.FileSystemItems;
 using Xunit;
@@ -26,6 +27,8 @@ namespace PrinoVex.VHDXStorage.Tests
         public void FileThatIsNotAVhdxIsRefused()
         {
             Assert.Throws<PossiblyCorruptFileException>(() => TestImages.Open("notvhdx.vhdx"));
+            // and the refused file is not left open
+            using (new FileStream(TestImages.PathOf("notvhdx.vhdx"), FileMode.Open, FileAccess.Read, FileShare.None)) { }
             // nor is a file that cannot be opened
             Assert.ThrowsAny<Exception>(() => TestImages.Open("missing.vhdx"));
             Assert.ThrowsAny<Exception>(() => new PrinoVex.IO.SysReader(TestImages.PathOf("missing.vhdx")));
