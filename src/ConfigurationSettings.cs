@@ -189,7 +189,7 @@ namespace PrinoVex.VHDXStorage
             }
             catch (Exception ex)
             {
-                IsWMIUseForPartitions = true;
+                IsWMIUseForPartitions = false;
             }
 
             try
@@ -250,7 +250,7 @@ namespace PrinoVex.VHDXStorage
             }
             catch (Exception ex)
             {
-                IsRecycledBinFileNameShown = false;
+                IsRecycledBinFileNameShown = true;
             }
             try
             {
@@ -258,7 +258,7 @@ namespace PrinoVex.VHDXStorage
             }
             catch (Exception ex)
             {
-                IsDataBaseMode = false;
+                IsDataBaseMode = true;
             }
             
             try

@@ -51,6 +51,26 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void BlankSettingsTakeTheirDefaults()
+        {
+            WithSettings(() =>
+            {
+                IStorageReader reader = TestImages.Open("mbr-dynamic.vhdx");
+                ScanResult result = TestImages.Scan(reader, ScanType.NormalScan);
+                Assert.Contains(result.Files, file => file.Name == "report.txt");
+                // database mode: browsing reads the files back from the store, as new objects
+                List<SysFile> browsed = new List<SysFile>();
+                FileFound onFile = file => browsed.Add(file);
+                reader.eFileFound += onFile;
+                foreach (SysFolder folder in result.Folders)
+                    reader.GetFolderFiles(folder.FolderID, folder.FolderPath);
+                reader.eFileFound -= onFile;
+                Assert.NotEmpty(browsed);
+                Assert.DoesNotContain(browsed, result.Files.Contains);
+            }, "IsRecycledBinFileNameShown", "", "IsDataBaseMode", "");
+        }
+
+        [Fact]
         public void ReportListsTheScannedFilesAndFolders()
         {
             WithSettings(() =>
