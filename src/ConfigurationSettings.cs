@@ -5,7 +5,7 @@ namespace PrinoVex.VHDXStorage
 {
     internal static class ConfigurationSettings
     {
-        public static string ProductName = ConfigurationManager.AppSettings.Get("Product");
+        public static string ProductName = ConfigurationManager.AppSettings.Get("Product") ?? string.Empty;
         public static long MaxSizeForCarving = 50 * 1024 * 1024;
         public static int PrivateRegionStartOffset = 299;
         public static int PublicRegionStartOffset = 283;
