@@ -6,6 +6,7 @@ using System.Linq;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
 using CDT.Storage;
+using PrinoVex.VHDXStorage.IO;
 using Xunit;
 
 namespace PrinoVex.VHDXStorage.Tests
@@ -87,6 +88,24 @@ namespace PrinoVex.VHDXStorage.Tests
                 foreach (SysFolder folder in result.Folders.Where(folder => !folder.FolderPath.Contains("(exFAT)")))
                     Assert.Contains("," + folder.FolderPath + ",", folders);
             }, "IsCSVReportGeneratedForNTFS", "true", "IsCSVReportGeneratedForFAT32", "true", "IsCSVReportGeneratedForFAT16", "true");
+        }
+
+        [Fact]
+        public void ReportOfAnExistingBareNameIsVersionedBesideIt()
+        {
+            File.WriteAllText("bare.csv", "");
+            try
+            {
+                using (CSVWriter writer = new CSVWriter("bare.csv"))
+                    writer.AddRow("a.txt", @"\docs\a.txt", "found");
+                Assert.Equal("Name , Path , Message" + Environment.NewLine + @"a.txt,\docs\a.txt,found" + Environment.NewLine,
+                    File.ReadAllText("bare(1).csv"));
+            }
+            finally
+            {
+                File.Delete("bare.csv");
+                File.Delete("bare(1).csv");
+            }
         }
 
         [Fact]

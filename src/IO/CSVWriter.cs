@@ -44,9 +44,9 @@ namespace PrinoVex.VHDXStorage.IO
                     do
                     {
                         version++;
-                        tempFullPath = path + Path.DirectorySeparatorChar + fileNameOnly + "(" + version.ToString() + ")" + extension;
+                        tempFullPath = Path.Combine(path, fileNameOnly + "(" + version.ToString() + ")" + extension);
                     } while (File.Exists(tempFullPath));
-                    file = path + Path.DirectorySeparatorChar + fileNameOnly + "(" + version.ToString() + ")" + extension;
+                    file = Path.Combine(path, fileNameOnly + "(" + version.ToString() + ")" + extension);
                 }
 
                 using (FileStream fs = File.Create(file))
