@@ -84,7 +84,7 @@ namespace PrinoVex.VHDXStorage.Tests
                 Assert.Contains(result.Files, file => file.FolderPath.EndsWith(@"\docs\deep\b.bin"));
                 // exFAT has no report setting; recycle-bin entries are renamed after they are reported
                 foreach (SysFile file in result.Files.Where(file => !file.FolderPath.Contains("(exFAT)") && !file.FolderPath.Contains("$RECYCLE.BIN")))
-                    Assert.Contains("," + file.FolderPath + Environment.NewLine, files);
+                    Assert.Contains(file.Name + "," + file.FolderPath + "," + Environment.NewLine, files);
                 foreach (SysFolder folder in result.Folders.Where(folder => !folder.FolderPath.Contains("(exFAT)")))
                     Assert.Contains("," + folder.FolderPath + ",", folders);
             }, "IsCSVReportGeneratedForNTFS", "true", "IsCSVReportGeneratedForFAT32", "true", "IsCSVReportGeneratedForFAT16", "true");

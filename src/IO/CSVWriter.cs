@@ -96,7 +96,7 @@ namespace PrinoVex.VHDXStorage.IO
                 (!string.IsNullOrEmpty(_file)))
 
             {
-                File.AppendAllText(_file, file.Name + "," + file.FileID.FileNodeNumber + "," + file.FileID.ParentFolderID.FolderNodeNumber + "," + file.FolderPath + Environment.NewLine);
+                File.AppendAllText(_file, file.Name + "," + file.FolderPath + "," + Environment.NewLine);
                 isDataSaved = true;
             }
 
