@@ -91,14 +91,14 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
-        public void ReportOfAnExistingBareNameIsVersionedBesideIt()
+        public void ReportOfAnExistingBareNameIsVersionedBesideItAndQuotesItsValues()
         {
             File.WriteAllText("bare.csv", "");
             try
             {
                 using (CSVWriter writer = new CSVWriter("bare.csv"))
-                    writer.AddRow("a.txt", @"\docs\a.txt", "found");
-                Assert.Equal("Name , Path , Message" + Environment.NewLine + @"a.txt,\docs\a.txt,found" + Environment.NewLine,
+                    writer.AddRow("a,b.txt", @"\docs\a,b.txt", "line one\nline \"two\"");
+                Assert.Equal("Name , Path , Message" + Environment.NewLine + "\"a,b.txt\",\"\\docs\\a,b.txt\",\"line one\nline \"\"two\"\"\"" + Environment.NewLine,
                     File.ReadAllText("bare(1).csv"));
             }
             finally

@@ -96,7 +96,7 @@ namespace PrinoVex.VHDXStorage.IO
                 (!string.IsNullOrEmpty(_file)))
 
             {
-                File.AppendAllText(_file, file.Name + "," + file.FolderPath + "," + Environment.NewLine);
+                File.AppendAllText(_file, QuoteValue(file.Name) + "," + QuoteValue(file.FolderPath) + "," + Environment.NewLine);
                 isDataSaved = true;
             }
 
@@ -111,7 +111,7 @@ namespace PrinoVex.VHDXStorage.IO
                 (!string.IsNullOrEmpty(_file)))
 
             {
-                File.AppendAllText(_file, folder.Name + "," + folder.FolderPath + "," + Environment.NewLine);
+                File.AppendAllText(_file, QuoteValue(folder.Name) + "," + QuoteValue(folder.FolderPath) + "," + Environment.NewLine);
                 isDataSaved = true;
             }
 
@@ -126,7 +126,7 @@ namespace PrinoVex.VHDXStorage.IO
                 (!string.IsNullOrEmpty(_file)))
 
             {
-                File.AppendAllText(_file, folder.Name + "," + folder.FolderPath + "," + Message + Environment.NewLine);
+                File.AppendAllText(_file, QuoteValue(folder.Name) + "," + QuoteValue(folder.FolderPath) + "," + QuoteValue(Message) + Environment.NewLine);
                 isDataSaved = true;
             }
 
@@ -141,7 +141,7 @@ namespace PrinoVex.VHDXStorage.IO
                 (!string.IsNullOrEmpty(_file)))
 
             {
-                File.AppendAllText(_file, file.Name + "," + file.FolderPath + "," + Message + Environment.NewLine);
+                File.AppendAllText(_file, QuoteValue(file.Name) + "," + QuoteValue(file.FolderPath) + "," + QuoteValue(Message) + Environment.NewLine);
                 isDataSaved = true;
             }
 
@@ -154,10 +154,20 @@ namespace PrinoVex.VHDXStorage.IO
 
             if (!string.IsNullOrEmpty(_file))
             {
-                File.AppendAllText(_file, Filename + "," + Path + "," + Message + Environment.NewLine);
+                File.AppendAllText(_file, QuoteValue(Filename) + "," + QuoteValue(Path) + "," + QuoteValue(Message) + Environment.NewLine);
                 isDataSaved = true;
             }
             return isDataSaved;
+        }
+
+        /// <summary>
+        /// Quotes a value that holds a comma, a quote or a line break, so that it stays in its column.
+        /// </summary>
+        private static string QuoteValue(string value)
+        {
+            if (value != null && value.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+                value = "\"" + value.Replace("\"", "\"\"") + "\"";
+            return value;
         }
 
         public void Dispose()
