@@ -14,6 +14,7 @@ namespace PrinoVex.VHDXStorage
         private SysFileOperation m_CurrentSysFileOperation;
         long m_TotalReadCount;
         VHDXReader storageReaderInstance;
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(SysFileIOMonitor));
 
         #endregion
 
@@ -162,8 +163,9 @@ namespace PrinoVex.VHDXStorage
                     
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                Logger.Error(ex);
             }
             return isSuccess;
         }
