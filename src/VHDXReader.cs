@@ -2869,8 +2869,9 @@ namespace PrinoVex.VHDXStorage
                 }
                 _DALInstance.InsertIntoFolderItem(-100);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex);
             }
             finally
             {
