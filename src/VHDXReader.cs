@@ -1027,6 +1027,9 @@ namespace PrinoVex.VHDXStorage
                 {
                     logicalSectorsIndex = 32;
                     plngTotalLogicalSectors = (long)(System.BitConverter.ToInt32(p_byteDataBuffer, logicalSectorsIndex));
+                    // A volume of fewer than 65536 sectors keeps its count in the 16-bit field at 19
+                    if (plngTotalLogicalSectors == 0)
+                        plngTotalLogicalSectors = System.BitConverter.ToUInt16(p_byteDataBuffer, 19);
                 }
                 plngTotalLogicalSectors = plngTotalLogicalSectors * (long)512;
             }
