@@ -1011,12 +1011,17 @@ namespace PrinoVex.VHDXStorage
             int logicalSectorsIndex = 0;
             if (p_byteDataBuffer != null)
             {
-                // NTFS and ExFat
+                // NTFS
                 if (p_objSystemType == FileSystemType.msDataNTFS)
                 {
                     logicalSectorsIndex = 40;
                     plngTotalLogicalSectors = System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex);
                     plngTotalLogicalSectors = plngTotalLogicalSectors + 1;
+                }
+                else if (p_objSystemType == FileSystemType.msDataexFAT)
+                {
+                    logicalSectorsIndex = 72;
+                    plngTotalLogicalSectors = System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex);
                 }
                 else if (p_objSystemType == FileSystemType.msDataFAT32)
                 {
@@ -1040,8 +1045,10 @@ namespace PrinoVex.VHDXStorage
         {
             // Output
             int resOutput = 0;
-            if (this.IsNTFS(p_byteDataBuffer) || this.IsexFAT(p_byteDataBuffer))
+            if (this.IsNTFS(p_byteDataBuffer))
                 resOutput = (int)FileSystemType.msDataNTFS;
+            else if (this.IsexFAT(p_byteDataBuffer))
+                resOutput = (int)FileSystemType.msDataexFAT;
             else if (IsFAT16SignatureFound(p_byteDataBuffer))
                 resOutput = (int)FileSystemType.msDataFAT16;
             else if (IsFAT32SignatureFound(p_byteDataBuffer))
