@@ -966,7 +966,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         // Move forward in steps of 1 MB
                         diskSize += 1048576;
-                        probableStartOffset += diskSize;
+                        probableStartOffset = nextProbablePartitionOffsetInSector * Common.DiskSectorSize + diskSize;
                         continue;
                     }
                     partitionInfoObject.BootSector = dataBuffer;
@@ -993,7 +993,7 @@ namespace PrinoVex.VHDXStorage
                 }
                 else
                     break;
-            } while (isPartitionfound);
+            } while (!isPartitionfound);
             if (isPartitionfound)
                 this.CheckForDeletedPartitions(sysReaderInstance, nextProbablePartitionOffsetInSector, ref partitionTable);
         }
@@ -1063,8 +1063,8 @@ namespace PrinoVex.VHDXStorage
             {
                 byte[] record = new byte[512];// the attribute record
                 resOutput = this.GetDataBufferFromDiskOffset(startOffset, out record, 512);
-                if ((IsFAT16SignatureFound(record) || IsFAT32SignatureFound(record) || IsexFATSignatureFound(record) || this.IsNTFSSignatureFound(record))
-                || (record[510] == 0x55  && record[511] == 0xaa ))
+                if (resOutput && ((IsFAT16SignatureFound(record) || IsFAT32SignatureFound(record) || IsexFATSignatureFound(record) || this.IsNTFSSignatureFound(record))
+                || (record[510] == 0x55  && record[511] == 0xaa )))
                 {
                     VolumeRecord = record;
                     resOutput = true;

@@ -261,15 +261,19 @@ part gpt 1 ntfs 1 8 400000 -
 part gpt 2 exfat 9 8 400001 -
 part gpt 3 fat32 17 34 400002 -
 
-# 3. Lost: a FAT32 volume whose table entry is removed; the FAT16 after it stays.
-disk lost 44 <<T
+# 3. Lost: a FAT32 volume whose table entry is removed; the FAT16 after it stays (its sector count
+# in the 16-bit field); past its end, two sectors 1 MiB apart that carry only a boot signature,
+# then an exFAT volume never in the table.
+disk lost 53 <<T
 label: dos
 2048 69632 c
 71680 16384 6
 T
 part lost 1 fat32 1 34 350000 - 'lost: not in the table'
 part lost 2 fat16 35 8 350001 -
+part lost 3 exfat 45 8 350002 - 'lost: after two sectors with only a boot signature'
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
+for i in 43 44; do printf '\x55\xaa' | dd of="$W/lost.raw" bs=1 seek=$((i * 1048576 + 510)) conv=notrunc status=none; done
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
 # volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB;
