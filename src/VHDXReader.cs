@@ -251,7 +251,7 @@ namespace PrinoVex.VHDXStorage
             {
                 // In a fully allocated disk, the number of data blocks in the payload BAT is: ceiling(Virtual Disk Size / Block Size)
                 System.UInt64 TotalBATEntries = ((_virtualDiskSize % _fileParameters.Value.BlockSize) == 0 ? _virtualDiskSize / _fileParameters.Value.BlockSize : (_virtualDiskSize / _fileParameters.Value.BlockSize) + 1);
-                UInt64 batEntries = (TotalBATEntries / _fileParameters.Value.BlockSize);
+                UInt64 batEntries = (TotalBATEntries + (UInt64)_chunkRatio - 1) / (UInt64)_chunkRatio;
                 UInt64 ActualBATEntries = 0;
                 // Calculate the number of entries contained in the payload BAT
                 switch (CurrentVHDXType)
