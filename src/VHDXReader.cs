@@ -708,9 +708,9 @@ namespace PrinoVex.VHDXStorage
                     byteIndex += 4;
                     System.UInt32 maxFlagBit = 0x00000001;
                     System.UInt32 maxReservedBits = 0x0000001F;
-                    // Read FLags
+                    // Read FLags; Reserved and Required share one field, so the flag bit is read last
+                    resOutput[i].Reserved = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxFlagBit;
-                    resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     byteIndex += 4;
                     i++;
                 }
@@ -783,9 +783,9 @@ namespace PrinoVex.VHDXStorage
                     byteIndex += 4;
                     System.UInt32 maxFlagBit = 0x00000001;
                     System.UInt32 maxReservedBits = 0x0000001F;
-                    // Read FLags
+                    // Read FLags; Reserved and Required share one field, so the flag bit is read last
+                    resOutput[i].Reserved = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxFlagBit;
-                    resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     byteIndex += 4;
                     i++;
                 }
