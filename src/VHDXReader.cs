@@ -97,12 +97,14 @@ namespace PrinoVex.VHDXStorage
             }
             catch (PossiblyCorruptFileException)
             {
+                this.Dispose();
                 throw;
             }
             catch (System.Exception ex)
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
+                this.Dispose();
                 throw;
             }
           
@@ -249,7 +251,7 @@ namespace PrinoVex.VHDXStorage
             {
                 // In a fully allocated disk, the number of data blocks in the payload BAT is: ceiling(Virtual Disk Size / Block Size)
                 System.UInt64 TotalBATEntries = ((_virtualDiskSize % _fileParameters.Value.BlockSize) == 0 ? _virtualDiskSize / _fileParameters.Value.BlockSize : (_virtualDiskSize / _fileParameters.Value.BlockSize) + 1);
-                UInt64 batEntries = (TotalBATEntries / _fileParameters.Value.BlockSize);
+                UInt64 batEntries = (TotalBATEntries + (UInt64)_chunkRatio - 1) / (UInt64)_chunkRatio;
                 UInt64 ActualBATEntries = 0;
                 // Calculate the number of entries contained in the payload BAT
                 switch (CurrentVHDXType)
@@ -706,9 +708,9 @@ namespace PrinoVex.VHDXStorage
                     byteIndex += 4;
                     System.UInt32 maxFlagBit = 0x00000001;
                     System.UInt32 maxReservedBits = 0x0000001F;
-                    // Read FLags
+                    // Read FLags; Reserved and Required share one field, so the flag bit is read last
+                    resOutput[i].Reserved = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxFlagBit;
-                    resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     byteIndex += 4;
                     i++;
                 }
@@ -781,9 +783,9 @@ namespace PrinoVex.VHDXStorage
                     byteIndex += 4;
                     System.UInt32 maxFlagBit = 0x00000001;
                     System.UInt32 maxReservedBits = 0x0000001F;
-                    // Read FLags
+                    // Read FLags; Reserved and Required share one field, so the flag bit is read last
+                    resOutput[i].Reserved = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxFlagBit;
-                    resOutput[i].Required = System.BitConverter.ToUInt32(vhdxHeader, byteIndex) & maxReservedBits;
                     byteIndex += 4;
                     i++;
                 }
@@ -964,7 +966,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         // Move forward in steps of 1 MB
                         diskSize += 1048576;
-                        probableStartOffset += diskSize;
+                        probableStartOffset = nextProbablePartitionOffsetInSector * Common.DiskSectorSize + diskSize;
                         continue;
                     }
                     partitionInfoObject.BootSector = dataBuffer;
@@ -991,7 +993,7 @@ namespace PrinoVex.VHDXStorage
                 }
                 else
                     break;
-            } while (isPartitionfound);
+            } while (!isPartitionfound);
             if (isPartitionfound)
                 this.CheckForDeletedPartitions(sysReaderInstance, nextProbablePartitionOffsetInSector, ref partitionTable);
         }
@@ -1009,12 +1011,17 @@ namespace PrinoVex.VHDXStorage
             int logicalSectorsIndex = 0;
             if (p_byteDataBuffer != null)
             {
-                // NTFS and ExFat
+                // NTFS
                 if (p_objSystemType == FileSystemType.msDataNTFS)
                 {
                     logicalSectorsIndex = 40;
                     plngTotalLogicalSectors = System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex);
                     plngTotalLogicalSectors = plngTotalLogicalSectors + 1;
+                }
+                else if (p_objSystemType == FileSystemType.msDataexFAT)
+                {
+                    logicalSectorsIndex = 72;
+                    plngTotalLogicalSectors = System.BitConverter.ToInt64(p_byteDataBuffer, logicalSectorsIndex);
                 }
                 else if (p_objSystemType == FileSystemType.msDataFAT32)
                 {
@@ -1025,6 +1032,9 @@ namespace PrinoVex.VHDXStorage
                 {
                     logicalSectorsIndex = 32;
                     plngTotalLogicalSectors = (long)(System.BitConverter.ToInt32(p_byteDataBuffer, logicalSectorsIndex));
+                    // A volume of fewer than 65536 sectors keeps its count in the 16-bit field at 19
+                    if (plngTotalLogicalSectors == 0)
+                        plngTotalLogicalSectors = System.BitConverter.ToUInt16(p_byteDataBuffer, 19);
                 }
                 plngTotalLogicalSectors = plngTotalLogicalSectors * (long)512;
             }
@@ -1035,8 +1045,10 @@ namespace PrinoVex.VHDXStorage
         {
             // Output
             int resOutput = 0;
-            if (this.IsNTFS(p_byteDataBuffer) || this.IsexFAT(p_byteDataBuffer))
+            if (this.IsNTFS(p_byteDataBuffer))
                 resOutput = (int)FileSystemType.msDataNTFS;
+            else if (this.IsexFAT(p_byteDataBuffer))
+                resOutput = (int)FileSystemType.msDataexFAT;
             else if (IsFAT16SignatureFound(p_byteDataBuffer))
                 resOutput = (int)FileSystemType.msDataFAT16;
             else if (IsFAT32SignatureFound(p_byteDataBuffer))
@@ -1051,8 +1063,8 @@ namespace PrinoVex.VHDXStorage
             {
                 byte[] record = new byte[512];// the attribute record
                 resOutput = this.GetDataBufferFromDiskOffset(startOffset, out record, 512);
-                if ((IsFAT16SignatureFound(record) || IsFAT32SignatureFound(record) || IsexFATSignatureFound(record) || this.IsNTFSSignatureFound(record))
-                || (record[510] == 0x55  && record[511] == 0xaa ))
+                if (resOutput && ((IsFAT16SignatureFound(record) || IsFAT32SignatureFound(record) || IsexFATSignatureFound(record) || this.IsNTFSSignatureFound(record))
+                || (record[510] == 0x55  && record[511] == 0xaa )))
                 {
                     VolumeRecord = record;
                     resOutput = true;
@@ -2867,8 +2879,9 @@ namespace PrinoVex.VHDXStorage
                 }
                 _DALInstance.InsertIntoFolderItem(-100);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex);
             }
             finally
             {

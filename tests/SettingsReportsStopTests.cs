@@ -6,6 +6,7 @@ using System.Linq;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
 using CDT.Storage;
+using PrinoVex.VHDXStorage.IO;
 using Xunit;
 
 namespace PrinoVex.VHDXStorage.Tests
@@ -51,6 +52,26 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void BlankSettingsTakeTheirDefaults()
+        {
+            WithSettings(() =>
+            {
+                IStorageReader reader = TestImages.Open("mbr-dynamic.vhdx");
+                ScanResult result = TestImages.Scan(reader, ScanType.NormalScan);
+                Assert.Contains(result.Files, file => file.Name == "report.txt");
+                // database mode: browsing reads the files back from the store, as new objects
+                List<SysFile> browsed = new List<SysFile>();
+                FileFound onFile = file => browsed.Add(file);
+                reader.eFileFound += onFile;
+                foreach (SysFolder folder in result.Folders)
+                    reader.GetFolderFiles(folder.FolderID, folder.FolderPath);
+                reader.eFileFound -= onFile;
+                Assert.NotEmpty(browsed);
+                Assert.DoesNotContain(browsed, result.Files.Contains);
+            }, "IsRecycledBinFileNameShown", "", "IsDataBaseMode", "");
+        }
+
+        [Fact]
         public void ReportListsTheScannedFilesAndFolders()
         {
             WithSettings(() =>
@@ -63,10 +84,28 @@ namespace PrinoVex.VHDXStorage.Tests
                 Assert.Contains(result.Files, file => file.FolderPath.EndsWith(@"\docs\deep\b.bin"));
                 // exFAT has no report setting; recycle-bin entries are renamed after they are reported
                 foreach (SysFile file in result.Files.Where(file => !file.FolderPath.Contains("(exFAT)") && !file.FolderPath.Contains("$RECYCLE.BIN")))
-                    Assert.Contains("," + file.FolderPath + Environment.NewLine, files);
+                    Assert.Contains(file.Name + "," + file.FolderPath + "," + Environment.NewLine, files);
                 foreach (SysFolder folder in result.Folders.Where(folder => !folder.FolderPath.Contains("(exFAT)")))
                     Assert.Contains("," + folder.FolderPath + ",", folders);
             }, "IsCSVReportGeneratedForNTFS", "true", "IsCSVReportGeneratedForFAT32", "true", "IsCSVReportGeneratedForFAT16", "true");
+        }
+
+        [Fact]
+        public void ReportOfAnExistingBareNameIsVersionedBesideItAndQuotesItsValues()
+        {
+            File.WriteAllText("bare.csv", "");
+            try
+            {
+                using (CSVWriter writer = new CSVWriter("bare.csv"))
+                    writer.AddRow("a,b.txt", @"\docs\a,b.txt", "line one\nline \"two\"");
+                Assert.Equal("Name , Path , Message" + Environment.NewLine + "\"a,b.txt\",\"\\docs\\a,b.txt\",\"line one\nline \"\"two\"\"\"" + Environment.NewLine,
+                    File.ReadAllText("bare(1).csv"));
+            }
+            finally
+            {
+                File.Delete("bare.csv");
+                File.Delete("bare(1).csv");
+            }
         }
 
         [Fact]
