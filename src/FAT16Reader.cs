@@ -786,7 +786,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (isSucceeded)
                 {
-                    isSucceeded = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT16, 2, false, false, false); //root clusterNumber 2
+                    isSucceeded = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT16, 0, false, false, false); //the root region is no cluster chain: FAT entry 0, the media descriptor, ends it
                 }
             }
 
@@ -1745,7 +1745,7 @@ namespace PrinoVex.VHDXStorage
 
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 2, false, false, false); //root clusterNumber 2
+                        isSucceeded = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 0, false, false, false); //the root region is no cluster chain: FAT entry 0, the media descriptor, ends it
                     }
                 }
             }

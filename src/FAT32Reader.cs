@@ -35,7 +35,7 @@ namespace PrinoVex.VHDXStorage
         public const string AllFilesCSVReportFileName = "AllFiles";
         public const UInt32 EndOfClusterChain1 = 0x00000000;
         public const UInt32 EndOfClusterChain2 = 0x00000001;
-        public const UInt32 EndOfClusterChain3 = 0xFFFFFFEF;
+        public const UInt32 EndOfClusterChain3 = 0x0FFFFFEF;
         public const UInt32 EndOfClusterChain4 = 0xFFFFFFF;
 
         public const bool IsSystemFileShown = true;

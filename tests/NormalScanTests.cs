@@ -15,7 +15,10 @@ namespace PrinoVex.VHDXStorage.Tests
         [InlineData("mbr-dynamic.vhdx", "FAT16")]
         [InlineData("mbr-dynamic.vhdx", "exFAT")]
         [InlineData("lost.vhdx", "FAT32")]
+        [InlineData("lost.vhdx", "FAT16")]
         [InlineData("gpt.vhdx", "exFAT")]
+        // lost's FAT32 root fills its one cluster, whose FAT entry is the end mark 0x0FFFFFF8; lost's FAT16 root
+        // has all its 512 entries in use
         public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)
         {
             ScanResult result = TestImages.Scan(TestImages.Open(image), ScanType.NormalScan);

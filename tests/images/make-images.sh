@@ -121,6 +121,7 @@ def tree(d, seed, big, flags, sd):
     if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
     if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
     if 'w' in flags: f.update({'list/f%02d.txt' % i: b'' for i in range(40)})
+    if 'e' in flags or 'E' in flags: f.update({'e%03d.txt' % i: b'' for i in range(11 if 'e' in flags else 507)})
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -174,7 +175,9 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # clusters, the 10th entry set ends the first, the 22nd spans the second and third), p the PNG
 # sample as photo.png in the root, w 40 empty files in list/ (a full first cluster) and, after the
 # format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
-# take more than one cluster).
+# take more than one cluster), e 11 (E 507) empty files in the root, which then fills its last entry (the
+# FAT32 root's one 512-byte cluster, whose FAT entry is mkfs's end mark 0x0FFFFFF8; the 512-entry
+# FAT16 root).
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -267,8 +270,8 @@ label: dos
 2048 69632 c
 71680 16384 6
 T
-part lost 1 fat32 1 34 350000 - 'lost: not in the table'
-part lost 2 fat16 35 8 350001 -
+part lost 1 fat32 1 34 350000 e 'lost: not in the table'
+part lost 2 fat16 35 8 350001 E
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
