@@ -707,7 +707,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (bRetVal)
                 {
-                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, 2, false, false, false);
+                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, this._bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                 }
             }
 
@@ -1577,7 +1577,7 @@ namespace PrinoVex.VHDXStorage
                     bRetVal = this.CreateOrphanFolder(offset);
                     if (bRetVal)
                     {
-                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, 0x02, false, false, false);
+                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, this._bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                     }
                 }
             }
@@ -1972,7 +1972,7 @@ namespace PrinoVex.VHDXStorage
             long dataRegionOffset;
             this.GetDiskOffsetFrom(2, out dataRegionOffset);
 
-            long iCurrentOffSet = rootDirectoryOffset;
+            long iCurrentOffSet = dataRegionOffset;
             long partitionEndOffSet = _currentPartitionInfo.Offset +
             _currentPartitionInfo.TotalSpace -
             _currentPartitionInfo.BytesPerSectors;
@@ -2389,7 +2389,7 @@ namespace PrinoVex.VHDXStorage
             bool bRetVal = true;
             rootDirectoryOffset = -1;
 
-            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT)) * this._bootSector.Value.BytesPerLogicalSector);
+            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT) + ((long)(this._bootSector.Value.StartClusterNumberOfRootDirectory - 2) * this._bootSector.Value.LogicalSectorsPerCluster)) * this._bootSector.Value.BytesPerLogicalSector);
 
             return bRetVal;
         }

@@ -17,8 +17,9 @@ namespace PrinoVex.VHDXStorage.Tests
         [InlineData("lost.vhdx", "FAT32")]
         [InlineData("lost.vhdx", "FAT16")]
         [InlineData("gpt.vhdx", "exFAT")]
+        [InlineData("gpt.vhdx", "FAT32")]
         // lost's FAT32 root fills its one cluster, whose FAT entry is the end mark 0x0FFFFFF8; lost's FAT16 root
-        // has all its 512 entries in use
+        // has all its 512 entries in use; gpt's FAT32 root is at cluster 3
         public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)
         {
             ScanResult result = TestImages.Scan(TestImages.Open(image), ScanType.NormalScan);

@@ -125,6 +125,12 @@ def tree(d, seed, big, flags, sd):
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
+def root3(raw):  # a new FAT32 volume's root moved from cluster 2 to 3, as other formatters may place it
+    f = open(raw, 'r+b'); b = bytearray(f.read(512)); b[44:48] = P('<I', 3)
+    res, fats, per = struct.unpack_from('<H', b, 14)[0], b[16], struct.unpack_from('<I', b, 36)[0]
+    for sector in (0, struct.unpack_from('<H', b, 50)[0]): f.seek(sector * 512); f.write(b)  # and its backup
+    for i in range(fats): f.seek((res + i * per) * 512 + 8); f.write(P('<II', 0, 0x0ffffff8))  # FAT[2] free, FAT[3] ends
+
 def mftcheck(raw, *ino):  # the files' MFT records outlived the FAT32 format, the fillers' did not
     d = open(raw, 'rb').read()
     found = {struct.unpack_from('<I', d, i + 44)[0] for i in range(0, len(d), 1024) if d[i:i+5] == b'FILE0'}
@@ -177,7 +183,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
 # take more than one cluster), e 11 (E 507) empty files in the root, which then fills its last entry (the
 # FAT32 root's one 512-byte cluster, whose FAT entry is mkfs's end mark 0x0FFFFFF8; the 512-entry
-# FAT16 root).
+# FAT16 root), c the FAT32 root at cluster 3 instead of 2.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -193,7 +199,8 @@ part() {
   else
     mkfs_ "$fs" "$raw" $s
     case $fs in
-      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
+      fat*) [[ $7 != *c* ]] || py root3 "$raw"
+            mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
       *) mnt "$fs" "$raw"
          if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
@@ -262,7 +269,7 @@ label: gpt
 T
 part gpt 1 ntfs 1 8 400000 -
 part gpt 2 exfat 9 8 400001 -
-part gpt 3 fat32 17 34 400002 -
+part gpt 3 fat32 17 34 400002 c
 
 # 3. Lost: a FAT32 volume whose table entry is removed; the FAT16 after it stays.
 disk lost 44 <<T
