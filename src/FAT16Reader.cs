@@ -2486,16 +2486,16 @@ namespace PrinoVex.VHDXStorage
 
             if (buffer != null && buffer.Length > 0)
             {
-                for (int i = 0; i < buffer.Length; i++)
+                for (int i = 0; i + 1 < buffer.Length; i += 2)
                 {
                     if (_isStopScan)
                     {
                         break;
                     }
 
-                    if (buffer[i] == find)
+                    if (buffer[i] == find && buffer[i + 1] == find)
                     {
-                        buffer[i] = replace;
+                        buffer[i] = buffer[i + 1] = replace;
                         isSucceeded = true;
                     }
                 }

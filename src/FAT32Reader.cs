@@ -2494,15 +2494,15 @@ namespace PrinoVex.VHDXStorage
 
             if (null != buffer && buffer.Length > 0)
             {
-                for (int i = 0; i < buffer.Length; i++)
+                for (int i = 0; i + 1 < buffer.Length; i += 2)
                 {
                     if (this._isStopScan)
                     {
                         break;
                     }
-                    if (buffer[i] == find)
+                    if (buffer[i] == find && buffer[i + 1] == find)
                     {
-                        buffer[i] = replace;
+                        buffer[i] = buffer[i + 1] = replace;
                         bRetVal = true;
                     }
                 }

@@ -19,7 +19,7 @@ namespace PrinoVex.VHDXStorage.Tests
         [InlineData("gpt.vhdx", "exFAT")]
         [InlineData("gpt.vhdx", "FAT32")]
         // lost's FAT32 root fills its one cluster, whose FAT entry is the end mark 0x0FFFFFF8; lost's FAT16 root
-        // has all its 512 entries in use; gpt's FAT32 root is at cluster 3
+        // has all its 512 entries in use; gpt's FAT32 root is at cluster 3; mbr-dynamic's FAT16 has a name with U+04FF
         public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)
         {
             ScanResult result = TestImages.Scan(TestImages.Open(image), ScanType.NormalScan);

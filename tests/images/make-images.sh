@@ -122,6 +122,7 @@ def tree(d, seed, big, flags, sd):
     if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
     if 'w' in flags: f.update({'list/f%02d.txt' % i: b'' for i in range(40)})
     if 'e' in flags or 'E' in flags: f.update({'e%03d.txt' % i: b'' for i in range(11 if 'e' in flags else 507)})
+    if 'u' in flags: f['stroke \u04ff.txt'] = b'Its long name holds U+04FF, whose UTF-16 has a 0xFF byte.\r\n'
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
 
@@ -183,7 +184,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
 # take more than one cluster), e 11 (E 507) empty files in the root, which then fills its last entry (the
 # FAT32 root's one 512-byte cluster, whose FAT entry is mkfs's end mark 0x0FFFFFF8; the 512-entry
-# FAT16 root), c the FAT32 root at cluster 3 instead of 2.
+# FAT16 root), c the FAT32 root at cluster 3 instead of 2, u a file whose long name holds U+04FF.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -200,7 +201,7 @@ part() {
     mkfs_ "$fs" "$raw" $s
     case $fs in
       fat*) [[ $7 != *c* ]] || py root3 "$raw"
-            mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
+            LC_ALL=C.UTF-8 mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
       *) mnt "$fs" "$raw"
          if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
@@ -239,8 +240,8 @@ label: dos
 106496 16384 7
 T
 part mbr-dynamic 1 ntfs 1 8 2622674 r
-part mbr-dynamic 2 fat32 9 34 3146505 r
-part mbr-dynamic 3 fat16 43 8 327779 z
+part mbr-dynamic 2 fat32 9 34 3146505 ru
+part mbr-dynamic 3 fat16 43 8 327779 zu
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
 part mbr-dynamic 5 exfat 52 8 333333 gnz logical
 vhdx mbr-dynamic
