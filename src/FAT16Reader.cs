@@ -964,14 +964,14 @@ namespace PrinoVex.VHDXStorage
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1032,14 +1032,14 @@ namespace PrinoVex.VHDXStorage
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -2033,14 +2033,14 @@ namespace PrinoVex.VHDXStorage
             {
                 ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
             }
             catch (Exception e)
@@ -2123,14 +2123,14 @@ namespace PrinoVex.VHDXStorage
             {
                 ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception e)
             {

@@ -949,14 +949,14 @@ namespace PrinoVex.VHDXStorage
             UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1011,14 +1011,14 @@ namespace PrinoVex.VHDXStorage
 
                 UInt16 createTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1834,14 +1834,14 @@ namespace PrinoVex.VHDXStorage
             {
                 UInt16 createTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1916,14 +1916,14 @@ namespace PrinoVex.VHDXStorage
             
             try
             {
-                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {

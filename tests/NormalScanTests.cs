@@ -56,6 +56,15 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void FatTimesKeepTheirSeconds()
+        {
+            // the seconds of a FAT time are kept in two-second units
+            ScanResult result = TestImages.Scan(TestImages.Open("mbr-dynamic.vhdx"), ScanType.NormalScan);
+            foreach (string fileSystem in new[] { "FAT32", "FAT16" })
+                Assert.Equal(new DateTime(2021, 6, 15, 10, 20, 58), result.Files.Single(file => TestImages.Relative(file.FolderPath, "mbr-dynamic.vhdx", fileSystem) == "readme.txt").Modified);
+        }
+
+        [Fact]
         public void SecondScanReadsTheFoldersBackFromTheStore()
         {
             IStorageReader reader = TestImages.Open("gpt.vhdx");

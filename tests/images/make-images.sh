@@ -22,7 +22,7 @@ trap cleanup EXIT; trap 'exit 1' INT TERM; trap 'echo "make-images.sh: line $LIN
 export MTOOLS_SKIP_CHECK=1
 
 cat > "$W/gen.py" <<'EOF'
-import math, os, random, re, struct, sys, zlib
+import math, os, random, re, struct, sys, time, zlib
 P = struct.pack
 
 def rnd(seed, n):  # fixed-seed bytes; a 0 every 512 bytes, so no sector starts like a sample
@@ -125,6 +125,7 @@ def tree(d, seed, big, flags, sd):
     if 'u' in flags: f['stroke \u04ff.txt'] = b'Its long name holds U+04FF, whose UTF-16 has a 0xFF byte.\r\n'
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
+    t = time.mktime((2021, 6, 15, 10, 20, 58, 0, 0, -1)); os.utime(os.path.join(d, 'readme.txt'), (t, t))  # kept on FAT
 
 def root3(raw):  # a new FAT32 volume's root moved from cluster 2 to 3, as other formatters may place it
     f = open(raw, 'r+b'); b = bytearray(f.read(512)); b[44:48] = P('<I', 3)
@@ -185,6 +186,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # take more than one cluster), e 11 (E 507) empty files in the root, which then fills its last entry (the
 # FAT32 root's one 512-byte cluster, whose FAT entry is mkfs's end mark 0x0FFFFFF8; the 512-entry
 # FAT16 root), c the FAT32 root at cluster 3 instead of 2, u a file whose long name holds U+04FF.
+# readme.txt keeps its time 2021-06-15 10:20:58 on FAT.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -201,7 +203,7 @@ part() {
     mkfs_ "$fs" "$raw" $s
     case $fs in
       fat*) [[ $7 != *c* ]] || py root3 "$raw"
-            LC_ALL=C.UTF-8 mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
+            LC_ALL=C.UTF-8 mcopy -m -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
       *) mnt "$fs" "$raw"
          if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
