@@ -105,7 +105,7 @@ namespace PrinoVex.VHDXStorage
             set
             {
                 if (_currentPartitionInfo == null)
-                    _currentPartitionInfo = new PartitionInfo();
+                    _currentPartitionInfo = new PartitionInfo() { Offset = value };
                 else
                     _currentPartitionInfo.Offset = value;
             }

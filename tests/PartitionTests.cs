@@ -29,5 +29,13 @@ namespace PrinoVex.VHDXStorage.Tests
             // nor is a file that cannot be opened
             Assert.ThrowsAny<Exception>(() => TestImages.Open("missing.vhdx"));
         }
+
+        [Fact]
+        public void AnOffsetGivenToAFat16ReaderWithoutPartitionIsKept()
+        {
+            FAT16Reader reader = new FAT16Reader((VHDXReader)TestImages.Open("lost.vhdx"), null, null);
+            reader.PartitionOffset = 36700160;
+            Assert.Equal(36700160, reader.PartitionOffset);
+        }
     }
 }
