@@ -2184,7 +2184,7 @@ namespace PrinoVex.VHDXStorage
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while ((currentOffset + (512 * 65536)) <= (partitionEndOffset))
+            while (currentOffset < partitionEndOffset)
             {
                 if (_isStopScan)
                 {
@@ -2194,7 +2194,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
                 try
                 {
-                    isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(currentOffset, out buffer, (512 * 65536));
+                    isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(currentOffset, out buffer, (int)Math.Min(512 * 65536, partitionEndOffset - currentOffset));
                     if (buffer == null)
                     {
                         currentOffset += (512 * 65536);
@@ -2314,7 +2314,7 @@ namespace PrinoVex.VHDXStorage
                 return false;
             }
 
-            while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
+            while (buffer != null && (iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
             {
                 byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
                 Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);

@@ -1980,7 +1980,7 @@ namespace PrinoVex.VHDXStorage
             if (eUpdatePercent != null)
                 this.eUpdatePercent(iBytePosition);
 
-            while (iCurrentOffSet + (32 * 1024 * 1024) <= partitionEndOffSet)
+            while (iCurrentOffSet < partitionEndOffSet)
             {
                 if (this._isStopScan)
                 {
@@ -1989,7 +1989,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] dataBuffer = null;
                 try
                 {
-                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (32 * 1024 * 1024));
+                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (int)Math.Min(32 * 1024 * 1024, partitionEndOffSet - iCurrentOffSet));
                     if (dataBuffer == null)
                     {
                         iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);

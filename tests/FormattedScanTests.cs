@@ -45,9 +45,12 @@ namespace PrinoVex.VHDXStorage.Tests
                 Assert.Contains(result.Files, file => file.FolderPath.StartsWith(dir) && Regex.IsMatch(file.Name, @"^F\d\d\.TXT$"));
                 Assert.DoesNotContain(result.Files, file => file.FolderPath.StartsWith(dir) && file.Name.StartsWith("written after"));
             }
-            // photo.png was in the exFAT root: it is carved
-            SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(exFAT)\Raw Files\PNG\"));
-            Assert.Equal(TestImages.Source("formatted.vhdx", 1, "photo.png"), TestImages.Recover(reader, photo));
+            // photo.png was in the roots: it is carved, also past the last whole 32 MiB of a FAT volume
+            foreach (int partition in new[] { 1, 2, 3 })
+            {
+                SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(" + systems[partition] + @")\Raw Files\PNG\"));
+                Assert.Equal(TestImages.Source("formatted.vhdx", partition, "photo.png"), TestImages.Recover(reader, photo));
+            }
         }
 
         [Fact]

@@ -286,7 +286,8 @@ sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
 # volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB;
-# photo.png in the exFAT root is left to be carved.
+# photo.png in the exFAT, FAT32 and FAT16 roots is left to be carved (on FAT32 past its first 32 MiB;
+# the FAT16 volume is smaller than 32 MiB).
 # The disk ends with the NTFS volume, whose last cluster holds MP3 frames cut off by that end.
 disk formatted 59 <<T
 label: dos
@@ -295,7 +296,7 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFzw" "3 fat16 43 8 320000 sFzw" "4 ntfs 51 8 320000 sF"; do
+for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFzwp" "3 fat16 43 8 320000 sFzwp" "4 ntfs 51 8 320000 sF"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none
