@@ -2849,6 +2849,8 @@ namespace PrinoVex.VHDXStorage
             _noNameFileIterator = 0;
 
             _nodeIterator = 1;
+
+            m_boolIsRawFilesNodeCreated = false;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

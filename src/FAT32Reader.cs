@@ -2613,6 +2613,10 @@ namespace PrinoVex.VHDXStorage
 
             if (null != this.RegisteredPath && this.RegisteredPath.Count > 0)
                 this.RegisteredPath.Clear();
+
+            if (null != this._allProcessedDiskOffsets && this._allProcessedDiskOffsets.Count > 0)
+                this._allProcessedDiskOffsets.Clear();
+            this.m_boolIsRawFilesNodeCreated = false;
             this._currentReadBytes = 0;
             this._count = 1;
             this._noNameFileIterator = 0;

@@ -2267,6 +2267,9 @@ namespace PrinoVex.VHDXStorage
                 _allProcessedFolderNodeNumbers.Clear();
             if (RegisteredPath != null && RegisteredPath.Count > 0)
                 RegisteredPath.Clear();
+            if (_allProcessedDiskOffsets != null && _allProcessedDiskOffsets.Count > 0)
+                _allProcessedDiskOffsets.Clear();
+            m_boolIsRawFilesNodeCreated = false;
             _count = 1;
             _nodeIterator = 1;
         }

@@ -54,6 +54,24 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void ASecondFormattedScanFindsTheSameItems()
+        {
+            VHDXReader reader = (VHDXReader)TestImages.Open("formatted.vhdx");
+            ScanResult first = TestImages.Scan(reader, ScanType.FormattedScan);
+            // the host drops the store of the scan to scan again
+            File.Delete(reader.ReaderID + "_" + ScanType.FormattedScan + "_" + DAL.DataAccessLayerClass.DatabaseFileName);
+            ScanResult second = TestImages.Scan(reader, ScanType.FormattedScan);
+            foreach (string fileSystem in new[] { "exFAT", "FAT32", "FAT16" })
+            {
+                // lost directories and carved files are numbered on
+                Func<ScanResult, string[]> items = result => result.Files.Select(file => file.FolderPath).Where(path => path.Contains("Partition(" + fileSystem + ")"))
+                    .Select(path => Regex.Replace(path, @"\\([A-Z]+)\d+", @"\$1")).OrderBy(path => path, StringComparer.Ordinal).ToArray();
+                Assert.Contains(items(first), path => path.Contains(@"\Raw Files\"));
+                Assert.Equal(items(first), items(second));
+            }
+        }
+
+        [Fact]
         public void AVolumeNotFormattedListsItsFilesAtTheirPaths()
         {
             ScanResult result = TestImages.Scan(TestImages.Open("mbr-dynamic.vhdx"), ScanType.FormattedScan);
