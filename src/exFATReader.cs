@@ -1240,7 +1240,7 @@ namespace PrinoVex.VHDXStorage
                         boolIsDuplicateFolder = true;
                     }
                 }
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
                 {
                     if (boolIsNormalFolder)
                     {
@@ -1334,7 +1334,7 @@ namespace PrinoVex.VHDXStorage
                         boolIsDuplicateFile = true;
                     }
                 }
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
                 {
                     if (boolIsNormalFile)
                     {
