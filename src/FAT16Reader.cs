@@ -105,7 +105,7 @@ namespace PrinoVex.VHDXStorage
             set
             {
                 if (_currentPartitionInfo == null)
-                    _currentPartitionInfo = new PartitionInfo();
+                    _currentPartitionInfo = new PartitionInfo() { Offset = value };
                 else
                     _currentPartitionInfo.Offset = value;
             }
@@ -786,7 +786,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (isSucceeded)
                 {
-                    isSucceeded = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT16, 2, false, false, false); //root clusterNumber 2
+                    isSucceeded = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT16, 0, false, false, false); //the root region is no cluster chain: FAT entry 0, the media descriptor, ends it
                 }
             }
 
@@ -964,14 +964,14 @@ namespace PrinoVex.VHDXStorage
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1032,14 +1032,14 @@ namespace PrinoVex.VHDXStorage
             ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1745,7 +1745,7 @@ namespace PrinoVex.VHDXStorage
 
                     if (isSucceeded)
                     {
-                        isSucceeded = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 2, false, false, false); //root clusterNumber 2
+                        isSucceeded = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, 0, false, false, false); //the root region is no cluster chain: FAT entry 0, the media descriptor, ends it
                     }
                 }
             }
@@ -2033,14 +2033,14 @@ namespace PrinoVex.VHDXStorage
             {
                 ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                file.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
             }
             catch (Exception e)
@@ -2123,14 +2123,14 @@ namespace PrinoVex.VHDXStorage
             {
                 ushort usTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 ushort usDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Created = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
 
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, 0, 0, 0);
 
                 usTime = BitConverter.ToUInt16(buffer, startIndex + 22);
                 usDate = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F));
+                folder.Modified = new DateTime((usDate >> 9) + 1980, (usDate & 0x1E0) >> 5, usDate & 0x1F, usTime >> 11, (usTime & 0x7E0) >> 5, (usTime & 0x1F) * 2);
             }
             catch (Exception e)
             {
@@ -2184,7 +2184,7 @@ namespace PrinoVex.VHDXStorage
             if (eUpdatePercent != null)
                 eUpdatePercent(percent);
 
-            while ((currentOffset + (512 * 65536)) <= (partitionEndOffset))
+            while (currentOffset < partitionEndOffset)
             {
                 if (_isStopScan)
                 {
@@ -2194,7 +2194,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] buffer = null;
                 try
                 {
-                    isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(currentOffset, out buffer, (512 * 65536));
+                    isSucceeded = _storageReaderInstance.GetDataBufferFromDiskOffset(currentOffset, out buffer, (int)Math.Min(512 * 65536, partitionEndOffset - currentOffset));
                     if (buffer == null)
                     {
                         currentOffset += (512 * 65536);
@@ -2314,7 +2314,7 @@ namespace PrinoVex.VHDXStorage
                 return false;
             }
 
-            while ((iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
+            while (buffer != null && (iBytePosition + _currentPartitionInfo.BytesPerCluster) <= buffer.Length)
             {
                 byte[] clusterBuffer = (new byte[_currentPartitionInfo.BytesPerCluster]);
                 Array.Copy(buffer, iBytePosition, clusterBuffer, 0, _currentPartitionInfo.BytesPerCluster);
@@ -2486,16 +2486,16 @@ namespace PrinoVex.VHDXStorage
 
             if (buffer != null && buffer.Length > 0)
             {
-                for (int i = 0; i < buffer.Length; i++)
+                for (int i = 0; i + 1 < buffer.Length; i += 2)
                 {
                     if (_isStopScan)
                     {
                         break;
                     }
 
-                    if (buffer[i] == find)
+                    if (buffer[i] == find && buffer[i + 1] == find)
                     {
-                        buffer[i] = replace;
+                        buffer[i] = buffer[i + 1] = replace;
                         isSucceeded = true;
                     }
                 }
@@ -2849,6 +2849,8 @@ namespace PrinoVex.VHDXStorage
             _noNameFileIterator = 0;
 
             _nodeIterator = 1;
+
+            m_boolIsRawFilesNodeCreated = false;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

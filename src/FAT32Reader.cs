@@ -35,7 +35,7 @@ namespace PrinoVex.VHDXStorage
         public const string AllFilesCSVReportFileName = "AllFiles";
         public const UInt32 EndOfClusterChain1 = 0x00000000;
         public const UInt32 EndOfClusterChain2 = 0x00000001;
-        public const UInt32 EndOfClusterChain3 = 0xFFFFFFEF;
+        public const UInt32 EndOfClusterChain3 = 0x0FFFFFEF;
         public const UInt32 EndOfClusterChain4 = 0xFFFFFFF;
 
         public const bool IsSystemFileShown = true;
@@ -707,7 +707,7 @@ namespace PrinoVex.VHDXStorage
 
                 if (bRetVal)
                 {
-                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, 2, false, false, false);
+                    bRetVal = this.ReadAllEntries(ref directoryBuffer, 0, this._bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                 }
             }
 
@@ -949,14 +949,14 @@ namespace PrinoVex.VHDXStorage
             UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1011,14 +1011,14 @@ namespace PrinoVex.VHDXStorage
 
                 UInt16 createTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1577,7 +1577,7 @@ namespace PrinoVex.VHDXStorage
                     bRetVal = this.CreateOrphanFolder(offset);
                     if (bRetVal)
                     {
-                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, 0x02, false, false, false);
+                        bRetVal = this.ReadAllEntriesFormattedScan(ref directoryBuffer, offset, this._bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                     }
                 }
             }
@@ -1834,14 +1834,14 @@ namespace PrinoVex.VHDXStorage
             {
                 UInt16 createTime = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 createDate = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                file.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                file.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1916,14 +1916,14 @@ namespace PrinoVex.VHDXStorage
             
             try
             {
-                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), createTime & 0x1F);
+                folder.Created = new DateTime(((createDate >> 9) + 1980), ((createDate & 0x1E0) >> 5), createDate & 0x1F, createTime >> 11, ((createTime & 0x7E0) >> 5), (createTime & 0x1F) * 2);
 
                 UInt16 lastAccessDate = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime(((lastAccessDate >> 9) + 1980), ((lastAccessDate & 0x1E0) >> 5), lastAccessDate & 0x1F, 0, 0, 0);
 
                 UInt16 writeTimeZero = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 writeDateZero = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), writeTimeZero & 0x1F);
+                folder.Modified = new DateTime(((writeDateZero >> 9) + 1980), ((writeDateZero & 0x1E0) >> 5), writeDateZero & 0x1F, writeTimeZero >> 11, ((writeTimeZero & 0x7E0) >> 5), (writeTimeZero & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1972,7 +1972,7 @@ namespace PrinoVex.VHDXStorage
             long dataRegionOffset;
             this.GetDiskOffsetFrom(2, out dataRegionOffset);
 
-            long iCurrentOffSet = rootDirectoryOffset;
+            long iCurrentOffSet = dataRegionOffset;
             long partitionEndOffSet = _currentPartitionInfo.Offset +
             _currentPartitionInfo.TotalSpace -
             _currentPartitionInfo.BytesPerSectors;
@@ -1980,7 +1980,7 @@ namespace PrinoVex.VHDXStorage
             if (eUpdatePercent != null)
                 this.eUpdatePercent(iBytePosition);
 
-            while (iCurrentOffSet + (32 * 1024 * 1024) <= partitionEndOffSet)
+            while (iCurrentOffSet < partitionEndOffSet)
             {
                 if (this._isStopScan)
                 {
@@ -1989,7 +1989,7 @@ namespace PrinoVex.VHDXStorage
                 byte[] dataBuffer = null;
                 try
                 {
-                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (32 * 1024 * 1024));
+                    bRetVal = this._storageReaderInstance.GetDataBufferFromDiskOffset(iCurrentOffSet, out dataBuffer, (int)Math.Min(32 * 1024 * 1024, partitionEndOffSet - iCurrentOffSet));
                     if (dataBuffer == null)
                     {
                         iCurrentOffSet = iCurrentOffSet + (32 * 1024 * 1024);
@@ -2389,7 +2389,7 @@ namespace PrinoVex.VHDXStorage
             bool bRetVal = true;
             rootDirectoryOffset = -1;
 
-            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT)) * this._bootSector.Value.BytesPerLogicalSector);
+            rootDirectoryOffset = this._currentPartitionInfo.Offset + ((this._bootSector.Value.CountOfReservedLogicalSectors + ((long)this._bootSector.Value.NumberOfCopiesOfFileAllocationTables * this._bootSector.Value.NumberOfSectorsPerFAT) + ((long)(this._bootSector.Value.StartClusterNumberOfRootDirectory - 2) * this._bootSector.Value.LogicalSectorsPerCluster)) * this._bootSector.Value.BytesPerLogicalSector);
 
             return bRetVal;
         }
@@ -2494,15 +2494,15 @@ namespace PrinoVex.VHDXStorage
 
             if (null != buffer && buffer.Length > 0)
             {
-                for (int i = 0; i < buffer.Length; i++)
+                for (int i = 0; i + 1 < buffer.Length; i += 2)
                 {
                     if (this._isStopScan)
                     {
                         break;
                     }
-                    if (buffer[i] == find)
+                    if (buffer[i] == find && buffer[i + 1] == find)
                     {
-                        buffer[i] = replace;
+                        buffer[i] = buffer[i + 1] = replace;
                         bRetVal = true;
                     }
                 }
@@ -2613,6 +2613,10 @@ namespace PrinoVex.VHDXStorage
 
             if (null != this.RegisteredPath && this.RegisteredPath.Count > 0)
                 this.RegisteredPath.Clear();
+
+            if (null != this._allProcessedDiskOffsets && this._allProcessedDiskOffsets.Count > 0)
+                this._allProcessedDiskOffsets.Clear();
+            this.m_boolIsRawFilesNodeCreated = false;
             this._currentReadBytes = 0;
             this._count = 1;
             this._noNameFileIterator = 0;

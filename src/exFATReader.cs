@@ -1240,7 +1240,7 @@ namespace PrinoVex.VHDXStorage
                         boolIsDuplicateFolder = true;
                     }
                 }
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
                 {
                     if (boolIsNormalFolder)
                     {
@@ -1334,7 +1334,7 @@ namespace PrinoVex.VHDXStorage
                         boolIsDuplicateFile = true;
                     }
                 }
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT || ConfigurationSettings.IsCSVReportGeneratedForFAT32)
                 {
                     if (boolIsNormalFile)
                     {
@@ -2267,6 +2267,9 @@ namespace PrinoVex.VHDXStorage
                 _allProcessedFolderNodeNumbers.Clear();
             if (RegisteredPath != null && RegisteredPath.Count > 0)
                 RegisteredPath.Clear();
+            if (_allProcessedDiskOffsets != null && _allProcessedDiskOffsets.Count > 0)
+                _allProcessedDiskOffsets.Clear();
+            m_boolIsRawFilesNodeCreated = false;
             _count = 1;
             _nodeIterator = 1;
         }

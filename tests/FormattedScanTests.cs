@@ -45,9 +45,30 @@ namespace PrinoVex.VHDXStorage.Tests
                 Assert.Contains(result.Files, file => file.FolderPath.StartsWith(dir) && Regex.IsMatch(file.Name, @"^F\d\d\.TXT$"));
                 Assert.DoesNotContain(result.Files, file => file.FolderPath.StartsWith(dir) && file.Name.StartsWith("written after"));
             }
-            // photo.png was in the exFAT root: it is carved
-            SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(exFAT)\Raw Files\PNG\"));
-            Assert.Equal(TestImages.Source("formatted.vhdx", 1, "photo.png"), TestImages.Recover(reader, photo));
+            // photo.png was in the roots: it is carved, also past the last whole 32 MiB of a FAT volume
+            foreach (int partition in new[] { 1, 2, 3 })
+            {
+                SysFile photo = Assert.Single(result.Files, file => file.FolderPath.StartsWith(@"\formatted.vhdx\Partition(" + systems[partition] + @")\Raw Files\PNG\"));
+                Assert.Equal(TestImages.Source("formatted.vhdx", partition, "photo.png"), TestImages.Recover(reader, photo));
+            }
+        }
+
+        [Fact]
+        public void ASecondFormattedScanFindsTheSameItems()
+        {
+            VHDXReader reader = (VHDXReader)TestImages.Open("formatted.vhdx");
+            ScanResult first = TestImages.Scan(reader, ScanType.FormattedScan);
+            // the host drops the store of the scan to scan again
+            File.Delete(reader.ReaderID + "_" + ScanType.FormattedScan + "_" + DAL.DataAccessLayerClass.DatabaseFileName);
+            ScanResult second = TestImages.Scan(reader, ScanType.FormattedScan);
+            foreach (string fileSystem in new[] { "exFAT", "FAT32", "FAT16" })
+            {
+                // lost directories and carved files are numbered on
+                Func<ScanResult, string[]> items = result => result.Files.Select(file => file.FolderPath).Where(path => path.Contains("Partition(" + fileSystem + ")"))
+                    .Select(path => Regex.Replace(path, @"\\([A-Z]+)\d+", @"\$1")).OrderBy(path => path, StringComparer.Ordinal).ToArray();
+                Assert.Contains(items(first), path => path.Contains(@"\Raw Files\"));
+                Assert.Equal(items(first), items(second));
+            }
         }
 
         [Fact]

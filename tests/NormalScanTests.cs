@@ -15,7 +15,11 @@ namespace PrinoVex.VHDXStorage.Tests
         [InlineData("mbr-dynamic.vhdx", "FAT16")]
         [InlineData("mbr-dynamic.vhdx", "exFAT")]
         [InlineData("lost.vhdx", "FAT32")]
+        [InlineData("lost.vhdx", "FAT16")]
         [InlineData("gpt.vhdx", "exFAT")]
+        [InlineData("gpt.vhdx", "FAT32")]
+        // lost's FAT32 root fills its one cluster, whose FAT entry is the end mark 0x0FFFFFF8; lost's FAT16 root
+        // has all its 512 entries in use; gpt's FAT32 root is at cluster 3; mbr-dynamic's FAT16 has a name with U+04FF
         public void NormalScanReportsEveryFolderAndFileOnce(string image, string fileSystem)
         {
             ScanResult result = TestImages.Scan(TestImages.Open(image), ScanType.NormalScan);
@@ -49,6 +53,15 @@ namespace PrinoVex.VHDXStorage.Tests
                 Assert.Equal(scanned.FolderPath + " " + scanned.ActualSize + " " + scanned.Deleted + " " + scanned.Modified, file.FolderPath + " " + file.ActualSize + " " + file.Deleted + " " + file.Modified);
                 Assert.Equal(((List<DataRunAttribute>)scanned.VMReaderStream).Select(run => run.VCNOffset + "+" + run.ClusterLength), ((List<DataRunAttribute>)file.VMReaderStream).Select(run => run.VCNOffset + "+" + run.ClusterLength));
             }
+        }
+
+        [Fact]
+        public void FatTimesKeepTheirSeconds()
+        {
+            // the seconds of a FAT time are kept in two-second units
+            ScanResult result = TestImages.Scan(TestImages.Open("mbr-dynamic.vhdx"), ScanType.NormalScan);
+            foreach (string fileSystem in new[] { "FAT32", "FAT16" })
+                Assert.Equal(new DateTime(2021, 6, 15, 10, 20, 58), result.Files.Single(file => TestImages.Relative(file.FolderPath, "mbr-dynamic.vhdx", fileSystem) == "readme.txt").Modified);
         }
 
         [Fact]

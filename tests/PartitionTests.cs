@@ -33,5 +33,13 @@ namespace PrinoVex.VHDXStorage.Tests
             Assert.ThrowsAny<Exception>(() => TestImages.Open("missing.vhdx"));
             Assert.ThrowsAny<Exception>(() => new PrinoVex.IO.SysReader(TestImages.PathOf("missing.vhdx")));
         }
+
+        [Fact]
+        public void AnOffsetGivenToAFat16ReaderWithoutPartitionIsKept()
+        {
+            FAT16Reader reader = new FAT16Reader((VHDXReader)TestImages.Open("lost.vhdx"), null, null);
+            reader.PartitionOffset = 36700160;
+            Assert.Equal(36700160, reader.PartitionOffset);
+        }
     }
 }

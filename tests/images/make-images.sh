@@ -22,7 +22,7 @@ trap cleanup EXIT; trap 'exit 1' INT TERM; trap 'echo "make-images.sh: line $LIN
 export MTOOLS_SKIP_CHECK=1
 
 cat > "$W/gen.py" <<'EOF'
-import math, os, random, re, struct, sys, zlib
+import math, os, random, re, struct, sys, time, zlib
 P = struct.pack
 
 def rnd(seed, n):  # fixed-seed bytes; a 0 every 512 bytes, so no sector starts like a sample
@@ -121,8 +121,17 @@ def tree(d, seed, big, flags, sd):
     if 'n' in flags: f.update({' '.join(['long file name %02d' % i] * 7) + '.txt': b'' for i in range(22)})
     if 'p' in flags: f['photo.png'] = open(os.path.join(sd, 'sample.png'), 'rb').read()
     if 'w' in flags: f.update({'list/f%02d.txt' % i: b'' for i in range(40)})
+    if 'e' in flags or 'E' in flags: f.update({'e%03d.txt' % i: b'' for i in range(11 if 'e' in flags else 507)})
+    if 'u' in flags: f['stroke \u04ff.txt'] = b'Its long name holds U+04FF, whose UTF-16 has a 0xFF byte.\r\n'
     for p, data in f.items():
         p = os.path.join(d, p); os.makedirs(os.path.dirname(p), exist_ok=True); open(p, 'wb').write(data)
+    t = time.mktime((2021, 6, 15, 10, 20, 58, 0, 0, -1)); os.utime(os.path.join(d, 'readme.txt'), (t, t))  # kept on FAT
+
+def root3(raw):  # a new FAT32 volume's root moved from cluster 2 to 3, as other formatters may place it
+    f = open(raw, 'r+b'); b = bytearray(f.read(512)); b[44:48] = P('<I', 3)
+    res, fats, per = struct.unpack_from('<H', b, 14)[0], b[16], struct.unpack_from('<I', b, 36)[0]
+    for sector in (0, struct.unpack_from('<H', b, 50)[0]): f.seek(sector * 512); f.write(b)  # and its backup
+    for i in range(fats): f.seek((res + i * per) * 512 + 8); f.write(P('<II', 0, 0x0ffffff8))  # FAT[2] free, FAT[3] ends
 
 def mftcheck(raw, *ino):  # the files' MFT records outlived the FAT32 format, the fillers' did not
     d = open(raw, 'rb').read()
@@ -174,7 +183,10 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # clusters, the 10th entry set ends the first, the 22nd spans the second and third), p the PNG
 # sample as photo.png in the root, w 40 empty files in list/ (a full first cluster) and, after the
 # format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
-# take more than one cluster).
+# take more than one cluster), e 11 (E 507) empty files in the root, which then fills its last entry (the
+# FAT32 root's one 512-byte cluster, whose FAT entry is mkfs's end mark 0x0FFFFFF8; the 512-entry
+# FAT16 root), c the FAT32 root at cluster 3 instead of 2, u a file whose long name holds U+04FF.
+# readme.txt keeps its time 2021-06-15 10:20:58 on FAT.
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -190,7 +202,8 @@ part() {
   else
     mkfs_ "$fs" "$raw" $s
     case $fs in
-      fat*) mcopy -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
+      fat*) [[ $7 != *c* ]] || py root3 "$raw"
+            LC_ALL=C.UTF-8 mcopy -m -s -Q -i "$raw" "$src"/* ::/; mdel -i "$raw" ::/docs/gone.txt; fsck.vfat -n "$raw" >/dev/null ;;
       *) mnt "$fs" "$raw"
          if [ "$fs" = ntfs ]; then  # docs made after its items, which come first in the MFT; gone.txt deleted in it twice
            cp -r "$src"/docs/{a.txt,deep,gone.txt} "$W/m"; cp "$W/m/gone.txt" "$W/m/gone2.txt"; mkdir "$W/m/docs"
@@ -229,8 +242,8 @@ label: dos
 106496 16384 7
 T
 part mbr-dynamic 1 ntfs 1 8 2622674 r
-part mbr-dynamic 2 fat32 9 34 3146505 r
-part mbr-dynamic 3 fat16 43 8 327779 z
+part mbr-dynamic 2 fat32 9 34 3146505 ru
+part mbr-dynamic 3 fat16 43 8 327779 zu
 printf '# partition\t4\textended\t%s\t%s\tholds partition 5\n' $((51 << 20)) $((9 << 20)) >> "$W/mbr-dynamic.head"
 part mbr-dynamic 5 exfat 52 8 333333 gnz logical
 vhdx mbr-dynamic
@@ -259,7 +272,7 @@ label: gpt
 T
 part gpt 1 ntfs 1 8 400000 -
 part gpt 2 exfat 9 8 400001 -
-part gpt 3 fat32 17 34 400002 -
+part gpt 3 fat32 17 34 400002 c
 
 # 3. Lost: a FAT32 volume whose table entry is removed; the FAT16 after it stays (its sector count
 # in the 16-bit field); past its end, two sectors 1 MiB apart that carry only a boot signature,
@@ -269,15 +282,16 @@ label: dos
 2048 69632 c
 71680 16384 6
 T
-part lost 1 fat32 1 34 350000 - 'lost: not in the table'
-part lost 2 fat16 35 8 350001 -
+part lost 1 fat32 1 34 350000 e 'lost: not in the table'
+part lost 2 fat16 35 8 350001 E
 part lost 3 exfat 45 8 350002 - 'lost: after two sectors with only a boot signature'
 sfdisk -q --no-reread --no-tell-kernel --delete "$W/lost.raw" 1
 for i in 43 44; do printf '\x55\xaa' | dd of="$W/lost.raw" bs=1 seek=$((i * 1048576 + 510)) conv=notrunc status=none; done
 
 # 4. Formatted: 4 primaries, each filled, then quick-formatted with the same file system; the NTFS
 # volume starts less than 32 MiB before the disk's end, FAT32's docs lie past its first 32 MiB;
-# photo.png in the exFAT root is left to be carved.
+# photo.png in the exFAT, FAT32 and FAT16 roots is left to be carved (on FAT32 past its first 32 MiB;
+# the FAT16 volume is smaller than 32 MiB).
 # The disk ends with the NTFS volume, whose last cluster holds MP3 frames cut off by that end.
 disk formatted 59 <<T
 label: dos
@@ -286,7 +300,7 @@ label: dos
 88064 16384 6
 104448 16384 7
 T
-for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFzw" "3 fat16 43 8 320000 sFzw" "4 ntfs 51 8 320000 sF"; do
+for p in "1 exfat 1 8 320000 sFpz" "2 fat32 9 34 33600000 sFzwp" "3 fat16 43 8 320000 sFzwp" "4 ntfs 51 8 320000 sF"; do
   set -- $p; part formatted "$1" "$2" "$3" "$4" "$5" "$6" 'formatted: items were there before'
 done
 dd if="$OUT/src/samples/sample.mp3" of="$W/formatted.raw" bs=4K count=1 seek=$((59 * 256 - 1)) conv=notrunc status=none
