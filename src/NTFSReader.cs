@@ -1042,6 +1042,8 @@ namespace PrinoVex.VHDXStorage
                         attributeLength = BitConverter.ToUInt32(dataBuffer, startIndex);
                         startIndex += 0x04;
 
+                        if (0 == attributeLength)
+                            break;
                         if (0x10 == identifier)
                         {
                             isStandardInformationAttributeValid = true;
@@ -1144,6 +1146,7 @@ namespace PrinoVex.VHDXStorage
             int index = 0;
             int per = 0;
             int pendingFolderCount = 0;
+            HashSet<long> pendingParentChain = new HashSet<long>();
             if (_allPendingFolders != null)
                 pendingFolderCount = _allPendingFolders.Count;
             if (_allPendingFolders != null && _allPendingFolders.Count > 0)
@@ -1169,13 +1172,15 @@ namespace PrinoVex.VHDXStorage
                     long key = _allPendingFolders.Keys.ElementAt(_allPendingFolders.Keys.Count() - 1);
                     currentFolder = _allPendingFolders[key];
                     status = _allPendingFolders.Remove(currentFolder.FolderID.FolderNodeNumber);
+                    pendingParentChain.Clear();
                 }
                 try
                 {
                     if (null != currentFolder)
                     {
                         #region Pending folder still exists
-                        if (IsParentPending(_allPendingFolders, currentFolder))
+                        // a parent already passed in this chain closes a loop: the folder is then taken as an orphan
+                        if (IsParentPending(_allPendingFolders, currentFolder) && pendingParentChain.Add(currentFolder.FolderID.FolderNodeNumber))
                         {
                             _allPendingFolders.Add(currentFolder.FolderID.FolderNodeNumber, currentFolder);
                             long parentFolderID = currentFolder.ParentFolderID;
@@ -1536,7 +1541,7 @@ namespace PrinoVex.VHDXStorage
                 bool isFolder = ((attributes & 0x10000000) == 0x10000000 ? true : false);
 
                 if (isFolder != isDirectory)
-                    status = false;
+                    return false;
 
                 startIndex = attributeStartIndex + contentOffset + 0x40;
                 int nameLength = dataBuffer[startIndex];

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using CDT.FileSystemItems;
 using CDT.FileSystemReader;
 using CDT.Storage;
@@ -26,6 +27,18 @@ namespace PrinoVex.VHDXStorage.Tests
                 .Concat(result.Files.Select(file => "f " + TestImages.Relative(file.FolderPath, image, fileSystem) + " " + file.ActualSize + " " + file.Deleted))
                 .Where(item => !item.StartsWith("d  ") && !item.StartsWith("f  ") && !item.Contains("orphan-folder") && !item.Contains("$extend") && !item.Contains("$recycle.bin"));
             Assert.Equal(expected.OrderBy(item => item, StringComparer.Ordinal), found.OrderBy(item => item, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public async Task DamagedRecordsOfDeletedFoldersEndTheScan()
+        {
+            // gpt's NTFS: loop1 and loop2 name each other as parent, loop2 has an attribute 0 bytes long, loop3's file name is not a folder's
+            Task<ScanResult> scan = Task.Run(() => TestImages.Scan(TestImages.Open("gpt.vhdx"), ScanType.NormalScan));
+            Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(TimeSpan.FromMinutes(1))));
+            ScanResult result = await scan;
+            foreach (string name in new[] { "loop1", "loop2" })
+                Assert.Contains(result.Folders, folder => folder.Name == name && folder.Deleted && folder.FolderPath.Contains(@"\Orphan-Folder\"));
+            Assert.DoesNotContain(result.Folders, folder => folder.Name == "loop3");
         }
 
         [Fact]

@@ -137,6 +137,17 @@ def nodates(raw):  # docs/a.txt's creation and access stamps zero, as where they
     for k in set(range(96)) - {2, 3}: c = ((c & 1) << 15) + (c >> 1) + e[k] & 0xffff
     e[2:4] = P('<H', c); f.seek(i); f.write(e)
 
+# The deleted folders loop1 to loop3 as damaged or stale records can be: loop1 and loop2 name each
+# other as parent, loop2's security descriptor is 0 bytes long, loop3's file name is not a folder's.
+def loops(raw, *ino):
+    f = open(raw, 'r+b'); d = f.read(); u = lambda t, o: struct.unpack_from(t, d, o)[0]; fn, sd = [], []
+    for i in ino:  # its MFT record: standard information, file name, security descriptor, ...
+        r = int(i) * 1024 + u('<Q', 48) * d[13] * 512; a = r + u('<H', r + 20); b = a + u('<I', a + 4); c = b + u('<I', b + 4)
+        assert (d[a], d[b], d[c]) == (0x10, 0x30, 0x50); fn.append(b + u('<H', b + 20)); sd.append(c)
+    for n in 0, 1: f.seek(fn[n]); f.write(P('<Q', int(ino[1 - n]))[:6])
+    f.seek(sd[1] + 4); f.write(bytes(4))
+    f.seek(fn[2] + 56); f.write(P('<I', u('<I', fn[2] + 56) & ~0x10000000))
+
 globals()[sys.argv[1]](*sys.argv[2:])
 EOF
 py() { python3 "$W/gen.py" "$@"; }
@@ -174,7 +185,7 @@ vhdx() { # vhdx IMG: the manifest and the dynamic VHDX (1 MiB blocks)
 # clusters, the 10th entry set ends the first, the 22nd spans the second and third), p the PNG
 # sample as photo.png in the root, w 40 empty files in list/ (a full first cluster) and, after the
 # format, three empty files with long names in new/ and in the root (new/ and the FAT32 root then
-# take more than one cluster).
+# take more than one cluster), c the deleted NTFS folders loop1 to loop3, damaged (see loops).
 part() {
   local img=$1 n=$2 fs=$3 s=$(($4 * 2048)) src=$OUT/src/$1/$2 raw=$W/part.raw ino ln
   py tree "$src" "$img/$n" "$6" "$7" "$OUT/src/samples"
@@ -198,12 +209,15 @@ part() {
          fi
          cp -r "$src"/. "$W/m"
          [[ $7 != *g* ]] || head -c 5000 "$src/docs/deep/b.bin" | tee -a "$src/big.bin" >> "$W/m/big.bin"
+         [[ $7 != *c* ]] || { mkdir "$W/m"/loop{1,2,3}; ino=$(stat -c %i "$W/m"/loop{1,2,3}); }
          sync; rm "$W/m/docs/gone.txt"
          [ "$fs" != ntfs ] || { mv "$W/m/gone2.txt" "$W/m/docs/gone.txt"; rm "$W/m/docs/gone.txt"; }
+         [[ $7 != *c* ]] || rmdir "$W/m"/loop{1,2,3}
          umnt
          [ "$fs" = ntfs ] || fsck.exfat -n "$raw" >/dev/null ;;
     esac
     [[ $7 != *z* ]] || py nodates "$raw"
+    [[ $7 != *c* ]] || py loops "$raw" $ino
     [[ $7 != *F* ]] || mkfs_ "$fs" "$raw" $s
     if [[ $7 = *w* ]]; then
       rm -rf "$W/new"; mkdir "$W/new"
@@ -257,7 +271,7 @@ label: gpt
 18432 16384 $BD
 34816 69632 $BD
 T
-part gpt 1 ntfs 1 8 400000 -
+part gpt 1 ntfs 1 8 400000 c
 part gpt 2 exfat 9 8 400001 -
 part gpt 3 fat32 17 34 400002 -
 
