@@ -1021,6 +1021,8 @@ namespace PrinoVex.VHDXStorage
                     UInt16 updateSequenceNumberOffset = BitConverter.ToUInt16(dataBuffer, mFTRecordStartIndex + 0x04);
                     dataBuffer[mFTRecordStartIndex + 0x1FE] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x02];
                     dataBuffer[mFTRecordStartIndex + 0x1FF] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x03];
+                    dataBuffer[mFTRecordStartIndex + 0x3FE] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x04];
+                    dataBuffer[mFTRecordStartIndex + 0x3FF] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x05];
 
                     int recordNumber = BitConverter.ToInt32(dataBuffer, mFTRecordStartIndex + 0x2C);
 
