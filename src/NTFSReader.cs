@@ -818,7 +818,6 @@ namespace PrinoVex.VHDXStorage
                     status = IsNtfsFile(ref dataBuffer);
                     if(status)
                     GetMFTFile(p_longFileOffset, 0, ref dataBuffer, out fileNode, 0);
-                    status = true;
                 }                
             }
             catch (Exception ex)
@@ -953,6 +952,7 @@ namespace PrinoVex.VHDXStorage
 
 
             _currentPartitionInfo = currentPartitionInfo;
+            status = true;
             return status;
         }
 
@@ -986,6 +986,7 @@ namespace PrinoVex.VHDXStorage
             }
 
             currentPartitionInfo.PartitionID.ReaderId = strPartitionID;
+            status = true;
             return status;
         }
 

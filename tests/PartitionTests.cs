@@ -23,6 +23,21 @@ namespace PrinoVex.VHDXStorage.Tests
         }
 
         [Fact]
+        public void NtfsReaderReportsWhatItRead()
+        {
+            VHDXReader reader = (VHDXReader)TestImages.Open("mbr-dynamic.vhdx");
+            PartitionInfo partition = TestImages.Partitions(reader).Partitions.First(found => found.FileSystemType == FileSystemType.msDataNTFS);
+            NTFSReader ntfs = new NTFSReader(reader, partition, null);
+            Assert.True(ntfs.GetPartitionInformation(ref partition));
+            Assert.True(ntfs.GetPartitionInformation(ref partition, null));
+            // a stray offset is taken only where a file record lies
+            object node;
+            Assert.True(ntfs.ProcessStrayFiles(ntfs.MFTStartOffset, out node));
+            Assert.Equal("$MFT", ((SysFile)node).Name);
+            Assert.False(ntfs.ProcessStrayFiles(partition.Offset, out node));
+        }
+
+        [Fact]
         public void FileThatIsNotAVhdxIsRefused()
         {
             Assert.Throws<PossiblyCorruptFileException>(() => TestImages.Open("notvhdx.vhdx"));
