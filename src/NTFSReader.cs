@@ -2458,6 +2458,7 @@ namespace PrinoVex.VHDXStorage
             _count = 0;
             _currentBytesRead = 0;
             _mftNodeNumber = 0xFFFFFFFF;
+            m_boolIsRawFilesNodeCreated = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
