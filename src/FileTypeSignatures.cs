@@ -154,7 +154,7 @@ namespace PrinoVex.VHDXStorage
             {
                 for (int i = 1; i < (p_byteBuffer.Length - 20); i++)
                 {
-                    if (p_byteBuffer[i] == 80 && p_byteBuffer[i + 1] == 75 && p_byteBuffer[i + 18] == 0 &&
+                    if (p_byteBuffer[i] == 80 && p_byteBuffer[i + 1] == 75 && p_byteBuffer[i + 2] == 5 && p_byteBuffer[i + 3] == 6 && p_byteBuffer[i + 18] == 0 &&
                         p_byteBuffer[i + 19] == 0 && p_byteBuffer[i + 20] == 0)
                     {
                         // ZIP TRAILER SIGNATURE FOUND
@@ -350,8 +350,10 @@ namespace PrinoVex.VHDXStorage
                             }
                         }
                         if (p_isSignatureFound)
+                        {
                             OffsetFromStart = i + 7;
-                        break;
+                            break;
+                        }
                     }
                     else if (p_byteBuffer[i] == 10 && p_byteBuffer[i + 1] == 37 && p_byteBuffer[i + 2] == 37 && p_byteBuffer[i + 3] == 69 && p_byteBuffer[i + 4] == 79 && p_byteBuffer[i + 5] == 70)
                     {
@@ -368,8 +370,10 @@ namespace PrinoVex.VHDXStorage
                             }
                         }
                         if (p_isSignatureFound)
+                        {
                             OffsetFromStart = i + 6;
-                        break;
+                            break;
+                        }
                     }
                     else if (p_byteBuffer[i] == 13 && p_byteBuffer[i + 1] == 10 && p_byteBuffer[i + 2] == 37 && p_byteBuffer[i + 3] == 37 && p_byteBuffer[i + 4] == 69 && p_byteBuffer[i + 5] == 79 && p_byteBuffer[i + 6] == 70 && p_byteBuffer[i + 7] == 13 && p_byteBuffer[i + 8] == 10)
                     {
@@ -386,8 +390,10 @@ namespace PrinoVex.VHDXStorage
                             }
                         }
                         if (p_isSignatureFound)
+                        {
                             OffsetFromStart = i + 9;
-                        break;
+                            break;
+                        }
 
                     }
                     else if (p_byteBuffer[i] == 13 && p_byteBuffer[i + 1] == 37 && p_byteBuffer[i + 2] == 37 && p_byteBuffer[i + 3] == 69 && p_byteBuffer[i + 4] == 79 && p_byteBuffer[i + 5] == 70 && p_byteBuffer[i + 6] == 13)
@@ -405,8 +411,10 @@ namespace PrinoVex.VHDXStorage
                             }
                         }
                         if (p_isSignatureFound)
+                        {
                             OffsetFromStart = i + 7;
-                        break;
+                            break;
+                        }
                     }
 
                 }

@@ -28,11 +28,11 @@ P = struct.pack
 def rnd(seed, n):  # fixed-seed bytes; a 0 every 512 bytes, so no sector starts like a sample
     b = bytearray(random.Random(seed).randbytes(int(n))); b[::512] = bytes(len(b[::512])); return bytes(b)
 
-def mkzip(files, flags):  # deflated; version 20 with flags 6 is the Office 2007 header
+def mkzip(files, flags):  # deflated, an empty file stored; version 20 with flags 6 is the Office 2007 header
     out = cd = b''
     for name, data in files:
-        c = zlib.compressobj(9, 8, -15); c = c.compress(data) + c.flush()
-        h = (20, flags, 8, 0, 0x5a21, zlib.crc32(data), len(c), len(data), len(name))
+        c = zlib.compressobj(9, 8, -15); c = c.compress(data) + c.flush() if data else b''
+        h = (20, flags, 8 if data else 0, 0, 0x5a21, zlib.crc32(data), len(c), len(data), len(name))
         cd += P('<IH5H3I5HII', 0x02014b50, 20, *h, 0, 0, 0, 0, 0, len(out)) + name
         out += P('<I5H3I2H', 0x04034b50, *h, 0) + name + c
     return out + cd + P('<I4HIIH', 0x06054b50, 0, 0, len(files), len(files), len(cd), len(out), 0)
@@ -69,7 +69,10 @@ def pdf(k):  # one page of coloured squares
          b'/Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents 4 0 R >>', b'/Length %d >>\nstream\n%s\nendstream' % (len(s), s)]
     out, x = b'%PDF-1.4\n', b''
     for i, v in enumerate(o): x += b'%010d 00000 n \n' % len(out); out += b'%d 0 obj\n<< %s\nendobj\n' % (i + 1, v)
-    return out + b'xref\n0 5\n0000000000 65535 f \n%strailer\n<< /Size 5 /Root 1 0 R >>\nstartxref\n%d\n%%%%EOF\n' % (x, len(out))
+    d = out + b'xref\n0 5\n0000000000 65535 f \n%strailer\n<< /Size 5 /Root 1 0 R >>\nstartxref\n%d\n%%%%EOF\n' % (x, len(out))
+    u = b'1 0 obj\n<< /Type /Catalog /Pages 2 0 R /PageLayout /SinglePage >>\nendobj\n'  # an incremental update: a second %%EOF
+    return d + u + (b'xref\n0 1\n0000000000 65535 f \n1 1\n%010d 00000 n \ntrailer\n<< /Size 5 /Root 1 0 R /Prev %d >>\nstartxref\n%d\n%%%%EOF\n'
+                    % (len(d), len(out), len(d) + len(u)))
 
 def bmp(k):  # 80x60, 24 bits; length in the header, as for wav
     p = bytes(v & 255 for y in range(60) for x in range(80) for v in (x * 3, y * 4, x + y))
@@ -83,7 +86,7 @@ def mp3(k):  # 24 silent MPEG-1 layer III frames, 128 kbit/s, 44.1 kHz, 417 byte
     return (b'\xff\xfb\x90\x64' + bytes(413)) * 24
 
 def zip(k):
-    return mkzip([(b'hello.txt', b'Hello from the sample zip' + b'.' * k), (b'n.txt', b' '.join(b'%d' % (i * i) for i in range(1500)))], 0)
+    return mkzip([(b'hello.txt', b'Hello from the sample zip' + b'.' * k), (b'docs/notes/empty file.txt', b''), (b'n.txt', b' '.join(b'%d' % (i * i) for i in range(1500)))], 0)
 
 def docx(k):
     ns, ct = b'http://schemas.openxmlformats.org/', b'application/vnd.openxmlformats-'
@@ -97,8 +100,8 @@ def docx(k):
 
 # The carver (FileTypeSignatures.cs) ends a file at the first match (from byte 1 of a cluster)
 # plus an offset. Good: that is the true end, not near a sector end.
-E = dict(jpg=(rb'\xff\xd9\0{5}', 2), png=(rb'IEND\xaeB`\x82', 8), docx=(rb'PK\x05\x06', 22), zip=(rb'PK(?=.{16}\0{3})', 22),
-         gif=(rb'\0;(?=.\0\0)', 2), pdf=(rb'\n%%EOF\n', 7))
+E = dict(jpg=(rb'\xff\xd9\0{5}', 2), png=(rb'IEND\xaeB`\x82', 8), docx=(rb'PK\x05\x06', 22), zip=(rb'PK\x05\x06(?=.{14}\0{3})', 22),
+         gif=(rb'\0;(?=.\0\0)', 2), pdf=(rb'\n%%EOF\n(?=\0*$)', 7))
 def good(kind, d):
     m = kind not in E or re.compile(E[kind][0], re.S).search(d + bytes(512), 1)
     return m is True or m and m.start() + E[kind][1] == len(d) and 32 <= len(d) % 512 <= 480
