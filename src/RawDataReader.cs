@@ -169,7 +169,8 @@ namespace PrinoVex.VHDXStorage
                 if (p_boolIsSuccess)
                 {
                     p_boolIsSuccess = SaveOOXmlAsZip(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, p_RawDataEndOffset);
-                    p_boolIsSuccess = ExtractOOXMLArchive();
+                    if (p_boolIsSuccess)
+                        p_boolIsSuccess = ExtractOOXMLArchive();
                     if (p_boolIsSuccess)
                     {
                         string p_strOOXMLContentTypeDir = GetExtractFolderPath();
