@@ -818,7 +818,6 @@ namespace PrinoVex.VHDXStorage
                     status = IsNtfsFile(ref dataBuffer);
                     if(status)
                     GetMFTFile(p_longFileOffset, 0, ref dataBuffer, out fileNode, 0);
-                    status = true;
                 }                
             }
             catch (Exception ex)
@@ -953,6 +952,7 @@ namespace PrinoVex.VHDXStorage
 
 
             _currentPartitionInfo = currentPartitionInfo;
+            status = true;
             return status;
         }
 
@@ -986,6 +986,7 @@ namespace PrinoVex.VHDXStorage
             }
 
             currentPartitionInfo.PartitionID.ReaderId = strPartitionID;
+            status = true;
             return status;
         }
 
@@ -1021,6 +1022,8 @@ namespace PrinoVex.VHDXStorage
                     UInt16 updateSequenceNumberOffset = BitConverter.ToUInt16(dataBuffer, mFTRecordStartIndex + 0x04);
                     dataBuffer[mFTRecordStartIndex + 0x1FE] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x02];
                     dataBuffer[mFTRecordStartIndex + 0x1FF] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x03];
+                    dataBuffer[mFTRecordStartIndex + 0x3FE] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x04];
+                    dataBuffer[mFTRecordStartIndex + 0x3FF] = dataBuffer[mFTRecordStartIndex + updateSequenceNumberOffset + 0x05];
 
                     int recordNumber = BitConverter.ToInt32(dataBuffer, mFTRecordStartIndex + 0x2C);
 
@@ -1042,6 +1045,8 @@ namespace PrinoVex.VHDXStorage
                         attributeLength = BitConverter.ToUInt32(dataBuffer, startIndex);
                         startIndex += 0x04;
 
+                        if (0 == attributeLength)
+                            break;
                         if (0x10 == identifier)
                         {
                             isStandardInformationAttributeValid = true;
@@ -1144,6 +1149,7 @@ namespace PrinoVex.VHDXStorage
             int index = 0;
             int per = 0;
             int pendingFolderCount = 0;
+            HashSet<long> pendingParentChain = new HashSet<long>();
             if (_allPendingFolders != null)
                 pendingFolderCount = _allPendingFolders.Count;
             if (_allPendingFolders != null && _allPendingFolders.Count > 0)
@@ -1169,13 +1175,15 @@ namespace PrinoVex.VHDXStorage
                     long key = _allPendingFolders.Keys.ElementAt(_allPendingFolders.Keys.Count() - 1);
                     currentFolder = _allPendingFolders[key];
                     status = _allPendingFolders.Remove(currentFolder.FolderID.FolderNodeNumber);
+                    pendingParentChain.Clear();
                 }
                 try
                 {
                     if (null != currentFolder)
                     {
                         #region Pending folder still exists
-                        if (IsParentPending(_allPendingFolders, currentFolder))
+                        // a parent already passed in this chain closes a loop: the folder is then taken as an orphan
+                        if (IsParentPending(_allPendingFolders, currentFolder) && pendingParentChain.Add(currentFolder.FolderID.FolderNodeNumber))
                         {
                             _allPendingFolders.Add(currentFolder.FolderID.FolderNodeNumber, currentFolder);
                             long parentFolderID = currentFolder.ParentFolderID;
@@ -1536,7 +1544,7 @@ namespace PrinoVex.VHDXStorage
                 bool isFolder = ((attributes & 0x10000000) == 0x10000000 ? true : false);
 
                 if (isFolder != isDirectory)
-                    status = false;
+                    return false;
 
                 startIndex = attributeStartIndex + contentOffset + 0x40;
                 int nameLength = dataBuffer[startIndex];
@@ -2450,6 +2458,7 @@ namespace PrinoVex.VHDXStorage
             _count = 0;
             _currentBytesRead = 0;
             _mftNodeNumber = 0xFFFFFFFF;
+            m_boolIsRawFilesNodeCreated = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
