@@ -1963,12 +1963,10 @@ namespace PrinoVex.VHDXStorage
 
         private bool TraverseRemainingBlockInChunks()
         {
-            long rootDirectoryOffset;
             bool bRetVal = false;
 
             long directoryNodeNo = 0;
             int iPercentTemp = 0;
-            bRetVal = this.GetRootDirectoryDiskOffset(out rootDirectoryOffset);
             long dataRegionOffset;
             this.GetDiskOffsetFrom(2, out dataRegionOffset);
 
